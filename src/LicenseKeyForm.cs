@@ -1,6 +1,5 @@
 using NinjaTrader.Cbi;
 using NinjaTrader.Indicator;
-using NinjaTrader.Vendor;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -497,10 +497,10 @@ namespace NinjaTrader.Indicator
 
 			// The period is normalised through the same object that serves as the lock, as the
 			// other studies do with their prototypes.
-			lock (OwHxRooss)
+			lock (demaShared)
 			{
-				OwHxRooss.Period = period;
-				period = OwHxRooss.Period;
+				demaShared.Period = period;
+				period = demaShared.Period;
 
 				if (demaInstances != null)
 					for (int idx = 0; idx < demaInstances.Length; idx++)

@@ -607,14 +607,14 @@ namespace NinjaTrader.Indicator
                     if (trixCache[idx].Period == period && trixCache[idx].SignalPeriod == signalPeriod && trixCache[idx].EqualsInput(input))
                         return trixCache[idx];
             
-            // In this method QheUaLsiaG is the lock, and it is also where Period and SignalPeriod
+            // In this method trixShared is the lock, and it is also where Period and SignalPeriod
             // are stored and read back.
-            lock (QheUaLsiaG)
+            lock (trixShared)
 			{
-                QheUaLsiaG.Period = period;
-                period = QheUaLsiaG.Period;
-                QheUaLsiaG.SignalPeriod = signalPeriod;
-                signalPeriod = QheUaLsiaG.SignalPeriod;
+                trixShared.Period = period;
+                period = trixShared.Period;
+                trixShared.SignalPeriod = signalPeriod;
+                signalPeriod = trixShared.SignalPeriod;
                 if (trixCache != null)
                     for (int idx = 0; idx < trixCache.Length; idx++)
                         if (trixCache[idx].Period == period && trixCache[idx].SignalPeriod == signalPeriod && trixCache[idx].EqualsInput(input))

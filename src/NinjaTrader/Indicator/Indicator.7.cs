@@ -422,7 +422,7 @@ namespace NinjaTrader.Indicator
         /// <returns></returns>
         protected static bool LocalMachine()
         {
-            if (License.MachineId == LicensedMachineId && System.Environment.MachineName == "TIGER")
+            if (Cbi.License.MachineId == LicensedMachineId && System.Environment.MachineName == "TIGER")
                 return true;
 
             return false;
@@ -587,7 +587,7 @@ namespace NinjaTrader.Indicator
                 string sEndpointInfo = "xxx";
                 try
                 {
-                    sEndpointInfo = Environment.MachineName + ":" + License.MachineId;
+                    sEndpointInfo = Environment.MachineName + ":" + Cbi.License.MachineId;
                 }
                 catch (Exception ex)
                 {

@@ -44,20 +44,6 @@ namespace NinjaTrader.Indicator
         private DMIndex[] dmIndexInstances;
         private DonchianChannel[] donchianChannelInstances;
         private DoubleStochastics[] doubleStochasticsInstances;
-        private EaseOfMovement[] easeOfMovementCache;
-        private EMA[] emaCache;
-        private FisherTransform[] fisherTransformCache;
-        private FOSC[] foscCache;
-        private HeikenAshi[] heikenAshiCache;
-        private HMA[] hmaCache;
-        private KAMA[] kamaCache;
-        private KeltnerChannel[] keltnerChannelCache;
-        private KeyReversalDown[] keyReversalDownCache;
-        private KeyReversalUp[] keyReversalUpCache;
-        private LinReg[] linRegCache;
-        private LinRegIntercept[] linRegInterceptCache;
-        private LinRegSlope[] linRegSlopeCache;
-        private MACD[] macdCache;
         private MAEnvelopes[] maEnvelopesInstances;
         private MAMA[] mamaInstances;
         private MAX[] maxInstances;
@@ -165,7 +151,7 @@ namespace NinjaTrader.Indicator
             currentDayOHLShared = new CurrentDayOHL();
             customPlotSamplePrototype = new CustomPlotSample();
             darvasPrototype = new Darvas();
-            OwHxRooss = new DEMA();
+            demaShared = new DEMA();
             dmPrototype = new DM();
             dmiPrototype = new DMI();
             dmIndexPrototype = new DMIndex();
@@ -222,7 +208,7 @@ namespace NinjaTrader.Indicator
             temaShared = new TEMA();
             tickCounterShared = new TickCounter();
             tmaShared = new TMA();
-            QheUaLsiaG = new TRIX();
+            trixShared = new TRIX();
             tsfShared = new TSF();
             tsiShared = new TSI();
             ultimateOscillatorShared = new UltimateOscillator();

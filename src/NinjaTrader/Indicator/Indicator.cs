@@ -73,34 +73,6 @@ private static DonchianChannel donchianChannelPrototype;
 
 private static DoubleStochastics doubleStochasticsPrototype;
 
-private static EaseOfMovement easeOfMovementShared;
-
-private static EMA emaShared;
-
-private static FisherTransform fisherTransformShared;
-
-private static FOSC foscShared;
-
-private static HeikenAshi heikenAshiShared;
-
-private static HMA hmaShared;
-
-private static KAMA kamaInstance;
-
-private static KeltnerChannel keltnerChannelShared;
-
-private static KeyReversalDown keyReversalDownShared;
-
-private static KeyReversalUp keyReversalUpShared;
-
-private static LinReg linRegShared;
-
-private static LinRegIntercept linRegInterceptShared;
-
-private static LinRegSlope linRegSlopeShared;
-
-private static MACD macdShared;
-
 private static MAEnvelopes maEnvelopesShared;
 
 private static MAMA mamaShared;

@@ -1306,8 +1306,8 @@ namespace NinjaTrader.Indicator
                 // or when its start profile starts after the last painted bar.
                 foreach (VirginLine line in virginLines.Values)
                 {
-                    bool outOfView = (line.endPlot != null && profileObjects.interface0_0.FirstBarIndexPainted >= line.endPlot.BarIdx) ||
-                        profileObjects.interface0_0.LastBarIndexPainted < line.startPlot.BarIdx;
+                    bool outOfView = (line.endPlot != null && profileObjects.barInfo.FirstBarIndexPainted >= line.endPlot.BarIdx) ||
+                        profileObjects.barInfo.LastBarIndexPainted < line.startPlot.BarIdx;
                     if (!outOfView && line.startPlot.IsSessionVisible())
                     {
                         line.Draw(graphics, this, bounds);
@@ -2583,8 +2583,8 @@ namespace NinjaTrader.Indicator
             /// </summary>
             internal bool ShouldPlot()
             {
-                return this.IsSessionVisible() && (this.chart.profileObjects.interface0_0.FirstBarIndexPainted >= this.EndBars 
-                    || this.chart.profileObjects.interface0_0.LastBarIndexPainted < this.BarIdx 
+                return this.IsSessionVisible() && (this.chart.profileObjects.barInfo.FirstBarIndexPainted >= this.EndBars 
+                    || this.chart.profileObjects.barInfo.LastBarIndexPainted < this.BarIdx 
                     ? this.session == this.chart.currentSession && this.chart.currentProfileDisplayMode != TPOChart2.CurrentProfileDisplayMode.Normal : true);
             }
 

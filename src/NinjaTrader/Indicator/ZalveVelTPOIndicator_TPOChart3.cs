@@ -11,14 +11,8 @@ using NinjaTrader.Indicator;
 using NinjaTrader.Data;
 using NinjaTrader.Strategy;
 using NinjaTrader.Gui.Chart;
-using NinjaTrader.Gui.Tools;
-using NinjaTrader.Based;
-using NinjaTrader.FloatingWindows;
-using NinjaTrader.Vendor;
-using NinjaTrader.NinjaScript;
 using System.Windows.Forms;
 using System.Media;
-using NinjaTrader.Gui.Chart.Prototype;
 
 namespace NinjaTrader.Indicator
 {
