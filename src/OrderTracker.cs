@@ -59,44 +59,38 @@ internal class OrderTracker
     /// Open size is entry fills minus stop and target fills. With 3 entry fills, 1 stop fill and 2
     /// target fills the result is 0, which gives Flat.
     /// </summary>
-    internal MarketPosition CurrentPosition
+    internal MarketPosition CurrentPosition()
     {
-        get
+        if (entryOrder != null)
         {
-            if (entryOrder != null)
-            {
-                int num = entryOrder.Filled;
-                if (stopOrder != null)
-                    num = num - stopOrder.Filled;
-                if (targetOrder != null)
-                    num = num - targetOrder.Filled;
-                // Any non-zero remainder takes its direction from the entry order.
-                if (num != 0)
-                    return ResolvePosition;
-                else
-                    return MarketPosition.Flat;
-            }
+            int num = entryOrder.Filled;
+            if (stopOrder != null)
+                num = num - stopOrder.Filled;
+            if (targetOrder != null)
+                num = num - targetOrder.Filled;
+            // Any non-zero remainder takes its direction from the entry order.
+            if (num != 0)
+                return ResolvePosition();
             else
                 return MarketPosition.Flat;
         }
+        else
+            return MarketPosition.Flat;
     }
 
     // direction of the entry order once it has fills
-    internal MarketPosition ResolvePosition
+    internal MarketPosition ResolvePosition()
     {
-        get
+        // Only Buy gives Long and only Sell or SellShort gives Short. Any other action, or no
+        // fills, gives Flat.
+        if (entryOrder != null && entryOrder.Filled > 0)
         {
-            // Only Buy gives Long and only Sell or SellShort gives Short. Any other action, or no
-            // fills, gives Flat.
-            if (entryOrder != null && entryOrder.Filled > 0)
-            {
-                if (entryOrder.OrderAction == OrderAction.Buy)
-                    return MarketPosition.Long;
-                if (entryOrder.OrderAction == OrderAction.Sell || entryOrder.OrderAction == OrderAction.SellShort)
-                    return MarketPosition.Short;
-            }
-            return MarketPosition.Flat;
+            if (entryOrder.OrderAction == OrderAction.Buy)
+                return MarketPosition.Long;
+            if (entryOrder.OrderAction == OrderAction.Sell || entryOrder.OrderAction == OrderAction.SellShort)
+                return MarketPosition.Short;
         }
+        return MarketPosition.Flat;
     }
 
     public override string ToString()
@@ -104,100 +98,88 @@ internal class OrderTracker
         return string.Format("Order {0}", entryOrder != null ? entryOrder.ToString() : "NULL");
     }
 
-    public string Name
+    public string Name()
     {
-        get
-        {
-            string result;
-            // The entry order's name takes precedence over the stored name.
-            if (entryOrder != null)
-                result = entryOrder.Name;
-            else
-                result = this.name;
-            return result;
-        }
-        set
-        {
-            name = value;
-        }
+        string result;
+        // The entry order's name takes precedence over the stored name.
+        if (entryOrder != null)
+            result = entryOrder.Name;
+        else
+            result = this.name;
+        return result;
     }
 
-    public int Quantity
+    public void Name(string value)
     {
-        get
-        {
-            int result = quantity;
-            return result;
-        }
-        set
-        {
-            quantity = value;
-        }
+        name = value;
     }
 
-    internal bool IsEnabled
+    public int Quantity()
     {
-        get
-        {
-            return this.enabled;
-        }
-        set
-        {
-            this.enabled = value;
-        }
+        int result = quantity;
+        return result;
     }
 
-    internal IOrder EntryOrder
+    public void Quantity(int value)
     {
-        get
-        {
-            IOrder result = this.entryOrder;
-            return result;
-        }
-        set
-        {
-            this.entryOrder = value;
-        }
+        quantity = value;
+    }
+
+    internal bool IsEnabled()
+    {
+        return this.enabled;
+    }
+
+    internal void IsEnabled(bool value)
+    {
+        this.enabled = value;
+    }
+
+    internal IOrder EntryOrder()
+    {
+        IOrder result = this.entryOrder;
+        return result;
+    }
+
+    internal void EntryOrder(IOrder value)
+    {
+        this.entryOrder = value;
     }
 
     // Query stop price
-    internal double StopPrice
+    internal double StopPrice()
     {
-        get
-        {
-            double price;
-            // The live order's stop price is used unless the order is PendingChange, in which case
-            // the stored value is returned. The setter changes only the stored value, never the
-            // order.
-            if (this.stopOrder != null && this.stopOrder.OrderState != OrderState.PendingChange)
-                price = this.stopOrder.StopPrice;
-            else
-                price = this.stopPrice;
-            return price;
-        }
-        set
-        {
-            this.stopPrice = value;
-        }
+        double price;
+        // The live order's stop price is used unless the order is PendingChange, in which case
+        // the stored value is returned. The setter changes only the stored value, never the
+        // order.
+        if (this.stopOrder != null && this.stopOrder.OrderState != OrderState.PendingChange)
+            price = this.stopOrder.StopPrice;
+        else
+            price = this.stopPrice;
+        return price;
+    }
+
+    internal void StopPrice(double value)
+    {
+        this.stopPrice = value;
     }
 
     // Query limit price
-    internal double LimitPrice
+    internal double LimitPrice()
     {
-        get
-        {
-            double price;
+        double price;
 
-            // Same rule as StopPrice, applied to the target order's limit price.
-            if (this.targetOrder != null && this.targetOrder.OrderState != OrderState.PendingChange)
-                price = this.targetOrder.LimitPrice;
-            else
-                price = this.limitPrice;
-            return price;
-        }
-        set
-        {
-            this.limitPrice = value;
-        }
+        // Same rule as StopPrice, applied to the target order's limit price.
+        if (this.targetOrder != null && this.targetOrder.OrderState != OrderState.PendingChange)
+            price = this.targetOrder.LimitPrice;
+        else
+            price = this.limitPrice;
+        return price;
+    }
+
+    internal void LimitPrice(double value)
+    {
+        this.limitPrice = value;
     }
 }

@@ -4,6 +4,8 @@ using NinjaTrader.Data;
 using NinjaTrader.Hosting;
 using NinjaTrader.Indicator;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>Charts of made-up data, run through the host stand-in as the start runs them.</summary>
 static class Charts
 {

@@ -268,6 +268,8 @@ namespace NinjaTrader.Data
 			return lo;
 		}
 
+		public DateTime GetTradingDayFromLocal(DateTime time) { return Session.GetTradingDayFromLocal(time); }
+
 		/// <summary>True when time starts a session after the one of the last bar seen.</summary>
 		public bool IsNewSession(DateTime time, bool isRealtime)
 		{

@@ -87,6 +87,8 @@ namespace NinjaTrader.Hosting
 			IndicatorBase indicator = script as IndicatorBase;
 			if (indicator != null) Chart.Indicators.Add(indicator);
 			script.ChartControl = Chart;
+			NinjaTrader.Strategy.StrategyBase strategy = script as NinjaTrader.Strategy.StrategyBase;
+			if (strategy != null && strategy.FillType == null) strategy.FillType = NinjaTrader.Strategy.StrategyBase.FindFillType("Default");
 			script.Attach(Bars);
 			script.SetUp();
 			List<Bars> all = new List<Bars> { Bars };

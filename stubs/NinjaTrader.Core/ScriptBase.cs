@@ -13,11 +13,11 @@ using NinjaTrader.Gui.Chart;
 
 namespace NinjaTrader.Indicator
 {
-	public delegate void CustomEvent(object state);
-
 	/// <summary>What indicators and strategies share: bars, series, plots and the bar-by-bar life.</summary>
 	public abstract class NinjaScriptBase
 	{
+		public delegate void CustomEvent(object state);
+
 		Bars[] barsArray = new Bars[0];
 		int[] currentBars = new int[] { -1 };
 		IDataSeries input;
@@ -86,7 +86,7 @@ namespace NinjaTrader.Indicator
 		}
 
 		[Browsable(false), XmlIgnore] public Bars Bars { get { return BarsArray.Length > 0 ? BarsArray[0] : null; } }
-		[Browsable(false), XmlIgnore] public int[] CurrentBars { get { if (barsArray.Length == 0 && Parent != null) Attach(InputBars()); return currentBars; } }
+		[Browsable(false), XmlIgnore] public int[] CurrentBars { get { if (barsArray.Length == 0 && Parent != null) Attach(InputBars()); CatchUp(); return currentBars; } }
 		[Browsable(false), XmlIgnore] public int[] CurrentBarArray { get { return CurrentBars; } }
 		[Browsable(false), XmlIgnore] public int CurrentBar { get { CatchUp(); return CurrentBars[Math.Min(BarsInProgress, currentBars.Length - 1)]; } }
 		[Browsable(false), XmlIgnore] public Instrument Instrument { get { return Bars == null ? null : Bars.Instrument; } }
@@ -245,13 +245,21 @@ namespace NinjaTrader.Indicator
 			BarsInProgress = barsIndex;
 			Historical = historical;
 			FirstTickOfBar = true;
+			BeforeBar(barsIndex, index);
 			updating = true;
 			try
 			{
-				if (CurrentBars[barsIndex] >= 0) OnBarUpdate();
+				OnBarUpdate();
 			}
-			finally { updating = false; BarsInProgress = 0; }
+			finally { updating = false; }
+			AfterBar(barsIndex, index);
+			BarsInProgress = 0;
 		}
+
+		/// <summary>The host's part before and after a bar, and after any other call into the script.</summary>
+		internal virtual void BeforeBar(int barsIndex, int index) { }
+		internal virtual void AfterBar(int barsIndex, int index) { }
+		internal virtual void AfterCall() { }
 
 		internal void Terminate() { OnTermination(); Disposed = true; }
 
@@ -262,6 +270,7 @@ namespace NinjaTrader.Indicator
 			BarsInProgress = barsIndex;
 			try { customEvent(state); }
 			finally { BarsInProgress = saved; }
+			AfterCall();
 		}
 
 		// ------------------------------------------------------------------ output

@@ -1518,7 +1518,7 @@ namespace NinjaTrader.Strategy
 		/// </summary>
 		protected int TotalQnt() //on all barsINprogress
 		{
-			return qntTarget1 + qntTarget2 + qntTarget3 + qntExtraA + qntExtraB + qntExtraB + qntExtraC + qntExtraD;
+			return qntTarget1 + qntTarget2 + qntTarget3 + qntExtraA + qntExtraB + qntExtraC + qntExtraD;
 		}
 
 		protected virtual IDrawStop CreateDrawStop()
@@ -2657,7 +2657,7 @@ namespace NinjaTrader.Strategy
 
 			// wild card
 			if (
-				(signal.EndsWith("*") && signal.StartsWith("*") && signal.Contains(signal.Substring(1, signal.Length - 2))) ||
+				(signal.EndsWith("*") && signal.StartsWith("*") && name.Contains(signal.Substring(1, signal.Length - 2))) ||
 				(signal.EndsWith("*") && name.StartsWith(signal.Substring(0, signal.Length - 1))) ||
 				(signal.StartsWith("*") && name.EndsWith(signal.Substring(1))) ||
 				(signal == "" || signal == null) ||
@@ -2826,7 +2826,7 @@ namespace NinjaTrader.Strategy
 				return;
 			}
 
-			double atrStop = double.NaN;
+			double atrStop = Close[0] - (tracker.ResolvePosition() == MarketPosition.Long ? 1 : -1) * atrStop_numberOfAtrs * ATR(atrStop_period)[0];
 
 			if (tracker.ResolvePosition() == MarketPosition.Long)
 			{
