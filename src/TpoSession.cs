@@ -111,7 +111,7 @@ internal class TpoSession
     /// <summary>
     /// Snaps the three times to the period that holds barTime, by SessionType. PeriodMinutes is the
     /// period length in that type's unit: minutes, days, weeks or months. Only the Minute type
-    /// returns a nonzero period number. Year leaves all bounds as given.
+    /// returns a nonzero period number. Year snaps to blocks of whole years.
     /// </summary>
     internal static int AdjustSessionBounds(TpoSessionManager context, DateTime barTime, ref DateTime sessionBegin, ref DateTime sessionStart, ref DateTime sessionEnd)
     {
@@ -135,6 +135,9 @@ internal class TpoSession
         }
         if (context.SessionType == SessionTypeInternal.Year)
         {
+            // Blocks of PeriodMinutes years, each starting on 1 January of the bar's year.
+            sessionBegin = new DateTime(barTime.Year, 1, 1);
+            sessionEnd = sessionBegin.AddYears(context.PeriodMinutes);
             return num;
         }
 

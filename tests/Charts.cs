@@ -9,6 +9,11 @@ using NinjaTrader.Indicator;
 /// <summary>Charts of made-up data, run through the host stand-in as the start runs them.</summary>
 static class Charts
 {
+	static Charts()
+	{
+		NinjaTrader.Cbi.Core.UserDataDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tests-userdata-" + Guid.NewGuid().ToString("N"));
+	}
+
 	/// <summary>Minute records from start: each (open, high, low, close, volume) one minute after the last.</summary>
 	public static List<Bar> Minutes(DateTime start, params double[][] bars)
 	{
@@ -29,6 +34,22 @@ static class Charts
 				list.Add(new Bar(c, c + 0.5, c - 0.5, c, 100, firstDay.AddDays(d) + open + TimeSpan.FromMinutes(i + 1)));
 			}
 		return list;
+	}
+
+	/// <summary>Records written as in a data file: "yyyyMMdd HHmmss;open;high;low;close;volume".</summary>
+	public static List<Bar> Records(params string[] lines)
+	{
+		string path = System.IO.Path.GetTempFileName();
+		System.IO.File.WriteAllLines(path, lines);
+		try { return DataStore.Load(path); }
+		finally { System.IO.File.Delete(path); }
+	}
+
+	/// <summary>A private field of the project's code, read as the test needs it.</summary>
+	public static T Field<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance
+			| System.Reflection.BindingFlags.FlattenHierarchy).GetValue(owner);
 	}
 
 	public static ChartRun Chart<T>(List<Bar> records, ChartSettings settings = null, Action<T> configure = null) where T : NinjaScriptBase, new()

@@ -301,6 +301,7 @@ namespace NinjaTrader.Gui.Chart
 					PaintAxis(graphics, bounds, min, max);
 				}
 				GraphicsState state = graphics.Save();
+				graphics.SetClip(new Rectangle(0, 0, CanvasRight, ChartPanel.ClientSize.Height));
 				ind.Plot(graphics, bounds, min, max);
 				graphics.Restore(state);
 			}
@@ -334,8 +335,28 @@ namespace NinjaTrader.Gui.Chart
 			}
 		}
 
+		/// <summary>A key pressed on the chart: the context menu item with that shortcut is clicked.</summary>
+		internal bool ProcessShortcut(Keys keys)
+		{
+			foreach (ToolStripItem item in ContextMenuStrip.Items)
+			{
+				ToolStripMenuItem menuItem = item as ToolStripMenuItem;
+				if (menuItem != null && menuItem.Enabled && menuItem.ShortcutKeys == keys)
+				{
+					menuItem.PerformClick();
+					return true;
+				}
+			}
+			return false;
+		}
+
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			return ProcessShortcut(keyData) || base.ProcessCmdKey(ref msg, keyData);
+		}
+
 		/// <summary>The painted surface of the chart.</summary>
-		sealed class ChartPanelControl : Panel
+		internal sealed class ChartPanelControl : Panel
 		{
 			readonly ChartControl chart;
 			public ChartPanelControl(ChartControl chart)
@@ -355,6 +376,11 @@ namespace NinjaTrader.Gui.Chart
 			{
 				Focus();
 				base.OnMouseDown(e);
+			}
+
+			internal void Mouse(bool down, MouseEventArgs e)
+			{
+				if (down) OnMouseDown(e); else OnMouseMove(e);
 			}
 		}
 	}

@@ -140,6 +140,33 @@ namespace NinjaTrader.Hosting
 			foreach (NinjaScriptBase s in Scripts) s.Terminate();
 		}
 
+		/// <summary>Lays the chart out at a size and paints it, as the window would.</summary>
+		public System.Drawing.Bitmap Render(int width, int height)
+		{
+			Chart.Size = new System.Drawing.Size(width, height);
+			Chart.PerformLayout();
+			System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(Chart.ChartPanel.ClientSize.Width, Chart.ChartPanel.ClientSize.Height);
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+				Chart.PaintChart(g);
+			return bitmap;
+		}
+
+		/// <summary>The mouse on the chart panel: a press (with its button) or a move.</summary>
+		public void Mouse(bool down, int x, int y, MouseButtons button)
+		{
+			((ChartControl.ChartPanelControl)Chart.ChartPanel).Mouse(down, new MouseEventArgs(button, down ? 1 : 0, x, y, 0));
+		}
+
+		/// <summary>A key pressed on the chart.</summary>
+		public bool Press(Keys keys) { return Chart.ProcessShortcut(keys); }
+
+		/// <summary>Runs the UI's pending work (timers, queued calls) for a while.</summary>
+		public void Pump(int milliseconds)
+		{
+			for (DateTime end = DateTime.Now.AddMilliseconds(milliseconds); DateTime.Now < end; Thread.Sleep(5))
+				Application.DoEvents();
+		}
+
 		/// <summary>Shows the chart in a window and runs the UI until it closes (or for closeAfter seconds).</summary>
 		public void Show(string title, int closeAfterSeconds)
 		{

@@ -20,7 +20,7 @@ namespace NinjaTrader.Indicator
     /// TPO and Volume Profile Chart
     /// </summary>
     [Description("TPO and Volume Profile Chart")]
-    public abstract class TPOChart2 : Indicator
+    public class TPOChart2 : Indicator
     {
         /// <summary>
         /// Besides the message margin, this 10 is reused as the pad in ComputeLayout, the baseline
@@ -688,7 +688,7 @@ namespace NinjaTrader.Indicator
                     {
                         IBar bar = bars.Get(BarN);
                         barTime = bar.Time;
-                        sessionManager.AddData(CurrentBar, BarN, barTime, bar.Open, bar.Low, bar.High, bar.Close,
+                        sessionManager.AddData(BarsArray[0].GetBar(barTime), BarN, barTime, bar.Open, bar.Low, bar.High, bar.Close,
                             bUseCurrentVolume ? 0 : bar.Volume, false, BarN == bars.Count - 1);
                     }
 
@@ -1455,7 +1455,7 @@ namespace NinjaTrader.Indicator
         private Font labelFont = new Font("Microsoft Sans Serif", 8.25f);
         private StringFormat textFormat = new StringFormat();
         private bool bIsFirstTickForMarket = true;
-        private TPOChartOperationMode operationMode = TPOChartOperationMode.Default;
+        protected TPOChartOperationMode operationMode = TPOChartOperationMode.Default;
 
         private TPOChartSchema _schema = TPOChartSchema.TPOChart;
         private bool _showBars = false;

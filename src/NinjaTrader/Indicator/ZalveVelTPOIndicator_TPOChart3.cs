@@ -22,5 +22,9 @@ namespace NinjaTrader.Indicator
     [Description("TPO and Volume Profile Chart - Range Select")]
     public class ZalveVelTPOIndicator_TPOChart3 : TPOChart2
     {
+        public ZalveVelTPOIndicator_TPOChart3()
+        {
+            operationMode = TPOChartOperationMode.RangeSelect;
+        }
     }
 }
