@@ -48,8 +48,11 @@ static class Charts
 	/// <summary>A private field of the project's code, read as the test needs it.</summary>
 	public static T Field<T>(object owner, string name)
 	{
-		return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance
-			| System.Reflection.BindingFlags.FlattenHierarchy).GetValue(owner);
+		for (Type type = owner.GetType(); ; type = type.BaseType)
+		{
+			var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+			if (field != null) return (T)field.GetValue(owner);
+		}
 	}
 
 	public static ChartRun Chart<T>(List<Bar> records, ChartSettings settings = null, Action<T> configure = null) where T : NinjaScriptBase, new()
