@@ -67,6 +67,7 @@ static class Program
 		Console.WriteLine("{0}: {1} bars of {2} {3}", run.Instrument.FullName, run.Bars.Count, settings.PeriodValue, settings.PeriodType);
 		NinjaScriptBase ran = run.Run();
 		PrintLastValues(ran);
+		run.Report(Console.Out);
 		if (window)
 			run.Show(type.Name + " - " + run.Instrument.FullName, closeAfter);
 		else

@@ -135,6 +135,17 @@ namespace NinjaTrader.Hosting
 			Chart.ChartPanel.Invalidate();
 		}
 
+		/// <summary>A strategy's executions, trades and position, one line each.</summary>
+		public void Report(System.IO.TextWriter writer)
+		{
+			foreach (NinjaTrader.Strategy.StrategyBase strategy in Scripts.OfType<NinjaTrader.Strategy.StrategyBase>())
+			{
+				foreach (Execution execution in strategy.Executions) writer.WriteLine(execution);
+				foreach (NinjaTrader.Strategy.Trade trade in strategy.Performance.AllTrades) writer.WriteLine(trade);
+				writer.WriteLine(strategy.Position);
+			}
+		}
+
 		public void Terminate()
 		{
 			foreach (NinjaScriptBase s in Scripts) s.Terminate();
