@@ -218,7 +218,6 @@ namespace NinjaTrader.Data
 	public class Bars : IDisposable
 	{
 		internal readonly List<Bar> bars = new List<Bar>();
-		DateTime sessionEnd = DateTime.MinValue;
 		internal int TickCount;
 
 		public Instrument Instrument { get; private set; }
@@ -270,13 +269,13 @@ namespace NinjaTrader.Data
 
 		public DateTime GetTradingDayFromLocal(DateTime time) { return Session.GetTradingDayFromLocal(time); }
 
-		/// <summary>True when time starts a session after the one of the last bar seen.</summary>
+		/// <summary>True when time falls after the session of the last bar (or there is no bar yet).</summary>
 		public bool IsNewSession(DateTime time, bool isRealtime)
 		{
-			if (time <= sessionEnd) return false;
-			DateTime begin;
-			Session.GetNextBeginEnd(time, out begin, out sessionEnd);
-			return true;
+			if (bars.Count == 0) return true;
+			DateTime begin, end;
+			Session.GetNextBeginEnd(bars[bars.Count - 1].Time, out begin, out end);
+			return time > end;
 		}
 
 		public void Dispose() { }

@@ -242,6 +242,7 @@ namespace NinjaTrader.Indicator
 		internal void Step(int barsIndex, int index, bool historical)
 		{
 			currentBars[barsIndex] = index;
+			barsArray[barsIndex].CurrentBar = index;
 			BarsInProgress = barsIndex;
 			Historical = historical;
 			FirstTickOfBar = true;
