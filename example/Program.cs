@@ -15,7 +15,7 @@ using NinjaTrader.Indicator;
 static class Program
 {
 	const string Usage = "Example <plug-in class> <data file> [--period Minute:1] [--style LineOnClose] [--tick 0.25] [--point-value 50]\n" +
-		"        [--instrument \"ES 12-26\"] [--type Future] [--session 09:30-16:00] [--set Property=Value]... [--userdata dir] [--close-after seconds] [--no-window]";
+		"        [--instrument \"ES 12-26\"] [--type Future] [--session 09:30-16:00] [--set Property=Value]... [--userdata dir] [--realtime bars] [--close-after seconds] [--no-window]";
 
 	[STAThread]
 	static int Main(string[] args)
@@ -47,6 +47,7 @@ static class Program
 					i++; break;
 				case "--set": properties.Add(value.Split(new[] { '=' }, 2)); i++; break;
 				case "--userdata": Core.UserDataDir = value; i++; break;
+				case "--realtime": settings.RealtimeBars = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 				case "--close-after": closeAfter = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
 				case "--no-window": window = false; break;
 				default: Console.Error.WriteLine(Usage); return 2;

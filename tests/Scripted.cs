@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using NinjaTrader.Strategy;
 
 /// <summary>
@@ -9,12 +10,46 @@ public partial class Scripted : FinalStrategy
 {
 	public Action<Scripted> Setup = s => { };
 	public Action<Scripted> Rule = s => { };
+	public Action<Scripted> After = s => { };
+
+	public readonly System.Collections.Generic.List<NinjaTrader.Cbi.IExecution> Executions = new System.Collections.Generic.List<NinjaTrader.Cbi.IExecution>();
 
 	protected override void Initialize() { Setup(this); }
+
+	protected override void OnExecution(NinjaTrader.Cbi.IExecution execution)
+	{
+		Executions.Add(execution);
+		base.OnExecution(execution);
+	}
 
 	protected override void OnBarUpdate()
 	{
 		Rule(this);
 		ProcessBarUpdate();
+		After(this);
+	}
+
+	/// <summary>Minute bars from closes: each opens at the close before, a tick beyond both at its high and low.</summary>
+	public static System.Collections.Generic.List<NinjaTrader.Data.Bar> Closes(params double[] closes)
+	{
+		var bars = new System.Collections.Generic.List<double[]>();
+		double open = closes[0];
+		foreach (double close in closes)
+		{
+			bars.Add(new[] { open, Math.Max(open, close) + 0.25, Math.Min(open, close) - 0.25, close, 100 });
+			open = close;
+		}
+		return Charts.Minutes(new DateTime(2026, 12, 1, 9, 30, 0), bars.ToArray());
+	}
+
+	public static Scripted Run(System.Collections.Generic.List<NinjaTrader.Data.Bar> bars, Action<Scripted> setup, Action<Scripted> rule)
+	{
+		return Charts.Run<Scripted>(bars, null, s => { s.Setup = setup ?? s.Setup; s.Rule = rule; });
+	}
+
+	/// <summary>The strategy's executions as "name quantity@price".</summary>
+	public string Fills()
+	{
+		return string.Join(" ", Executions.Select(e => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1}@{2}", e.Name, e.Quantity, e.Price)));
 	}
 }

@@ -26,6 +26,8 @@ namespace NinjaTrader.Hosting
 		public PeriodType PeriodType = PeriodType.Minute;
 		public int PeriodValue = 1;
 		public ChartStyleType Style = ChartStyleType.CandleStick;
+		/// <summary>How many of the last bars come as real-time bars (Historical false), one update each.</summary>
+		public int RealtimeBars = 0;
 		/// <summary>How long a disabled script's updates are held for it to be enabled again.</summary>
 		public int EnableWaitMilliseconds = 10000;
 
@@ -104,6 +106,7 @@ namespace NinjaTrader.Hosting
 		{
 			Bars[] series = script.BarsArray;
 			int[] next = new int[series.Length];
+			DateTime realtime = Settings.RealtimeBars > 0 && Bars.Count >= Settings.RealtimeBars ? Bars.bars[Bars.Count - Settings.RealtimeBars].CloseTime : DateTime.MaxValue;
 			while (true)
 			{
 				int pick = -1;
@@ -112,7 +115,7 @@ namespace NinjaTrader.Hosting
 						pick = s;
 				if (pick < 0) break;
 				WaitWhileDisabled(script);
-				script.Step(pick, next[pick]++, true);
+				script.Step(pick, next[pick], series[pick].bars[next[pick]++].CloseTime < realtime);
 			}
 		}
 

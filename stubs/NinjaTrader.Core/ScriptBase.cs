@@ -131,15 +131,16 @@ namespace NinjaTrader.Indicator
 		[Browsable(false), XmlIgnore] public IDataSeries[] Medians { get; private set; }
 		[Browsable(false), XmlIgnore] public TimeSeries[] Times { get; private set; }
 
-		int Bip { get { BarsArray.ToString(); return Math.Min(BarsInProgress, barsArray.Length - 1); } }
-		[Browsable(false), XmlIgnore] public IDataSeries Open { get { return Opens[Bip]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries High { get { return Highs[Bip]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries Low { get { return Lows[Bip]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries Close { get { return Closes[Bip]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries Volume { get { return Volumes[Bip]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries Typical { get { return Typicals[Bip]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries Median { get { return Medians[Bip]; } }
-		[Browsable(false), XmlIgnore] public TimeSeries Time { get { return Times[Bip]; } }
+		/// <summary>The series in progress; reading BarsArray first gives a child its bars.</summary>
+		int Bip { get { return Math.Min(BarsInProgress, BarsArray.Length - 1); } }
+		[Browsable(false), XmlIgnore] public IDataSeries Open { get { int i = Bip; return Opens[i]; } }
+		[Browsable(false), XmlIgnore] public IDataSeries High { get { int i = Bip; return Highs[i]; } }
+		[Browsable(false), XmlIgnore] public IDataSeries Low { get { int i = Bip; return Lows[i]; } }
+		[Browsable(false), XmlIgnore] public IDataSeries Close { get { int i = Bip; return Closes[i]; } }
+		[Browsable(false), XmlIgnore] public IDataSeries Volume { get { int i = Bip; return Volumes[i]; } }
+		[Browsable(false), XmlIgnore] public IDataSeries Typical { get { int i = Bip; return Typicals[i]; } }
+		[Browsable(false), XmlIgnore] public IDataSeries Median { get { int i = Bip; return Medians[i]; } }
+		[Browsable(false), XmlIgnore] public TimeSeries Time { get { int i = Bip; return Times[i]; } }
 
 		/// <summary>The series this script is calculated from (the chart's closes unless set), read at this script's bar.</summary>
 		[Browsable(false), XmlIgnore]

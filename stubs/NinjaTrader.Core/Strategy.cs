@@ -502,6 +502,7 @@ namespace NinjaTrader.Strategy
 		internal override void BeforeBar(int barsIndex, int index)
 		{
 			if (marketPrice.Length != BarsArray.Length) marketPrice = Enumerable.Repeat(double.NaN, BarsArray.Length).ToArray();
+			Position.Instrument = Instrument;
 			Bars bars = BarsArray[barsIndex];
 			IBar bar = bars.Get(index);
 			marketPrice[barsIndex] = bar.Open;
@@ -616,7 +617,6 @@ namespace NinjaTrader.Strategy
 			else if (Math.Abs(now) > Math.Abs(held)) Position.AvgPrice = (Position.AvgPrice * Math.Abs(held) + price * Math.Abs(signed)) / Math.Abs(now);
 			Position.Quantity = Math.Abs(now);
 			Position.MarketPosition = now > 0 ? MarketPosition.Long : now < 0 ? MarketPosition.Short : MarketPosition.Flat;
-			Position.Instrument = Instrument;
 		}
 	}
 }

@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using NinjaTrader.Cbi;
+using NinjaTrader.Strategy;
+using Xunit;
+
+public partial class Scripted
+{
+	public class StrategyTests
+	{
+		[Fact]
+		public void TheExampleStrategyEntersOnABreakoutAndExitsAtItsTargets()
+		{
+			var bars = Charts.Minutes(new DateTime(2026, 12, 1, 9, 30, 0),
+				new double[] { 100, 100.25, 99.75, 100, 100 }, new double[] { 100, 100.25, 99.75, 100, 100 },
+				new double[] { 100, 101, 100, 101, 100 }, new double[] { 101, 101.5, 100.75, 101.25, 100 },
+				new double[] { 101.25, 103.25, 101, 103, 100 }, new double[] { 103, 105.5, 103, 104, 100 });
+			var run = Charts.Chart<ExampleStrategy>(bars);
+			var strategy = (ExampleStrategy)run.Run();
+			var report = new System.IO.StringWriter();
+			run.Report(report);
+			Assert.Equal(new[] { "'Long1' Long 1 @ 101", "'Long2' Long 1 @ 101", "'Profit target' Short 1 @ 103", "'Profit target' Short 1 @ 105" },
+				report.ToString().Split('\n').Where(l => l.StartsWith("Execution")).Select(l => l.Substring(15, l.IndexOf(" Time=") - 15)));
+			Assert.Equal(new[] { 100.0, 200.0 }, strategy.Performance.AllTrades.Select(t => t.ProfitCurrency * t.Quantity));
+			Assert.Equal(MarketPosition.Flat, strategy.Position.MarketPosition);
+		}
+	
+		[Theory]
+		[InlineData("limit", "Long 1@100.5")]
+		[InlineData("stop", "Long 1@102")]
+		[InlineData("stop-limit", "Long 1@102.25")]
+		[InlineData("simulated stop-limit", "Long 1@101.75")]
+		public void EntryTypesFillByTheirRules(string type, string fills)
+		{
+			// closes 101 101 101 100.5 100 102.5 101.5: bar 3 dips to 100.25, bar 5 rises to 102.75, bar 6 dips to 101.25
+			var strategy = Run(Closes(101, 101, 101, 100.5, 100, 102.5, 101.5), t => t.liveUntilCancelled = true, t =>
+			{
+				if (t.CurrentBar != 2) return;
+				t.TradeSignal(1);
+				switch (type)
+				{
+					case "limit": t.TradeSignal(true, 100.5); break;
+					case "stop": t.EntryOrderType = EEntryOrderType.StopMarket; t.EntryStopPrice = 102; break;
+					case "stop-limit": t.EntryOrderType = EEntryOrderType.StopLimit; t.EntryStopPrice = 102; t.EntryLimitPrice = 102.25; break;
+					case "simulated stop-limit": t.EntryOrderType = EEntryOrderType.StopLimit; t.EntryStopPrice = 102; t.EntryLimitPrice = 101.75; break;
+				}
+			});
+			Assert.Equal(fills, strategy.Fills());
+		}
+
+		[Fact]
+		public void TradeSignalSetsTheEntryTypeAndPrice()
+		{
+			IOrder limitFromClose = null, market = null, limitAt = null;
+			var strategy = Charts.Run<Scripted>(Closes(100, 100, 100, 100, 100, 100, 100, 100), null, s =>
+			{
+				s.Setup = t => t.takeReverse = true;
+				s.Rule = t =>
+				{
+					if (t.CurrentBar == 2) t.TradeSignal(true, 2);
+					if (t.CurrentBar == 4) t.TradeSignal(false, 99);
+					if (t.CurrentBar == 6) t.TradeSignal(true, 99.5);
+				};
+				s.After = t =>
+				{
+					if (t.CurrentBar == 2) limitFromClose = t.activeTrades["Long"].EntryOrder();
+					if (t.CurrentBar == 4) market = t.activeTrades["Short"].EntryOrder();
+					if (t.CurrentBar == 6) limitAt = t.activeTrades["Long"].EntryOrder();
+				};
+			});
+			Assert.Equal(OrderType.Limit, limitFromClose.OrderType);
+			Assert.Equal(100.5, limitFromClose.LimitPrice);
+			Assert.Equal(OrderType.Market, market.OrderType);
+			Assert.Equal(OrderAction.SellShort, market.OrderAction);
+			Assert.Equal(99.5, limitAt.LimitPrice);
+		}
+
+		[Fact]
+		public void RangeEntriesOnBothSidesShareAnOcoSoOneFillCancelsTheOther()
+		{
+			IOrder shortEntry = null;
+			var strategy = Run(Closes(101, 101, 101, 101.5, 102.5, 102.5), t => { t.Managed = true; t.EntryOcoIDPrefix = "R"; t.AllowTwoSideTrade = true; }, t =>
+			{
+				if (t.CurrentBar != 2) return;
+				t.SubmitOrders(EEntryOrderType.StopMarket, true, 1, true, 102, double.NaN, double.NaN, double.NaN, 1);
+				t.SubmitOrders(EEntryOrderType.StopMarket, true, 1, false, 99, double.NaN, double.NaN, double.NaN, 1);
+				shortEntry = ((FinalOrder)t.activeTrades.Values.Last().EntryOrder()).ntOrder;
+			});
+			Assert.Equal("Long 1@102", strategy.Fills());
+			Assert.Equal("R[1]", shortEntry.Oco);
+			Assert.Equal(OrderState.Cancelled, shortEntry.OrderState);
+
+			// OCOSwitch: a close in the upper part of the range arms a long stop at its high
+			Scripted armed = Run(Closes(101, 101, 101), null, t => { if (t.CurrentBar == 2) t.TradeSignal(t.OCOSwitch_StopEntry(101.5, 100) == MarketPosition.Long ? 1 : 0); });
+			Assert.Equal(101.5, armed.longStopPrice);
+			Assert.Equal(EEntryOrderType.StopMarket, armed.EntryOrderType);
+		}
+
+		[Theory]
+		[InlineData("bias", "Short 1@101")]
+		[InlineData("no reverse", "Long 1@100")]
+		[InlineData("reverse", "Long 1@100 Close position 1@101 Short 1@101")]
+		[InlineData("multiple entries", "Long_1 1@100 Long_2 1@101")]
+		[InlineData("one signal a bar", "Long 1@100")]
+		[InlineData("session", "Long 1@101")]
+		public void SignalsPassTheFiltersOrNot(string filter, string fills)
+		{
+			// a long signal on bar 2, another signal on bar 4
+			var strategy = Run(Closes(100, 100, 100, 100, 101, 101, 101), t =>
+			{
+				if (filter == "bias") t.tradeBiasFilter = TradeBiasFilter.Short;
+				if (filter == "reverse") t.takeReverse = true;
+				if (filter == "multiple entries") t.allowMultipleEntriesPerDirection = true;
+				if (filter == "session") { t.sessionStart1 = new TimeSpan(9, 34, 0); t.sessionEnd1 = new TimeSpan(10, 0, 0); }
+			}, t =>
+			{
+				if (t.CurrentBar == 2)
+				{
+					t.TradeSignal(1);
+					if (filter == "one signal a bar") { t.ProcessBarUpdate(); t.TradeSignal(-1); }
+				}
+				if (t.CurrentBar == 4) t.TradeSignal(filter == "multiple entries" || filter == "session" ? 1 : -1);
+			});
+			Assert.Equal(fills, strategy.Fills());
+		}
+	}
+}
