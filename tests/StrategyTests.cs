@@ -123,5 +123,110 @@ public partial class Scripted
 			});
 			Assert.Equal(fills, strategy.Fills());
 		}
+	
+		/// <summary>Three contracts entered long at 100 on bar 3: 8-tick stops and targets of 4, 8 and 12 ticks.</summary>
+		static Action<Scripted> ThreeTargets = t =>
+		{
+			t.qntTarget1 = 1; t.qntTarget2 = 1; t.qntTarget3 = 1;
+			t.target1 = 4; t.target2 = 8; t.target3 = 12; t.stopLoss = 8;
+		};
+
+		[Fact]
+		public void StopLossAndTargetsCloseTheContractsOfTheirEntries()
+		{
+			var strategy = Run(Closes(100, 100, 100, 100.5, 101, 100, 97.5), ThreeTargets, t => { if (t.CurrentBar == 2) t.TradeSignal(1); });
+			Assert.Equal("Long1 1@100 Long2 1@100 Long3 1@100 Profit target 1@101 Stop loss 1@98 Stop loss 1@98", strategy.Fills());
+			Assert.Equal(new[] { 50.0, -100, -100 }, strategy.Performance.AllTrades.Select(x => x.ProfitCurrency));
+			Assert.Equal(MarketPosition.Flat, strategy.Position.MarketPosition);
+		}
+
+		[Fact]
+		public void TargetsAndStopsMoveAsAsked()
+		{
+			var strategy = Run(Closes(100, 100, 100, 100, 100, 100), ThreeTargets, t =>
+			{
+				if (t.CurrentBar == 2) t.TradeSignal(1);
+				if (t.CurrentBar != 4) return;
+				t.SetTarget("Long1", 103);
+				t.ChangeTargetTicks("Long2", 2);
+				t.ChangeTarget("Long3", 104);
+				t.MoveStop("Long1", 99, "test");
+				t.SetStopPrice("Long2", 98.5, "tighter");
+				t.SetStopPrice("Long3", 97, "looser");
+				t.ChangeStopLoss("Long3", 97.5, "either way");
+			});
+			Func<string, OrderTracker> trade = name => strategy.activeTrades[name];
+			Assert.Equal(new[] { 103, 100.5, 104 }, new[] { "Long1", "Long2", "Long3" }.Select(n => trade(n).targetOrder.LimitPrice));
+			Assert.Equal(new[] { 99, 98.5, 97.5 }, new[] { "Long1", "Long2", "Long3" }.Select(n => trade(n).stopOrder.StopPrice));
+		}
+
+		[Theory]
+		[InlineData("break-even", 100.25)]
+		[InlineData("move to break-even", 100.5)]
+		[InlineData("trailing", 100.25)]
+		// ATR(3) on bar 4 is (0.5 + 0.5 + 1.5) / 3: the stop goes to 101 - 0.833, rounded to the tick
+		[InlineData("ATR", 100.25)]
+		public void StopAdjustersTightenTheStop(string adjuster, double stop)
+		{
+			// long at 100 on bar 3, a bar up to 101.25 (close 101) on bar 4
+			var strategy = Run(Closes(100, 100, 100, 100, 101, 101), t =>
+			{
+				t.stopLoss = 40;
+				if (adjuster == "break-even") { t.beUse = true; t.beLevel = 4; t.beOffset = 1; }
+				if (adjuster == "trailing") { t.useTrailingStop = true; t.profitFloor1 = 4; t.profitRisk1 = 4; }
+				if (adjuster == "ATR") { t.atrStopEnabled = true; t.atrStop_period = 3; t.atrStop_numberOfAtrs = 1; }
+			}, t =>
+			{
+				if (t.CurrentBar == 2) t.TradeSignal(1);
+				if (t.CurrentBar == 4 && adjuster == "move to break-even") t.MoveToBreakEven("", 2);
+			});
+			Assert.Equal(stop, strategy.activeTrades["Long"].stopOrder.StopPrice);
+		}
+
+		[Theory]
+		[InlineData("exit one", "Long1 1@100 Long2 1@100 Exit long 1@100", MarketPosition.Long)]
+		[InlineData("safe exit", "Long1 1@100 Long2 1@100 Exit long 1@100 Exit long 1@100", MarketPosition.Flat)]
+		[InlineData("flat all", "Long1 1@100 Long2 1@100 Exit long 1@100 Exit long 1@100", MarketPosition.Flat)]
+		[InlineData("end of day", "Long1 1@100 Long2 1@100 Exit long 1@100 Exit long 1@100", MarketPosition.Flat)]
+		public void ExitsCloseWhatTheyMatch(string exit, string fills, MarketPosition position)
+		{
+			IOrder pending = null;
+			var strategy = Run(Closes(100, 100, 100, 100, 100, 100, 100), t => { t.qntTarget2 = 1; t.liveUntilCancelled = true; }, t =>
+			{
+				if (t.CurrentBar == 2) t.TradeSignal(1);
+				if (t.CurrentBar == 3) pending = t.self_EnterShortLimit(0, true, 1, 105, "Short pending");
+				if (t.CurrentBar != 4) return;
+				if (exit == "exit one") t.ExitMarket("Long1", "test");
+				if (exit == "safe exit") t.SafeExitMarket("Long*", "test");
+				if (exit == "flat all") t.FlatAll("test");
+				if (exit == "end of day") t.CheckEOD(new TimeSpan(9, 0, 0), new TimeSpan(9, 32, 0));
+			});
+			Assert.Equal(fills, strategy.Fills());
+			Assert.Equal(position, strategy.Position.MarketPosition);
+		}
+
+		[Fact]
+		public void CancelPendingOrdersCancelsTheMatchingWorkingEntries()
+		{
+			IOrder entry = null;
+			var strategy = Run(Closes(100, 100, 100, 100, 100), t => t.liveUntilCancelled = true, t =>
+			{
+				if (t.CurrentBar == 1) { t.TradeSignal(true, 95.0); }
+				if (t.CurrentBar == 2) { entry = t.activeTrades["Long"].EntryOrder(); t.CancelPendingOrders("Lo*", "test"); }
+			});
+			Assert.Equal(OrderState.Cancelled, entry.OrderState);
+			Assert.Equal("", strategy.Fills());
+		}
+
+		[Fact]
+		public void ARejectedStopLossClosesThePositionAtMarket()
+		{
+			var strategy = Run(Closes(100, 100, 100, 100, 100), null, t =>
+			{
+				if (t.CurrentBar == 2) { t.TradeSignal(1); t.initialStopLoss = 101; }
+			});
+			Assert.Equal("Long 1@100 Exit long 1@100", strategy.Fills());
+			Assert.Equal(MarketPosition.Flat, strategy.Position.MarketPosition);
+		}
 	}
 }

@@ -288,7 +288,7 @@ namespace NinjaTrader.Strategy
 		public IOrder ExitLongStopLimit(int barsInProgressIndex, bool liveUntilCancelled, int quantity, double limitPrice, double stopPrice, string signalName, string fromEntrySignal) { return Exit(barsInProgressIndex, OrderAction.Sell, OrderType.StopLimit, liveUntilCancelled, quantity, limitPrice, stopPrice, signalName, fromEntrySignal); }
 		public IOrder ExitShortStopLimit(int barsInProgressIndex, bool liveUntilCancelled, int quantity, double limitPrice, double stopPrice, string signalName, string fromEntrySignal) { return Exit(barsInProgressIndex, OrderAction.BuyToCover, OrderType.StopLimit, liveUntilCancelled, quantity, limitPrice, stopPrice, signalName, fromEntrySignal); }
 
-		/// <summary>An entry: a working entry of the same name is changed and kept; an opposite position is closed first.</summary>
+		/// <summary>An entry: a working entry of the same name is changed and kept; a market entry closes an opposite position first.</summary>
 		IOrder Enter(int bip, OrderAction action, OrderType type, bool liveUntilCancelled, int quantity, double limit, double stop, string signalName)
 		{
 			Order existing = orders.FirstOrDefault(o => o.Name == signalName && o.IsWorking && o.FromEntrySignal == "" && o.OrderAction == action);
@@ -299,7 +299,7 @@ namespace NinjaTrader.Strategy
 				return existing;
 			}
 			bool isLong = action == OrderAction.Buy;
-			if (Position.MarketPosition == (isLong ? MarketPosition.Short : MarketPosition.Long))
+			if (type == OrderType.Market && Position.MarketPosition == (isLong ? MarketPosition.Short : MarketPosition.Long))
 				Submit(bip, isLong ? OrderAction.BuyToCover : OrderAction.Sell, OrderType.Market, false, Position.Quantity, double.NaN, double.NaN, "", "Close position", "");
 			Order order = Submit(bip, action, type, liveUntilCancelled, quantity, limit, stop, "", signalName, "");
 			entries[signalName] = new Entry { Order = order };
@@ -507,7 +507,7 @@ namespace NinjaTrader.Strategy
 			IBar bar = bars.Get(index);
 			marketPrice[barsIndex] = bar.Open;
 			FillType fill = FillType;
-			if (fill == null) return;
+			if (fill == null) { marketPrice[barsIndex] = bar.Close; return; }
 			fill.NextOpen = bar.Open;
 			fill.NextHigh = bar.High;
 			fill.NextLow = bar.Low;
@@ -521,12 +521,13 @@ namespace NinjaTrader.Strategy
 					Fill(order, fill.FillPrice, bar.Time);
 			}
 			Deliver();
+			// the strategy sees the bar at its close
+			marketPrice[barsIndex] = bar.Close;
 		}
 
 		internal override void AfterBar(int barsIndex, int index)
 		{
 			Deliver();
-			marketPrice[barsIndex] = BarsArray[barsIndex].GetClose(index);
 			foreach (Order order in orders.Where(o => o.IsWorking && !o.LiveUntilCancelled && o.BarsInProgress == barsIndex && o.LastTouchedBar < index).ToList())
 				CancelOrder(order);
 			orders.RemoveAll(o => !o.IsWorking);
