@@ -228,5 +228,22 @@ public partial class Scripted
 			Assert.Equal("Long 1@100 Exit long 1@100", strategy.Fills());
 			Assert.Equal(MarketPosition.Flat, strategy.Position.MarketPosition);
 		}
+	
+		[Fact]
+		public void InRealTimeASafeExitMovesTheTargetThroughTheMarket()
+		{
+			var run = Charts.Chart<Scripted>(Closes(100, 100, 100, 100, 100, 100), new NinjaTrader.Hosting.ChartSettings { RealtimeBars = 3 }, s =>
+			{
+				s.Setup = t => t.target1 = 20;
+				s.Rule = t =>
+				{
+					if (t.CurrentBar == 2) t.TradeSignal(1);
+					if (t.CurrentBar == 4) t.SafeExitMarket("Long", "test");
+				};
+			});
+			var strategy = (Scripted)run.Run();
+			// the target goes to 10 ticks under the close and fills on the next bar's open
+			Assert.Equal("Long 1@100 Profit target 1@97.5", strategy.Fills());
+		}
 	}
 }
