@@ -93,7 +93,7 @@ public partial class Scripted
 			strategy.RemoveMenuItems();
 			Assert.Null(run.Chart.ContextMenuStrip.Items["FINAL:Scripted0"]);
 			run.Terminate();
-			Assert.Empty(strip.Items.Cast<ToolStripItem>().Where(i => i.Name.StartsWith("Scripted")));
+			Assert.DoesNotContain(strip.Items.Cast<ToolStripItem>(), i => i.Name.StartsWith("Scripted"));
 		}
 
 		[Theory]
