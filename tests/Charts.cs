@@ -55,6 +55,15 @@ static class Charts
 		}
 	}
 
+	public static void SetField(object owner, string name, object value)
+	{
+		for (Type type = owner.GetType(); ; type = type.BaseType)
+		{
+			var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+			if (field != null) { field.SetValue(owner, value); return; }
+		}
+	}
+
 	public static ChartRun Chart<T>(List<Bar> records, ChartSettings settings = null, Action<T> configure = null) where T : NinjaScriptBase, new()
 	{
 		return new ChartRun(settings ?? new ChartSettings(), records, () =>
