@@ -372,10 +372,12 @@ namespace NinjaTrader.Gui.Chart
 				catch (Exception ex) { Console.Error.WriteLine("Chart paint: " + ex); }
 			}
 
+			/// <summary>A press goes to the scripts' handlers, then the chart is painted again.</summary>
 			protected override void OnMouseDown(MouseEventArgs e)
 			{
 				Focus();
 				base.OnMouseDown(e);
+				Invalidate();
 			}
 
 			internal void Mouse(bool down, MouseEventArgs e)
