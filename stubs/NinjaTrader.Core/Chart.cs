@@ -56,15 +56,6 @@ namespace NinjaTrader.Gui.Chart
 		}
 	}
 
-	/// <summary>A horizontal line of a script at a fixed value.</summary>
-	public class Line
-	{
-		public Pen Pen { get; set; }
-		public double Value { get; set; }
-		public string Name { get; set; }
-		public Line(Color color, double value, string name) { Pen = new Pen(color); Value = value; Name = name; }
-	}
-
 	/// <summary>Paints bars. One registered instance per style type.</summary>
 	public abstract class ChartStyle : ICloneable, IDisposable
 	{

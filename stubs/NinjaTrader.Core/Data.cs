@@ -93,7 +93,6 @@ namespace NinjaTrader.Data
 		}
 
 		public override bool IsValidPlot(int index) { owner.CatchUp(); return index >= 0 && index < set.Count && set[index]; }
-		public bool ContainsValue(int barsAgo) { return IsValidPlot(owner.CurrentBars[0] - barsAgo); }
 
 		public void Set(double value) { Set(0, value); }
 		public void Set(int barsAgo, double value) { Put(owner.CurrentBars[0] - barsAgo, value, true); }
@@ -247,7 +246,6 @@ namespace NinjaTrader.Data
 
 		public IBar Get(int index) { return bars[index]; }
 		public DateTime GetTime(int index) { return bars[Clamp(index)].Time; }
-		public double GetOpen(int index) { return bars[Clamp(index)].Open; }
 		public double GetHigh(int index) { return bars[Clamp(index)].High; }
 		public double GetLow(int index) { return bars[Clamp(index)].Low; }
 		public double GetClose(int index) { return bars[Clamp(index)].Close; }

@@ -32,7 +32,6 @@ namespace NinjaTrader.Indicator
 		protected NinjaScriptBase()
 		{
 			Plots = new List<Plot>();
-			Lines = new List<Line>();
 			Values = new DataSeries[0];
 			Indicators = new IndicatorCollection(this);
 			CalculateOnBarClose = true;
@@ -46,15 +45,11 @@ namespace NinjaTrader.Indicator
 
 		// ------------------------------------------------------------------ settings
 		[Browsable(false)] public string Name { get; set; }
-		[Browsable(false)] public string Description { get; set; }
 		public bool CalculateOnBarClose { get; set; }
 		[Browsable(false)] public bool Overlay { get; set; }
 		[Browsable(false)] public bool DisplayInDataBox { get; set; }
 		[Browsable(false)] public bool PlotsConfigurable { get; set; }
 		[Browsable(false)] public bool AutoScale { get; set; }
-		[Browsable(false)] public bool DrawOnPricePanel { get; set; }
-		[Browsable(false)] public bool PriceTypeSupported { get; set; }
-		[Browsable(false)] public bool PaintPriceMarkers { get; set; }
 		[Browsable(false)] public int BarsRequired { get; set; }
 		[Browsable(false)] public bool ForceMaximumBarsLookBack256 { get; set; }
 		[Browsable(false)] public MaximumBarsLookBack MaximumBarsLookBack { get; set; }
@@ -103,7 +98,6 @@ namespace NinjaTrader.Indicator
 			Closes = Series(b => b.Close);
 			Volumes = Series(b => b.Volume);
 			Typicals = Series(b => (b.High + b.Low + b.Close) / 3);
-			Medians = Series(b => (b.High + b.Low) / 2);
 			Times = Enumerable.Range(0, barsArray.Length).Select(i => new TimeSeries(this, i)).ToArray();
 		}
 
@@ -128,7 +122,6 @@ namespace NinjaTrader.Indicator
 		[Browsable(false), XmlIgnore] public IDataSeries[] Closes { get; private set; }
 		[Browsable(false), XmlIgnore] public IDataSeries[] Volumes { get; private set; }
 		[Browsable(false), XmlIgnore] public IDataSeries[] Typicals { get; private set; }
-		[Browsable(false), XmlIgnore] public IDataSeries[] Medians { get; private set; }
 		[Browsable(false), XmlIgnore] public TimeSeries[] Times { get; private set; }
 
 		/// <summary>The series in progress; reading BarsArray first gives a child its bars.</summary>
@@ -139,7 +132,6 @@ namespace NinjaTrader.Indicator
 		[Browsable(false), XmlIgnore] public IDataSeries Close { get { int i = Bip; return Closes[i]; } }
 		[Browsable(false), XmlIgnore] public IDataSeries Volume { get { int i = Bip; return Volumes[i]; } }
 		[Browsable(false), XmlIgnore] public IDataSeries Typical { get { int i = Bip; return Typicals[i]; } }
-		[Browsable(false), XmlIgnore] public IDataSeries Median { get { int i = Bip; return Medians[i]; } }
 		[Browsable(false), XmlIgnore] public TimeSeries Time { get { int i = Bip; return Times[i]; } }
 
 		/// <summary>The series this script is calculated from (the chart's closes unless set), read at this script's bar.</summary>
@@ -177,7 +169,6 @@ namespace NinjaTrader.Indicator
 
 		// ------------------------------------------------------------------ plots
 		[Browsable(false), XmlIgnore] public List<Plot> Plots { get; private set; }
-		[Browsable(false), XmlIgnore] public List<Line> Lines { get; private set; }
 		[Browsable(false), XmlIgnore] public DataSeries[] Values { get; private set; }
 		[Browsable(false), XmlIgnore] public DataSeries Value { get { return Values[0]; } }
 		[Browsable(false), XmlIgnore] public IndicatorCollection Indicators { get; private set; }
@@ -187,8 +178,6 @@ namespace NinjaTrader.Indicator
 			Plots.Add(plot);
 			Values = Values.Concat(new[] { new DataSeries(this) }).ToArray();
 		}
-
-		public void Add(Line line) { Lines.Add(line); }
 
 		/// <summary>Asks for a secondary series of the chart's instrument; it becomes BarsArray[n].</summary>
 		public void Add(PeriodType periodType, int period) { RequestedSeries.Add(new KeyValuePair<PeriodType, int>(periodType, period)); }
@@ -203,7 +192,6 @@ namespace NinjaTrader.Indicator
 
 		// ------------------------------------------------------------------ life
 		protected virtual void Initialize() { }
-		protected virtual void OnStartUp() { }
 		protected virtual void OnBarUpdate() { }
 		protected virtual void OnTermination() { }
 
@@ -332,7 +320,5 @@ namespace NinjaTrader.Indicator
 						max = Math.Max(max, values.Get(idx));
 					}
 		}
-
-		public virtual void Dispose() { }
 	}
 }

@@ -229,7 +229,6 @@ namespace NinjaTrader.Strategy
 		public QuantityType QuantityType { get; set; }
 		public TimeInForce TimeInForce { get; set; }
 		public bool Unmanaged { get; set; }
-		public bool TraceOrders { get; set; }
 
 		protected virtual void OnOrderUpdate(IOrder order) { }
 		protected virtual void OnExecution(IExecution execution) { }
@@ -422,7 +421,6 @@ namespace NinjaTrader.Strategy
 				NativeError = "",
 			};
 			orders.Add(order);
-			Trace("Submit", order);
 			if (StopOnWrongSide(order))
 				Reject(order, "The stop price is on the wrong side of the market");
 			else
@@ -438,7 +436,6 @@ namespace NinjaTrader.Strategy
 			if (quantity > 0) order.Quantity = quantity;
 			if (order.OrderType == OrderType.Limit || order.OrderType == OrderType.StopLimit) order.LimitPrice = limitPrice;
 			if (order.OrderType == OrderType.Stop || order.OrderType == OrderType.StopLimit) order.StopPrice = stopPrice;
-			Trace("Change", order);
 			if (StopOnWrongSide(order))
 				Reject(order, "The changed stop price is on the wrong side of the market");
 			else
@@ -450,7 +447,6 @@ namespace NinjaTrader.Strategy
 			Order order = iorder as Order;
 			if (order == null || !order.IsWorking) return;
 			order.OrderState = OrderState.Cancelled;
-			Trace("Cancel", order);
 			Report(order);
 		}
 
@@ -468,11 +464,6 @@ namespace NinjaTrader.Strategy
 			order.NativeError = reason;
 			Log(string.Format("{0}: order rejected: {1} ({2})", Name, reason, order), LogLevel.Error);
 			Report(order);
-		}
-
-		void Trace(string what, Order order)
-		{
-			if (TraceOrders) Queue(() => OnOrderTrace(order.Time, what + " " + order));
 		}
 
 		void Report(Order order)
