@@ -22,7 +22,6 @@ namespace NinjaTrader.Indicator
 		int[] currentBars = new int[] { -1 };
 		IDataSeries input;
 		bool setUp, updating;
-		readonly List<Bars> addedBars = new List<Bars>();
 		internal readonly List<KeyValuePair<PeriodType, int>> RequestedSeries = new List<KeyValuePair<PeriodType, int>>();
 		internal readonly Dictionary<int, Color> BarColors = new Dictionary<int, Color>();
 		internal readonly Dictionary<int, Color> OutlineColors = new Dictionary<int, Color>();
@@ -83,7 +82,7 @@ namespace NinjaTrader.Indicator
 		[Browsable(false), XmlIgnore] public Bars Bars { get { return BarsArray.Length > 0 ? BarsArray[0] : null; } }
 		[Browsable(false), XmlIgnore] public int[] CurrentBars { get { if (barsArray.Length == 0 && Parent != null) Attach(InputBars()); CatchUp(); return currentBars; } }
 		[Browsable(false), XmlIgnore] public int[] CurrentBarArray { get { return CurrentBars; } }
-		[Browsable(false), XmlIgnore] public int CurrentBar { get { CatchUp(); return CurrentBars[Math.Min(BarsInProgress, currentBars.Length - 1)]; } }
+		[Browsable(false), XmlIgnore] public int CurrentBar { get { return CurrentBars[Math.Min(BarsInProgress, currentBars.Length - 1)]; } }
 		[Browsable(false), XmlIgnore] public Instrument Instrument { get { return Bars == null ? null : Bars.Instrument; } }
 		[Browsable(false), XmlIgnore] public double TickSize { get { return Instrument.MasterInstrument.TickSize; } }
 
