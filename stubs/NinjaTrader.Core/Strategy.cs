@@ -291,12 +291,7 @@ namespace NinjaTrader.Strategy
 		IOrder Enter(int bip, OrderAction action, OrderType type, bool liveUntilCancelled, int quantity, double limit, double stop, string signalName)
 		{
 			Order existing = orders.FirstOrDefault(o => o.Name == signalName && o.IsWorking && o.FromEntrySignal == "" && o.OrderAction == action);
-			if (existing != null)
-			{
-				existing.LastTouchedBar = CurrentBars[bip];
-				ChangeOrder(existing, quantity, limit, stop);
-				return existing;
-			}
+			if (existing != null) return Resubmit(existing, bip, quantity, limit, stop);
 			bool isLong = action == OrderAction.Buy;
 			if (type == OrderType.Market && Position.MarketPosition == (isLong ? MarketPosition.Short : MarketPosition.Long))
 				Submit(bip, isLong ? OrderAction.BuyToCover : OrderAction.Sell, OrderType.Market, false, Position.Quantity, double.NaN, double.NaN, "", "Close position", "");
@@ -315,13 +310,16 @@ namespace NinjaTrader.Strategy
 			if (quantity <= 0) return null;
 			if (string.IsNullOrEmpty(signalName)) signalName = closesLong ? "Exit long" : "Exit short";
 			Order existing = orders.FirstOrDefault(o => o.Name == signalName && o.IsWorking && o.FromEntrySignal == (fromEntrySignal ?? ""));
-			if (existing != null)
-			{
-				existing.LastTouchedBar = CurrentBars[bip];
-				ChangeOrder(existing, quantity, limit, stop);
-				return existing;
-			}
+			if (existing != null) return Resubmit(existing, bip, quantity, limit, stop);
 			return Submit(bip, action, type, liveUntilCancelled, quantity, limit, stop, "", signalName, fromEntrySignal ?? "");
+		}
+
+		/// <summary>An order given again on this bar: it stays working, with the new quantity and prices.</summary>
+		Order Resubmit(Order existing, int bip, int quantity, double limit, double stop)
+		{
+			existing.LastTouchedBar = CurrentBars[bip];
+			ChangeOrder(existing, quantity, limit, stop);
+			return existing;
 		}
 
 		IEnumerable<Entry> OpenEntries(string fromEntrySignal, bool isLong)
