@@ -48,20 +48,22 @@ static class Charts
 	/// <summary>A private field of the project's code, read as the test needs it.</summary>
 	public static T Field<T>(object owner, string name)
 	{
+		return (T)FindField(owner, name).GetValue(owner);
+	}
+
+	/// <summary>The field of that name on the owner's type or the nearest base type declaring it.</summary>
+	static System.Reflection.FieldInfo FindField(object owner, string name)
+	{
 		for (Type type = owner.GetType(); ; type = type.BaseType)
 		{
 			var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-			if (field != null) return (T)field.GetValue(owner);
+			if (field != null) return field;
 		}
 	}
 
 	public static void SetField(object owner, string name, object value)
 	{
-		for (Type type = owner.GetType(); ; type = type.BaseType)
-		{
-			var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-			if (field != null) { field.SetValue(owner, value); return; }
-		}
+		FindField(owner, name).SetValue(owner, value);
 	}
 
 	public static ChartRun Chart<T>(List<Bar> records, ChartSettings settings = null, Action<T> configure = null) where T : NinjaScriptBase, new()
