@@ -124,6 +124,17 @@ public partial class Scripted
 			Assert.Equal(fills, strategy.Fills());
 		}
 	
+		[Fact]
+		public void AReversalOfTwoEntriesClosesThePositionOnceBeforeTheOldStopsCanFill()
+		{
+			// long 2 at 100 with stops at 98; the short signal's bar opens at 100.5 and falls through 98
+			var strategy = Run(Closes(100, 100, 100, 100.5, 97.5), t => { t.takeReverse = true; t.qntTarget1 = 1; t.qntTarget2 = 1; t.stopLoss = 8; t.target1 = 40; t.target2 = 80; },
+				t => { if (t.CurrentBar == 2) t.TradeSignal(1); if (t.CurrentBar == 3) t.TradeSignal(-1); });
+			Assert.Equal("Long1 1@100 Long2 1@100 Close position 2@100.5 Short1 1@100.5 Short2 1@100.5", strategy.Fills());
+			Assert.Equal(MarketPosition.Short, strategy.Position.MarketPosition);
+			Assert.Equal(2, strategy.Position.Quantity);
+		}
+
 		/// <summary>Three contracts entered long at 100 on bar 3: 8-tick stops and targets of 4, 8 and 12 ticks.</summary>
 		static Action<Scripted> ThreeTargets = t =>
 		{

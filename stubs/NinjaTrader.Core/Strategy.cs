@@ -287,14 +287,16 @@ namespace NinjaTrader.Strategy
 		public IOrder ExitLongStopLimit(int barsInProgressIndex, bool liveUntilCancelled, int quantity, double limitPrice, double stopPrice, string signalName, string fromEntrySignal) { return Exit(barsInProgressIndex, OrderAction.Sell, OrderType.StopLimit, liveUntilCancelled, quantity, limitPrice, stopPrice, signalName, fromEntrySignal); }
 		public IOrder ExitShortStopLimit(int barsInProgressIndex, bool liveUntilCancelled, int quantity, double limitPrice, double stopPrice, string signalName, string fromEntrySignal) { return Exit(barsInProgressIndex, OrderAction.BuyToCover, OrderType.StopLimit, liveUntilCancelled, quantity, limitPrice, stopPrice, signalName, fromEntrySignal); }
 
-		/// <summary>An entry: a working entry of the same name is changed and kept; a market entry closes an opposite position first.</summary>
+		/// <summary>An entry: a working entry of the same name is changed and kept; a market entry closes an opposite position first, once.</summary>
 		IOrder Enter(int bip, OrderAction action, OrderType type, bool liveUntilCancelled, int quantity, double limit, double stop, string signalName)
 		{
 			Order existing = orders.FirstOrDefault(o => o.Name == signalName && o.IsWorking && o.FromEntrySignal == "" && o.OrderAction == action);
 			if (existing != null) return Resubmit(existing, bip, quantity, limit, stop);
 			bool isLong = action == OrderAction.Buy;
-			if (type == OrderType.Market && Position.MarketPosition == (isLong ? MarketPosition.Short : MarketPosition.Long))
-				Submit(bip, isLong ? OrderAction.BuyToCover : OrderAction.Sell, OrderType.Market, false, Position.Quantity, double.NaN, double.NaN, "", "Close position", "");
+			OrderAction close = isLong ? OrderAction.BuyToCover : OrderAction.Sell;
+			if (type == OrderType.Market && Position.MarketPosition == (isLong ? MarketPosition.Short : MarketPosition.Long)
+				&& !orders.Any(o => o.Name == "Close position" && o.IsWorking && o.OrderAction == close))
+				Submit(bip, close, OrderType.Market, false, Position.Quantity, double.NaN, double.NaN, "", "Close position", "");
 			Order order = Submit(bip, action, type, liveUntilCancelled, quantity, limit, stop, "", signalName, "");
 			entries[signalName] = new Entry { Order = order };
 			return order;
@@ -501,7 +503,8 @@ namespace NinjaTrader.Strategy
 			fill.NextHigh = bar.High;
 			fill.NextLow = bar.Low;
 			fill.SlippagePoints = Slippage * TickSize;
-			foreach (Order order in orders.Where(o => o.IsWorking && o.BarsInProgress == barsIndex).ToList())
+			// market orders fill at the open, before the stops and limits that trade later in the bar
+			foreach (Order order in orders.Where(o => o.IsWorking && o.BarsInProgress == barsIndex).OrderBy(o => o.OrderType != OrderType.Market).ToList())
 			{
 				if (!order.IsWorking) continue;
 				fill.FillPrice = double.NaN;
