@@ -130,7 +130,7 @@ internal class PlotHelper
 	{
 		this.Values.Set(barsAgo, value);
 		this.colors.Set(barsAgo, (double)this.OutlinePen.Color.ToArgb());
-		this.Sizes.Reset();
+		this.Sizes.Reset(barsAgo);
 	}
 
 	/// <summary>
@@ -349,6 +349,7 @@ internal class PlotHelper
 							pen.Color = lastColor;
 							pen.Width = (float)width;
 							graphics.DrawPath(pen, path);
+							path.Dispose();
 							path = new GraphicsPath();
 						}
 						prevX = -1;
@@ -392,6 +393,8 @@ internal class PlotHelper
 								if (path != null)
 								{
 									graphics.DrawPath(pen, path);
+									path.Dispose();
+									lowerPath.Dispose();
 								}
 								path = new GraphicsPath();
 								lowerPath = new GraphicsPath();
@@ -417,6 +420,7 @@ internal class PlotHelper
 								if (path != null)
 								{
 									graphics.DrawPath(pen, path);
+									path.Dispose();
 								}
 								path = new GraphicsPath();
 							}
@@ -464,6 +468,8 @@ internal class PlotHelper
 									lowerPath.Reverse();
 									path.AddPath(lowerPath, true);
 									graphics.FillPath(this.brush, path);
+									path.Dispose();
+									lowerPath.Dispose();
 								}
 								path = new GraphicsPath();
 								lowerPath = new GraphicsPath();
@@ -576,6 +582,15 @@ internal class PlotHelper
 			path.AddPath(lowerPath, true);
 			graphics.FillPath(this.brush, path);
 		}
+		pen.Dispose();
+		if (path != null)
+		{
+			path.Dispose();
+		}
+		if (lowerPath != null)
+		{
+			lowerPath.Dispose();
+		}
 		this.debugStep = 11.0;
 	}
 
@@ -640,6 +655,7 @@ internal class PlotHelper
 			int halfSpace = (int)Math.Ceiling((double)this.chartControl.BarSpace / 2.0);
 			pen.Color = color;
 			graphics.DrawLine(pen, x - halfSpace, y, x + halfSpace, y);
+			pen.Dispose();
 			return;
 		}
 		if (this.DrawStyle == LineMarkerStyle.Cross)

@@ -89,6 +89,39 @@ public partial class Scripted
 			int pastLastBar = run.Chart.GetXByBarIdx(run.Bars, run.Bars.Count - 1) + run.Chart.BarSpace;
 			Assert.False(MagentaNear(bitmap, pastLastBar + 10, run.Chart.GetYByValue(run.Bars, 100.5), 5, 1));
 			Assert.True(MagentaNear(bitmap, pastLastBar + 10, run.Chart.GetYByValue(run.Bars, 101), 5, 1));
+			// its pixel offsets are no bar and price: the range stays at the lines' prices
+			double min = 100.5, max = 101;
+			((Scripted)run.Scripts[0]).canvas.GetMinMaxValues(run.Chart, ref min, ref max);
+			Assert.Equal(100.5, min);
+		}
+
+		[Fact]
+		public void EntryArrowsAddedAfterAClearStackOnlyOnEachOther()
+		{
+			PlotObjects.ArrowMarker first = null, second = null;
+			ChartRun run = Draw(20, (t, po) =>
+			{
+				po.AddEntryArrow("a", "A", 1, 101, true, 101.5, 101);
+				po.AddEntryArrow("b", "B", 1, 101, true, 101.5, 101);
+				po.ClearObjects();
+				first = po.AddEntryArrow("c", "C", 1, 101, true, 101.5, 101);
+				second = po.AddEntryArrow("d", "D", 1, 101, true, 101.5, 101);
+			});
+			run.Run();
+			run.Render(900, 500);
+			Assert.Equal(0, first.stackOffset);
+			Assert.Equal(first.GetLabelHeight(), second.stackOffset);
+		}
+
+		[Fact]
+		public void ACanvasAddedAgainUnderItsIdStartsWithoutTheOldBarColours()
+		{
+			ChartRun run = Charts.Chart<CanvasIndicator>(Bars, null, c => c.ID = 4444);
+			var first = (CanvasIndicator)run.Run();
+			first.SetBarColor(Color.Magenta);
+			run.Reload();
+			Assert.NotSame(first, run.Scripts[0]);
+			Assert.Empty(Charts.Field<System.Collections.Generic.Dictionary<int, Color>>(run.Scripts[0], "BarColors"));
 		}
 
 		[Fact]

@@ -183,7 +183,7 @@ namespace Final
 								}
 								else if (propertyType == "DateTime")
 								{
-									val = ((DateTime)val).ToString("yyyyMMdd");
+									val = ((DateTime)val).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 								}
 
 

@@ -139,7 +139,7 @@ namespace Final
         {
             LogMessage("Error", String.Format("ERROR: {0}", msg));
             LogMessage("Error", String.Format("ERROR: {0}", ex.ToString()));
-            LogMessage("Error", String.Format("ERROR: {0}", ex.StackTrace.ToString()));
+            LogMessage("Error", String.Format("ERROR: {0}", ex.StackTrace));
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Final
         {
             logEx("Exception", "Error", component, "Error", String.Format("ERROR: {0}", msg));
             logEx("Exception", "Error", component, "Error", String.Format("ERROR: {0}", ex.ToString()));
-            logEx("Exception", "Error", component, "Error", String.Format("ERROR: {0}", ex.StackTrace.ToString()));
+            logEx("Exception", "Error", component, "Error", String.Format("ERROR: {0}", ex.StackTrace));
         }
 
 

@@ -40,8 +40,14 @@ namespace NinjaTrader.Indicator
         private bool isMouseDownRegistered = false;
         protected override void OnTermination()
         {
-            // Static entries for this ID are removed only when the mouse handler was attached,
-            // which needs a chart.
+            // The colour series belong to this instance, and the data box and per-bar plot
+            // objects to its owner, so a later instance with this ID starts without them.
+            backColorDict.Remove(ID);
+            barColorDict.Remove(ID);
+            dataBoxDataById.Remove(ID);
+            barPlotObjectsById.Remove(ID);
+            // The other static entries for this ID are removed only when the mouse handler was
+            // attached, which needs a chart.
             if (isMouseDownRegistered)
             {
 
@@ -423,7 +429,11 @@ namespace NinjaTrader.Indicator
                     Dictionary<string, string> barDB = null;
                     if (bd.TryGetValue(barIdx, out barDB))
                     {
-                        dataBox = new DataBoxPanel(this);
+                        if (dataBox == null)
+                        {
+                            dataBox = new DataBoxPanel(this);
+                        }
+                        dataBox.Reset();
                         foreach (var k in barDB.Keys)
                         {
                             // This key is sent to the output window instead of becoming a row.

@@ -804,8 +804,11 @@ namespace NinjaTrader.Indicator
 
         public JurikDMX JurikDMX(IDataSeries input, int smoothing)
         {
-            Indicator.jurikDmxShared.Smoothing = smoothing;
-            smoothing = Indicator.jurikDmxShared.Smoothing;
+            lock (Indicator.jurikDmxShared)
+            {
+                Indicator.jurikDmxShared.Smoothing = smoothing;
+                smoothing = Indicator.jurikDmxShared.Smoothing;
+            }
             if (jurikDmxInstances != null)
             {
                 for (int i = 0; i < this.jurikDmxInstances.Length; i++)
@@ -842,10 +845,13 @@ namespace NinjaTrader.Indicator
 
         public JurikJMA JurikJMA(IDataSeries input, double phase, double smoothing)
         {
-            Indicator.jurikJmaShared.Phase = phase;
-            phase = Indicator.jurikJmaShared.Phase;
-            Indicator.jurikJmaShared.Smoothing = smoothing;
-            smoothing = Indicator.jurikJmaShared.Smoothing;
+            lock (Indicator.jurikJmaShared)
+            {
+                Indicator.jurikJmaShared.Phase = phase;
+                phase = Indicator.jurikJmaShared.Phase;
+                Indicator.jurikJmaShared.Smoothing = smoothing;
+                smoothing = Indicator.jurikJmaShared.Smoothing;
+            }
             if (this.jurikJmaInstances != null)
             {
                 for (int i = 0; i < this.jurikJmaInstances.Length; i++)
@@ -879,8 +885,11 @@ namespace NinjaTrader.Indicator
 
         public JurikRSX JurikRSX(IDataSeries input, double smooth)
         {
-            Indicator.jurikRsxShared.Smooth = smooth;
-            smooth = Indicator.jurikRsxShared.Smooth;
+            lock (Indicator.jurikRsxShared)
+            {
+                Indicator.jurikRsxShared.Smooth = smooth;
+                smooth = Indicator.jurikRsxShared.Smooth;
+            }
             if (this.jurikRsxInstances != null)
             {
                 for (int i = 0; i < this.jurikRsxInstances.Length; i++)

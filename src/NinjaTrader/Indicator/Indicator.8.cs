@@ -253,8 +253,11 @@ namespace NinjaTrader.Indicator
             // The depth makes a round trip through the shared instance, so whatever the property
             // setter does to it decides the lookup key. Comparing the raw argument could miss an
             // instance that stored the adjusted value, and a duplicate would be created.
-            jurikVelShared.Depth = depth;
-            depth = jurikVelShared.Depth;
+            lock (jurikVelShared)
+            {
+                jurikVelShared.Depth = depth;
+                depth = jurikVelShared.Depth;
+            }
 
             if (jurikVelInstances != null)
                 for (int idx = 0; idx < jurikVelInstances.Length; idx++)
@@ -296,24 +299,27 @@ namespace NinjaTrader.Indicator
             // Each of the nine settings is normalized through the shared instance, as in the
             // JurikVEL factory. The comparisons below therefore use the same forms the cached
             // instances hold.
-            woodiesCciShared.ChopIndicatorWidth = chopIndicatorWidth;
-            chopIndicatorWidth = woodiesCciShared.ChopIndicatorWidth;
-            woodiesCciShared.NeutralBars = neutralBars;
-            neutralBars = woodiesCciShared.NeutralBars;
-            woodiesCciShared.Period = period;
-            period = woodiesCciShared.Period;
-            woodiesCciShared.PeriodEma = periodEma;
-            periodEma = woodiesCciShared.PeriodEma;
-            woodiesCciShared.PeriodLinReg = periodLinReg;
-            periodLinReg = woodiesCciShared.PeriodLinReg;
-            woodiesCciShared.PeriodTurbo = periodTurbo;
-            periodTurbo = woodiesCciShared.PeriodTurbo;
-            woodiesCciShared.SideWinderLimit0 = sideWinderLimit0;
-            sideWinderLimit0 = woodiesCciShared.SideWinderLimit0;
-            woodiesCciShared.SideWinderLimit1 = sideWinderLimit1;
-            sideWinderLimit1 = woodiesCciShared.SideWinderLimit1;
-            woodiesCciShared.SideWinderWidth = sideWinderWidth;
-            sideWinderWidth = woodiesCciShared.SideWinderWidth;
+            lock (woodiesCciShared)
+            {
+                woodiesCciShared.ChopIndicatorWidth = chopIndicatorWidth;
+                chopIndicatorWidth = woodiesCciShared.ChopIndicatorWidth;
+                woodiesCciShared.NeutralBars = neutralBars;
+                neutralBars = woodiesCciShared.NeutralBars;
+                woodiesCciShared.Period = period;
+                period = woodiesCciShared.Period;
+                woodiesCciShared.PeriodEma = periodEma;
+                periodEma = woodiesCciShared.PeriodEma;
+                woodiesCciShared.PeriodLinReg = periodLinReg;
+                periodLinReg = woodiesCciShared.PeriodLinReg;
+                woodiesCciShared.PeriodTurbo = periodTurbo;
+                periodTurbo = woodiesCciShared.PeriodTurbo;
+                woodiesCciShared.SideWinderLimit0 = sideWinderLimit0;
+                sideWinderLimit0 = woodiesCciShared.SideWinderLimit0;
+                woodiesCciShared.SideWinderLimit1 = sideWinderLimit1;
+                sideWinderLimit1 = woodiesCciShared.SideWinderLimit1;
+                woodiesCciShared.SideWinderWidth = sideWinderWidth;
+                sideWinderWidth = woodiesCciShared.SideWinderWidth;
+            }
 
             if (woodiesCciInstances != null)
                 for (int idx = 0; idx < woodiesCciInstances.Length; idx++)
@@ -371,10 +377,13 @@ namespace NinjaTrader.Indicator
         {
             // Both settings are normalized through the shared instance before matching, for the
             // same reason as in the other factories.
-            woodiesPivotsShared.PriorDayHLC = priorDayHLC;
-            priorDayHLC = woodiesPivotsShared.PriorDayHLC;
-            woodiesPivotsShared.Width = width;
-            width = woodiesPivotsShared.Width;
+            lock (woodiesPivotsShared)
+            {
+                woodiesPivotsShared.PriorDayHLC = priorDayHLC;
+                priorDayHLC = woodiesPivotsShared.PriorDayHLC;
+                woodiesPivotsShared.Width = width;
+                width = woodiesPivotsShared.Width;
+            }
 
             if (woodiesPivotsInstances != null)
                 for (int idx = 0; idx < woodiesPivotsInstances.Length; idx++)

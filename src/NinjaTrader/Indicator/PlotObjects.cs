@@ -749,7 +749,7 @@ namespace NinjaTrader.Indicator
 							graphics.FillPolygon(this.fillBrush, this.points);
 							if (this.drawBorder == true)
 							{
-								graphics.DrawPolygon(new Pen(Color.Black), this.points);
+								graphics.DrawPolygon(Pens.Black, this.points);
 							}
 						}
 						else
@@ -1090,7 +1090,7 @@ namespace NinjaTrader.Indicator
 					graphics.FillEllipse(this.fillBrush, this.XPosition - this.size / 2, this.YPosition - this.size / 2 + this.textPadding, this.size, this.size);
 					if (this.drawBorder == true)
 					{
-						graphics.DrawEllipse(new Pen(Color.Black), this.XPosition - this.size / 2, this.YPosition - this.size / 2 + this.textPadding, this.size, this.size);
+						graphics.DrawEllipse(Pens.Black, this.XPosition - this.size / 2, this.YPosition - this.size / 2 + this.textPadding, this.size, this.size);
 					}
 				}
 			}
@@ -1111,7 +1111,7 @@ namespace NinjaTrader.Indicator
                 graphics.FillRectangle(this.fillBrush, this.XPosition - this.size / 2, this.YPosition - this.size / 2, this.size, this.size);
 				if (this.drawBorder == true)
 				{
-					graphics.DrawRectangle(new Pen(Color.Black), this.XPosition - this.size / 2, this.YPosition - this.size / 2, this.size, this.size);
+					graphics.DrawRectangle(Pens.Black, this.XPosition - this.size / 2, this.YPosition - this.size / 2, this.size, this.size);
 				}
 				graphics.SmoothingMode = smoothingMode;
 			}
@@ -1388,6 +1388,7 @@ namespace NinjaTrader.Indicator
 				changedObjects.AddRange(this.plotObjectsByTag.Values);
 			}
             this.plotObjectsByTag.Clear();
+            this.iposList.Clear();
         }
 
         internal void RemoveByTag(string tag)
@@ -1475,7 +1476,7 @@ namespace NinjaTrader.Indicator
 
         internal TextObject AddText(string tag, string text, int barsAgo, double y, Color color)
         {
-            TextObject textObject = this.AddTextWithFont(tag, text, barsAgo, y, color, new Font("Ariel", 8), StringAlignment.Center, Color.Empty, Color.Empty, 0);
+            TextObject textObject = this.AddTextWithFont(tag, text, barsAgo, y, color, new Font("Arial", 8), StringAlignment.Center, Color.Empty, Color.Empty, 0);
             return textObject;
         }
 
@@ -1496,6 +1497,8 @@ namespace NinjaTrader.Indicator
             // Vertical text alignment follows the anchor, so text anchored at the top hangs below
             // it and text anchored at the bottom sits above it.
             textObject.verticalAlignment = anchorAlignment;
+            // The offsets are pixels, not a bar and a price, so they take no part in scaling.
+            textObject.includeInScale = false;
             Register(textObject);
             return textObject;
         }

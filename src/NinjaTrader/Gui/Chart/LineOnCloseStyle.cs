@@ -151,6 +151,7 @@ namespace NinjaTrader.Gui.Chart
 					// restore the smoothing mode
 					graphics.SmoothingMode = originaSmoothingMode;
 				}
+				pen.Dispose();
 			}
 		}
 
