@@ -235,12 +235,10 @@ internal class TpoSession
             barTime = monthStart;
             sessionBegin = barTime;
             sessionEnd = monthStart;
-            // This is the month just after the block, wrapped into 1..12. An April start with 3
-            // months gives (4 + 3 - 1) % 12 + 1 = 7, so the end walks day by day to July 1. A
-            // December start with 1 month gives January 1.
-            int endMonth = ((monthStart.Month + context.PeriodMinutes) - 1) % 12;
-            endMonth++;
-            while (endMonth != sessionEnd.Month)
+            // The end walks day by day to the first day after the block. An April start with 3
+            // months ends on July 1, a December start with 1 month on January 1, and a January
+            // start with 12 months on January 1 of the next year.
+            while (sessionEnd < monthStart.AddMonths(context.PeriodMinutes))
             {
                 sessionEnd = sessionEnd.AddDays(1.0);
             }

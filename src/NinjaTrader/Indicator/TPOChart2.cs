@@ -663,14 +663,16 @@ namespace NinjaTrader.Indicator
 
         /// <summary>
         /// Runs on a thread-pool thread. It fetches 1-minute bars from history_days before Bars.To
-        /// up to Bars.To, feeds them all and then plots the last session. _startDate is set last,
-        /// to the newest loaded bar time, so afterwards AddBarData only feeds bars newer than the
-        /// loaded history. Any exception before that assignment leaves _startDate at MaxValue.
+        /// up to Bars.To, feeds them all and then plots the last session, under the lock that the
+        /// chart's paint takes. _startDate is set last, to the newest loaded bar time, so afterwards
+        /// AddBarData only feeds bars newer than the loaded history. Any exception sets it to
+        /// MinValue instead, so the bars that follow are still fed.
         /// </summary>
         private void GetLongTermBars(Object myObject)
         {
             if (!Disposed)
             {
+                Bars bars = null;
                 try
                 {
                     log("Start Get long term history Bars:");
@@ -680,27 +682,33 @@ namespace NinjaTrader.Indicator
                     // Minute data is requested here whatever mpDataType holds.
                     Period period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
                     DateTime time = this.Bars.To;
-                    Bars bars = Bars.GetBars(instrument, period, time.AddDays((double)-history_days), this.Bars.To, (Session)this.Bars.Session.Clone(), Bars.SplitAdjust, Bars.DividendAdjust);
+                    bars = Bars.GetBars(instrument, period, time.AddDays((double)-history_days), this.Bars.To, (Session)this.Bars.Session.Clone(), Bars.SplitAdjust, Bars.DividendAdjust);
                     log("Got historical bars, {0} {1} {2}", bars.From, bars.To, bars.Count);
 
-                    DateTime barTime = DateTime.MinValue;
-                    for (int BarN = 0; BarN < bars.Count; BarN++)
+                    lock (this)
                     {
-                        IBar bar = bars.Get(BarN);
-                        barTime = bar.Time;
-                        sessionManager.AddData(BarsArray[0].GetBar(barTime), BarN, barTime, bar.Open, bar.Low, bar.High, bar.Close,
-                            bUseCurrentVolume ? 0 : bar.Volume, false, BarN == bars.Count - 1);
-                    }
+                        DateTime barTime = DateTime.MinValue;
+                        for (int BarN = 0; BarN < bars.Count; BarN++)
+                        {
+                            IBar bar = bars.Get(BarN);
+                            barTime = bar.Time;
+                            sessionManager.AddData(BarsArray[0].GetBar(barTime), BarN, barTime, bar.Open, bar.Low, bar.High, bar.Close,
+                                bUseCurrentVolume ? 0 : bar.Volume, false, BarN == bars.Count - 1);
+                        }
 
-                    TpoSession session = sessionManager.TpoSessions[sessionManager.TpoSessions.Count - 1];
-                    this.currentSession = session;
-                    this.UpdateProfilePlot(session);
-                    bars.Dispose();
-                    log("historical bars Loaded, {0}", bars.From, bars.To, bars.Count);
-                    _startDate = barTime;
+                        TpoSession session = sessionManager.TpoSessions[sessionManager.TpoSessions.Count - 1];
+                        this.currentSession = session;
+                        this.UpdateProfilePlot(session);
+                        bars.Dispose();
+                        log("historical bars Loaded, {0}", bars.From, bars.To, bars.Count);
+                        _startDate = barTime;
+                    }
                 }
                 catch (Exception ex)
                 {
+                    if (bars != null)
+                        bars.Dispose();
+                    _startDate = DateTime.MinValue;
                     if (!Disposed)
                     {
                         try
@@ -1008,6 +1016,12 @@ namespace NinjaTrader.Indicator
             if (!this.drawBlocks)
             {
                 float largeSize = (float)(this.rowHeight * scale - 3);
+                if (this.letterFont != null)
+                {
+                    this.letterFont.Dispose();
+                    this.boldLetterFont.Dispose();
+                    this.largeLetterFont.Dispose();
+                }
                 this.letterFont = new Font("Courier New", fontSize - (float)sizeReduction);
                 this.boldLetterFont = new Font("Courier New", fontSize, FontStyle.Bold);
                 this.largeLetterFont = new Font("Courier New", largeSize);
@@ -1253,10 +1267,13 @@ namespace NinjaTrader.Indicator
         {
             try
             {
-                foreach (ProfilePlot plot in profilePlots.Values)
+                lock (this)
                 {
-                    if (plot.ShouldPlot() && ((plot.session != this.currentSession) || this.currentProfileDisplayMode == CurrentProfileDisplayMode.Normal))
-                        plot.GetMinMaxValues(chartControl, ref min, ref max);
+                    foreach (ProfilePlot plot in profilePlots.Values)
+                    {
+                        if (plot.ShouldPlot() && ((plot.session != this.currentSession) || this.currentProfileDisplayMode == CurrentProfileDisplayMode.Normal))
+                            plot.GetMinMaxValues(chartControl, ref min, ref max);
+                    }
                 }
             }
             catch (Exception e)
@@ -1278,49 +1295,53 @@ namespace NinjaTrader.Indicator
         /// </summary>
         public override void Plot(Graphics graphics, Rectangle bounds, double min, double max)
         {
-            try
+            // The loader of long-term history feeds and plots under the same lock, from a pool thread.
+            lock (this)
             {
-                if (sessionManager == null) return;
+                try
+                {
+                    if (sessionManager == null) return;
 
-                // Reached when OnBarUpdate left early. The newest secondary bar is fed as
-                // unclosed, so it carries volume 0, and the current session is redrawn.
-                if (bIgniteCalculations && this.currentSession != null)
-                {
-                    Bars bars = this.BarsArray[1];
-                    this.AddBarData(bars, false, true, current_bar_1);
-                    this.UpdateProfilePlot(this.currentSession);
-                    bIgniteCalculations = false;
-                }
-
-                minPrice = min;
-                maxPrice = max;
-                chartBounds = bounds;
-                UpdateLayout(bounds, min, max);
-                ClearLabelArea(graphics, bounds);
-                foreach (ProfilePlot plot in profilePlots.Values)
-                {
-                    if (plot.ShouldPlot())
-                        plot.Plot(graphics, bounds, min, max);
-                }
-                // A line is hidden when its end profile starts at or before the first painted bar,
-                // or when its start profile starts after the last painted bar.
-                foreach (VirginLine line in virginLines.Values)
-                {
-                    bool outOfView = (line.endPlot != null && profileObjects.barInfo.FirstBarIndexPainted >= line.endPlot.BarIdx) ||
-                        profileObjects.barInfo.LastBarIndexPainted < line.startPlot.BarIdx;
-                    if (!outOfView && line.startPlot.IsSessionVisible())
+                    // Reached when OnBarUpdate left early. The newest secondary bar is fed as
+                    // unclosed, so it carries volume 0, and the current session is redrawn.
+                    if (bIgniteCalculations && this.currentSession != null)
                     {
-                        line.Draw(graphics, this, bounds);
+                        Bars bars = this.BarsArray[1];
+                        this.AddBarData(bars, false, true, current_bar_1);
+                        this.UpdateProfilePlot(this.currentSession);
+                        bIgniteCalculations = false;
                     }
+
+                    minPrice = min;
+                    maxPrice = max;
+                    chartBounds = bounds;
+                    UpdateLayout(bounds, min, max);
+                    ClearLabelArea(graphics, bounds);
+                    foreach (ProfilePlot plot in profilePlots.Values)
+                    {
+                        if (plot.ShouldPlot())
+                            plot.Plot(graphics, bounds, min, max);
+                    }
+                    // A line is hidden when its end profile starts at or before the first painted bar,
+                    // or when its start profile starts after the last painted bar.
+                    foreach (VirginLine line in virginLines.Values)
+                    {
+                        bool outOfView = (line.endPlot != null && profileObjects.barInfo.FirstBarIndexPainted >= line.endPlot.BarIdx) ||
+                            profileObjects.barInfo.LastBarIndexPainted < line.startPlot.BarIdx;
+                        if (!outOfView && line.startPlot.IsSessionVisible())
+                        {
+                            line.Draw(graphics, this, bounds);
+                        }
+                    }
+                    if (databox_show)
+                        destDataBox.Draw(graphics, bounds);
+                    messageObjects.Plot(graphics, bounds, min, max);
                 }
-                if (databox_show)
-                    destDataBox.Draw(graphics, bounds);
-                messageObjects.Plot(graphics, bounds, min, max);
-            }
-            catch (Exception e)
-            {
-                // Logged and not rethrown.
-                LogException("Plot", e);
+                catch (Exception e)
+                {
+                    // Logged and not rethrown.
+                    LogException("Plot", e);
+                }
             }
 
             if (this.bIsFirstTickForMarket)
@@ -2759,7 +2780,10 @@ namespace NinjaTrader.Indicator
                 graphics.DrawLine(this.chart.vaBracketPen, startX, y2, bracketX, y2);
                 int pocTop = this.PriceToYOffset(this.session.PointOfControl);
                 int pocBottom = this.PriceToYOffset(this.session.PointOfControl - (double)this.chart.sessionManager.TickSize);
-                graphics.DrawRectangle(new Pen(Color.Black, 2f), bracketX - this.chart.coloredBarsWidth - 1 + shift, pocTop, this.chart.coloredBarsWidth + 2, pocBottom - pocTop);
+                using (Pen pocPen = new Pen(Color.Black, 2f))
+                {
+                    graphics.DrawRectangle(pocPen, bracketX - this.chart.coloredBarsWidth - 1 + shift, pocTop, this.chart.coloredBarsWidth + 2, pocBottom - pocTop);
+                }
             }
 
             /// <summary>
