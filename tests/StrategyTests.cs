@@ -30,10 +30,15 @@ public partial class Scripted
 		[InlineData("stop", "Long 1@102")]
 		[InlineData("stop-limit", "Long 1@102.25")]
 		[InlineData("simulated stop-limit", "Long 1@101.75")]
+		[InlineData("managed simulated stop-limit", "Long 1@101.75")]
 		public void EntryTypesFillByTheirRules(string type, string fills)
 		{
 			// closes 101 101 101 100.5 100 102.5 101.5: bar 3 dips to 100.25, bar 5 rises to 102.75, bar 6 dips to 101.25
-			var strategy = Run(Closes(101, 101, 101, 100.5, 100, 102.5, 101.5), t => t.liveUntilCancelled = true, t =>
+			var strategy = Run(Closes(101, 101, 101, 100.5, 100, 102.5, 101.5), t =>
+			{
+				t.liveUntilCancelled = true;
+				if (type.StartsWith("managed")) { t.Managed = true; t.stopLoss = 8; }
+			}, t =>
 			{
 				if (t.CurrentBar != 2) return;
 				t.TradeSignal(1);
@@ -42,7 +47,8 @@ public partial class Scripted
 					case "limit": t.TradeSignal(true, 100.5); break;
 					case "stop": t.EntryOrderType = EEntryOrderType.StopMarket; t.EntryStopPrice = 102; break;
 					case "stop-limit": t.EntryOrderType = EEntryOrderType.StopLimit; t.EntryStopPrice = 102; t.EntryLimitPrice = 102.25; break;
-					case "simulated stop-limit": t.EntryOrderType = EEntryOrderType.StopLimit; t.EntryStopPrice = 102; t.EntryLimitPrice = 101.75; break;
+					case "simulated stop-limit":
+					case "managed simulated stop-limit": t.EntryOrderType = EEntryOrderType.StopLimit; t.EntryStopPrice = 102; t.EntryLimitPrice = 101.75; break;
 				}
 			});
 			Assert.Equal(fills, strategy.Fills());
@@ -240,6 +246,18 @@ public partial class Scripted
 			Assert.Equal(MarketPosition.Flat, strategy.Position.MarketPosition);
 		}
 	
+		public class Noted : Scripted
+		{
+			public string Note { get; set; }
+		}
+
+		[Fact]
+		public void AStrategyWithAnUnsetStringSettingStarts()
+		{
+			var strategy = Charts.Run<Noted>(Closes(100, 100, 100, 100), null, s => s.Rule = t => { if (t.CurrentBar == 2) t.TradeSignal(1); });
+			Assert.Equal("Long 1@100", strategy.Fills());
+		}
+
 		[Fact]
 		public void InRealTimeASafeExitMovesTheTargetThroughTheMarket()
 		{
@@ -249,7 +267,9 @@ public partial class Scripted
 				s.Rule = t =>
 				{
 					if (t.CurrentBar == 2) t.TradeSignal(1);
-					if (t.CurrentBar == 4) t.SafeExitMarket("Long", "test");
+					// a simulated stop-limit entry still waiting for its stop
+					if (t.CurrentBar == 3) t.EnterMarket(MarketPosition.Long, EEntryOrderType.StopLimit, true, 2, 103, 102.5, double.NaN, 0, double.NaN, 1);
+					if (t.CurrentBar == 4) t.SafeExitMarket("Long*", "test");
 				};
 			});
 			var strategy = (Scripted)run.Run();

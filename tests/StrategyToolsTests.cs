@@ -34,6 +34,15 @@ public partial class Scripted
 		}
 
 		[Fact]
+		public void DailyLimitsWithoutStopsAndTargetsPlaceNoStop()
+		{
+			var strategy = Run(Closes(100, 100, 100, 100, 100), t => { t.useDailyLimits = true; t.useStopandTarget = false; t.dailyLoss = 100; },
+				t => { if (t.CurrentBar == 2) t.TradeSignal(1); });
+			Assert.Equal("Long 1@100", strategy.Fills());
+			Assert.DoesNotContain(strategy.Updates, o => o.Name == "Stop loss");
+		}
+
+		[Fact]
 		public void ManagedOrdersPlaceTheirOwnStopAndTargetCoverTheEntryAndExpire()
 		{
 			FinalOrder entry = null;
@@ -60,6 +69,7 @@ public partial class Scripted
 		[InlineData("*ong*", 2)]
 		[InlineData("!Long1", 2)]
 		[InlineData("LONG1", 1)]
+		[InlineData("*", 3)]
 		public void TradeQueriesMatchEntryNamesByPattern(string pattern, int count)
 		{
 			var strategy = Run(Closes(100, 100, 100, 100, 100), t => t.qntTarget2 = 1, t =>
@@ -115,6 +125,35 @@ public partial class Scripted
 			else
 				Assert.Contains(objects.Keys, tag => tag.StartsWith("Stop"));
 			Assert.Equal(second ? typeof(DrawStops2) : typeof(DrawStops), Charts.Field<object>(strategy, "drawStop").GetType());
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AShortEntryUnderTheDefaultNameIsDrawnAsAnEntry(bool second)
+		{
+			var strategy = Run(Closes(100, 100, 100, 100), t =>
+			{
+				t.drawStops = true; t.drawStopsLines_enableDrawExecutions = true; t.drawStopsLines_addSignalName = true;
+				if (second) t.DrawStop = s => new DrawStops2(s.canvas.activePlotObjects);
+				t.EnableCanvas();
+			}, t => { if (t.CurrentBar == 2) t.EnterShort(0, 1, "Sell short"); });
+			var arrow = strategy.canvas.activePlotObjects.plotObjectsByTag.Values.OfType<PlotObjects.ArrowMarker>().Single();
+			Assert.Equal(Color.Blue, arrow.color);
+			Assert.Contains("Sell short", arrow.text);
+		}
+
+		[Fact]
+		public void TheNextTradesTargetAtTheSamePriceIsDrawnToo()
+		{
+			// signals on bars 2 and 6, long at 100 on bars 3 and 7, each with its target at 102; the first is hit on bar 4
+			var strategy = Run(Closes(100, 100, 100, 100, 102.5, 100, 100, 100, 100), t =>
+			{
+				t.stopLoss = 8; t.target1 = 8; t.drawStops = true;
+				t.EnableCanvas();
+			}, t => { if (t.CurrentBar == 2 || t.CurrentBar == 6) t.TradeSignal(1); });
+			Assert.Equal("Long 1@100 Profit target 1@102 Long 1@100", strategy.Fills());
+			Assert.Contains("Target6", strategy.canvas.activePlotObjects.plotObjectsByTag.Keys);
 		}
 
 		[Fact]

@@ -88,6 +88,7 @@ namespace NinjaTrader.Strategy
                 targetBar = -1;
                 lastTargetBar = -1;
                 lastStopBar = -1;
+                targetPrice = double.NaN;
             }
 
             UpdateDrawings(false);
@@ -190,9 +191,10 @@ namespace NinjaTrader.Strategy
                         stopBar = this.barNumber;
                     }
                 }
-                // Any exit order sets the target while no target bar exists yet; after that only
-                // limit orders do. In both cases the price must differ from the stored target.
-                if ((order.OrderType == OrderType.Limit || targetBar < 0) && targetPrice != order.LimitPrice)
+                // Any exit order with a limit price sets the target while no target bar exists
+                // yet; after that only limit orders do. In both cases the price must differ from
+                // the stored target.
+                if ((order.OrderType == OrderType.Limit || targetBar < 0) && order.LimitPrice > 0 && targetPrice != order.LimitPrice)
                 {
                     targetPrice = order.LimitPrice;
                     this.targetAction = order.OrderAction;
@@ -295,8 +297,9 @@ namespace NinjaTrader.Strategy
             }
 
             // Generic exit names take the name last passed to RemoveDrawing. The name is then
-            // reset, so an exit with no prior RemoveDrawing is labelled "EOD".
-            if (name.StartsWith("Buy to cover") || name.StartsWith("Sell") || name.StartsWith("Close position"))
+            // reset, so an exit with no prior RemoveDrawing is labelled "EOD". "Sell short" is
+            // the default short entry, not an exit.
+            if (name.StartsWith("Buy to cover") || (name.StartsWith("Sell") && !name.StartsWith("Sell short")) || name.StartsWith("Close position"))
             {
                 name = this.exitName;
                 this.exitName = "EOD";

@@ -162,7 +162,7 @@ namespace NinjaTrader.Strategy
                 name = name.Replace(" " + execution.Instrument.FullName, "");
             }
 
-            if (name.StartsWith("Buy to cover") || name.StartsWith("Sell") || name.StartsWith("Close position"))
+            if (name.StartsWith("Buy to cover") || (name.StartsWith("Sell") && !name.StartsWith("Sell short")) || name.StartsWith("Close position"))
             {
                 name = this.exitName;
                 this.exitName = "EOD";

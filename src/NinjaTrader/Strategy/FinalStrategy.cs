@@ -1380,7 +1380,7 @@ namespace NinjaTrader.Strategy
 						}
 
 						// Finish set Stop / Target orders
-						_SetStopLoss(tracker.Name(), tracker.calculationMode, tracker.bestPrice, tracker.bestPrice);
+						_SetStopLoss(tracker.Name(), tracker.calculationMode, tracker.bestPrice, tracker.highWaterMark);
 						_SetProfitTarget(tracker.Name(), tracker.secondaryCalculationMode, tracker.worstPrice, "Init");
 
 						// Storing the entry order marks the simulated trade as triggered. The null
@@ -1769,7 +1769,7 @@ namespace NinjaTrader.Strategy
 					{
 						continue;
 					}
-					string entryName = tracker.EntryOrder().Name;
+					string entryName = tracker.Name();
 					_SetProfitTarget(entryName, CalculationMode.Price, price, reason);
 					tracker.LimitPrice(price);
 					changed = true;
@@ -2279,7 +2279,7 @@ namespace NinjaTrader.Strategy
 						_SetStopLoss(signalName, CalculationMode.Price, initialStopLoss, stopLossLimitOffset);
 						stopPrice = initialStopLoss;
 					}
-					else if (usedStopLoss > 0)
+					else if (usedStopLoss > 0 && usedStopLoss != int.MaxValue)
 					{
 						_SetStopLoss(signalName, CalculationMode.Ticks, usedStopLoss, stopLossLimitOffset);
 						// Example: a short entry at 100.00 with 8 ticks and TickSize 0.25 records
@@ -2444,7 +2444,7 @@ namespace NinjaTrader.Strategy
 						_SetStopLoss(signalName, CalculationMode.Price, initialStopLoss, stopLossLimitOffset);
 						stopPrice = initialStopLoss;
 					}
-					else if (usedStopLoss > 0)
+					else if (usedStopLoss > 0 && usedStopLoss != int.MaxValue)
 					{
 						_SetStopLoss(signalName, CalculationMode.Ticks, usedStopLoss, stopLossLimitOffset);
 						stopPrice = entryPrice - usedStopLoss * TickSize;
@@ -2657,7 +2657,7 @@ namespace NinjaTrader.Strategy
 
 			// wild card
 			if (
-				(signal.EndsWith("*") && signal.StartsWith("*") && name.Contains(signal.Substring(1, signal.Length - 2))) ||
+				(signal.Length > 1 && signal.EndsWith("*") && signal.StartsWith("*") && name.Contains(signal.Substring(1, signal.Length - 2))) ||
 				(signal.EndsWith("*") && name.StartsWith(signal.Substring(0, signal.Length - 1))) ||
 				(signal.StartsWith("*") && name.EndsWith(signal.Substring(1))) ||
 				(signal == "" || signal == null) ||
@@ -4095,7 +4095,7 @@ namespace NinjaTrader.Strategy
 					if (skip == false)
 					{
 						Object value = pinfo.GetValue(this, null);
-						paramater += String.Format("   {0} = {1}\r\n", pinfo.Name, value.ToString());
+						paramater += String.Format("   {0} = {1}\r\n", pinfo.Name, value);
 					}
 				}
 			}
@@ -4465,6 +4465,12 @@ namespace NinjaTrader.Strategy
 
 		private void ApplyStopOrder(OrderTracker tracker)
 		{
+			// A simulated entry has no order until it triggers, and its stop is placed when it
+			// fills. A failed entry has no tracker.
+			if (tracker == null || tracker.EntryOrder() == null)
+			{
+				return;
+			}
 			// These casts need the entry to be a FinalOrder, which only ManagedOrders creates.
 			// Managed stops and targets therefore require managed entries as well.
 			int barsInProgressIndex = ((FinalOrder)tracker.EntryOrder()).entryBarsInProgress;
@@ -4522,6 +4528,10 @@ namespace NinjaTrader.Strategy
 
 		private void ApplyTargetOrder(OrderTracker tracker)
 		{
+			if (tracker == null || tracker.EntryOrder() == null)
+			{
+				return;
+			}
 			int barsInProgressIndex = ((FinalOrder)tracker.EntryOrder()).entryBarsInProgress;
 			int covered = ((FinalOrder)tracker.EntryOrder()).coveredQuantity;
 
@@ -5438,7 +5448,7 @@ namespace NinjaTrader.Strategy
 					{
 						log("ManagedOrders: Change Stop & Target quantity as Entry was partialy exited {0}", mItem);
 
-						this.ManagedOrders(mItem.OrderAction == OrderAction.BuyToCover ? 1 : -1, true, mItem.entryBarsInProgress,
+						this.ManagedOrders(mItem.OrderAction == OrderAction.BuyToCover ? -1 : 1, true, mItem.entryBarsInProgress,
 						 mItem.LiveUntilCancelled, entryOrder.Filled - entryOrder.coveredQuantity - mItem.Filled,
 						 mItem.LimitPrice, mItem.StopPrice, mItem.Name, mItem.FromEntrySignal);
 					}
