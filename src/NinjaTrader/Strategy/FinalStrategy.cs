@@ -4476,7 +4476,7 @@ namespace NinjaTrader.Strategy
 			int barsInProgressIndex = ((FinalOrder)tracker.EntryOrder()).entryBarsInProgress;
 			int covered = ((FinalOrder)tracker.EntryOrder()).coveredQuantity;
 
-			if (tracker.EntryOrder() != null && (tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.bestPrice))
+			if ((tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.bestPrice))
 			{
 				int sign = (tracker.EntryOrder().OrderAction == OrderAction.Buy ? 1 : -1);
 				double usedStopLoss;
@@ -4535,7 +4535,7 @@ namespace NinjaTrader.Strategy
 			int barsInProgressIndex = ((FinalOrder)tracker.EntryOrder()).entryBarsInProgress;
 			int covered = ((FinalOrder)tracker.EntryOrder()).coveredQuantity;
 
-			if (tracker.EntryOrder() != null && (tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.worstPrice))
+			if ((tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.worstPrice))
 			{
 				int sign = (tracker.EntryOrder().OrderAction == OrderAction.Buy ? 1 : -1);
 				double usedTarget;
