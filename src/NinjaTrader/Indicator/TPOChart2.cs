@@ -121,6 +121,9 @@ namespace NinjaTrader.Indicator
                             bUseCurrentVolume = true;
                         }
 
+                        // The brushes come first: the history loader queued below paints with them.
+                        CreateBrushes();
+
                         // Extra history is fetched once, and only for Week, Month, Year, or
                         // Day/DaysBack with more than three sessions. history_days covers the
                         // requested span plus 3 days. Week with sessionValue 2 gives 7 * 2 + 3 =
@@ -143,8 +146,6 @@ namespace NinjaTrader.Indicator
                         }
                         else
                             _startDate = DateTime.MinValue;
-
-                        CreateBrushes();
                     }
 
                     messageObjects.SetCurrentBar(CurrentBar);
