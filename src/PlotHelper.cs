@@ -42,7 +42,7 @@ internal class PlotHelper
 		if (plot != null)
 		{
 			this.PenWidth = (int)plot.Pen.Width;
-			this.Plot2 = plot;
+			this.SourcePlot = plot;
 			// This shares the plot's Pen object itself; the style constructor below stores a clone
 			// instead.
 			this.OutlinePen = plot.Pen;
@@ -67,7 +67,7 @@ internal class PlotHelper
 		if (plot != null)
 		{
 			this.PenWidth = (int)plot.Pen.Width;
-			this.Plot2 = plot;
+			this.SourcePlot = plot;
 			this.outlinePen = (Pen)plot.Pen.Clone();
 		}
 	}
@@ -110,7 +110,7 @@ internal class PlotHelper
 		}
 	}
 
-	internal void SetBarColor2(Color color)
+	internal void SetCurrentBarColor(Color color)
 	{
 		this.colors.Set(0, (double)color.ToArgb());
 		this.Sizes.Reset();
@@ -302,9 +302,9 @@ internal class PlotHelper
 		int baselineY = 0;
 		Pen pen = null;
 		this.debugStep = 2.3;
-		if (this.Plot2 != null)
+		if (this.SourcePlot != null)
 		{
-			pen = (Pen)this.Plot2.Pen.Clone();
+			pen = (Pen)this.SourcePlot.Pen.Clone();
 			this.debugStep = 2.4;
 		}
 		else if (this.outlinePen != null)
@@ -643,9 +643,9 @@ internal class PlotHelper
 		{
 			Pen pen = null;
 			this.debugStep = 2.3;
-			if (this.Plot2 != null)
+			if (this.SourcePlot != null)
 			{
-				pen = (Pen)this.Plot2.Pen.Clone();
+				pen = (Pen)this.SourcePlot.Pen.Clone();
 			}
 			else if (this.outlinePen != null)
 			{
@@ -767,18 +767,18 @@ internal class PlotHelper
 	/// </summary>
 	public void HidePen()
 	{
-		if (this.Plot2 != null)
+		if (this.SourcePlot != null)
 		{
-			this.savedPen = this.Plot2.Pen;
-			this.Plot2.Pen = new Pen(Color.Transparent);
+			this.savedPen = this.SourcePlot.Pen;
+			this.SourcePlot.Pen = new Pen(Color.Transparent);
 		}
 	}
 
 	public void RestorePen()
 	{
-		if (this.Plot2 != null && this.savedPen != null && this.Plot2.Pen != null)
+		if (this.SourcePlot != null && this.savedPen != null && this.SourcePlot.Pen != null)
 		{
-			this.Plot2.Pen = this.savedPen;
+			this.SourcePlot.Pen = this.savedPen;
 		}
 	}
 
@@ -853,7 +853,7 @@ internal class PlotHelper
 
 	internal bool UseSizes = true;
 
-	internal Plot Plot2;
+	internal Plot SourcePlot;
 
 	private Pen savedPen;
 
