@@ -90,14 +90,14 @@ internal class PlotHelper
 		// size.
 		if (style == LineMarkerStyle.Line || style == LineMarkerStyle.VariableWidthLine || style == LineMarkerStyle.ContinuousLine || style == LineMarkerStyle.StepLine || style == LineMarkerStyle.Hash || style == LineMarkerStyle.Bar)
 		{
-			this.outlinePen.Width = (float)width;
+			this.outlinePen.Width = width;
 		}
 		this.Values = new DataSeries(indicator, MaximumBarsLookBack.Infinite);
 	}
 
 	internal void SetColor(int barsAgo, Color color)
 	{
-		this.colors.Set(barsAgo, (double)color.ToArgb());
+		this.colors.Set(barsAgo, color.ToArgb());
 		// A size of 0 draws the marker at the value itself, with no lift and pointing up.
 		this.Sizes.Set(barsAgo, 0.0);
 	}
@@ -112,7 +112,7 @@ internal class PlotHelper
 
 	internal void SetCurrentBarColor(Color color)
 	{
-		this.colors.Set(0, (double)color.ToArgb());
+		this.colors.Set(0, color.ToArgb());
 		this.Sizes.Reset();
 	}
 
@@ -122,14 +122,14 @@ internal class PlotHelper
 	internal void SetValue(double value)
 	{
 		this.Values.Set(value);
-		this.colors.Set(0, (double)this.OutlinePen.Color.ToArgb());
+		this.colors.Set(0, this.OutlinePen.Color.ToArgb());
 		this.Sizes.Reset();
 	}
 
 	internal void SetValueAt(int barsAgo, double value)
 	{
 		this.Values.Set(barsAgo, value);
-		this.colors.Set(barsAgo, (double)this.OutlinePen.Color.ToArgb());
+		this.colors.Set(barsAgo, this.OutlinePen.Color.ToArgb());
 		this.Sizes.Reset(barsAgo);
 	}
 
@@ -138,16 +138,16 @@ internal class PlotHelper
 	/// </summary>
 	internal void SetBarData(int barsAgo, double value, Color color, int size)
 	{
-		this.colors.Set(barsAgo, (double)color.ToArgb());
+		this.colors.Set(barsAgo, color.ToArgb());
 		this.Values.Set(barsAgo, value);
-		this.Sizes.Set(barsAgo, (double)size);
+		this.Sizes.Set(barsAgo, size);
 	}
 
 	internal void SetCurrentBar(double value, Color color, int size)
 	{
-		this.colors.Set((double)color.ToArgb());
+		this.colors.Set(color.ToArgb());
 		this.Values.Set(value);
-		this.Sizes.Set((double)size);
+		this.Sizes.Set(size);
 	}
 
 	/// <summary>
@@ -231,7 +231,7 @@ internal class PlotHelper
 				if (this.PlotRectangle.Height > 0)
 				{
 					int pixels = this.Padding + margin;
-					double ratio = (double)pixels / (double)this.PlotRectangle.Height;
+					double ratio = (double)pixels / this.PlotRectangle.Height;
 					double range = Math.Max(max, highest) - Math.Min(min, lowest);
 					// Pads the range so the line and markers are not clipped at the panel edges.
 					// Example: PenWidth 5 gives margin 11, plus Padding 5 is 16 px; at height 400
@@ -311,10 +311,10 @@ internal class PlotHelper
 		{
 			pen = (Pen)this.outlinePen.Clone();
 		}
-		baselineY = (int)((double)bounds.Y + (double)bounds.Height - (this.BaselineValue - min) / ChartControl.MaxMinusMin(max, min) * (double)bounds.Height);
+		baselineY = (int)(bounds.Y + bounds.Height - (this.BaselineValue - min) / ChartControl.MaxMinusMin(max, min) * bounds.Height);
 		Color lastColor = Color.Black;
 		this.debugStep = 3.0;
-		double width = (double)pen.Width;
+		double width = pen.Width;
 		// Walks from the last painted bar leftwards, at most chartControl.Width bars, so prevX and
 		// prevY always belong to the bar to the right.
 		for (int barIndex = this.Indicator.LastBarIndexPainted; barIndex >= Math.Max(this.Indicator.FirstBarIndexPainted, this.Indicator.LastBarIndexPainted - this.chartControl.Width); barIndex--)
@@ -336,7 +336,7 @@ internal class PlotHelper
 				int x = this.Indicator.ChartControl.GetXByBarIdx(this.Indicator.BarsArray[0], barIndex);
 				// Maps a price to pixels with min at the bottom of bounds. Example: Y 0, Height
 				// 200, min 100, MaxMinusMin giving 10, value 105 gives y 100.
-				int y = (int)((double)bounds.Y + (double)bounds.Height - (value - min) / ChartControl.MaxMinusMin(max, min) * (double)bounds.Height);
+				int y = (int)(bounds.Y + bounds.Height - (value - min) / ChartControl.MaxMinusMin(max, min) * bounds.Height);
 				// A missing value ends the current line path so the gap is not bridged.
 				// ContinuousLine is left out of this list, so it keeps prevX and joins across
 				// gaps.
@@ -454,7 +454,7 @@ internal class PlotHelper
 					{
 						// Band takes its upper edge from the plotted series and its other edge
 						// from HighValues.
-						int lowerY = (int)((double)bounds.Y + (double)bounds.Height - (this.HighValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * (double)bounds.Height);
+						int lowerY = (int)(bounds.Y + bounds.Height - (this.HighValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * bounds.Height);
 						if (prevX >= 0)
 						{
 							if (path == null || lastColor != color || (this.DrawStyle == LineMarkerStyle.VariableWidthLine && pen.Width != width))
@@ -491,11 +491,11 @@ internal class PlotHelper
 						// OHLC and candlestick styles read open from the plotted series and high,
 						// low and close from HighValues, LowValues and CloseValues, which must be
 						// set for these styles.
-						int highY = (int)((double)bounds.Y + (double)bounds.Height - (this.HighValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * (double)bounds.Height);
-						int lowY = (int)((double)bounds.Y + (double)bounds.Height - (this.LowValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * (double)bounds.Height);
-						int closeY = (int)((double)bounds.Y + (double)bounds.Height - (this.CloseValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * (double)bounds.Height);
+						int highY = (int)(bounds.Y + bounds.Height - (this.HighValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * bounds.Height);
+						int lowY = (int)(bounds.Y + bounds.Height - (this.LowValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * bounds.Height);
+						int closeY = (int)(bounds.Y + bounds.Height - (this.CloseValues.Get(index) - min) / ChartControl.MaxMinusMin(max, min) * bounds.Height);
 						int openY = y;
-						width = (double)pen.Width;
+						width = pen.Width;
 						int halfPen = (int)(pen.Width / 2f);
 						int barWidth = this.chartControl.BarWidth;
 						if (this.DrawStyle == LineMarkerStyle.OhlcBar)
@@ -652,7 +652,7 @@ internal class PlotHelper
 				pen = (Pen)this.outlinePen.Clone();
 			}
 			// The dash covers one bar space, half on each side, rounded up.
-			int halfSpace = (int)Math.Ceiling((double)this.chartControl.BarSpace / 2.0);
+			int halfSpace = (int)Math.Ceiling(this.chartControl.BarSpace / 2.0);
 			pen.Color = color;
 			graphics.DrawLine(pen, x - halfSpace, y, x + halfSpace, y);
 			pen.Dispose();

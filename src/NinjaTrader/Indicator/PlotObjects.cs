@@ -725,7 +725,7 @@ namespace NinjaTrader.Indicator
 						}
 					}
 
-					graphics.DrawString(this.text, this.font, this.textBrush, (float)x, (float)(y + textOffsetY), this.format);
+					graphics.DrawString(this.text, this.font, this.textBrush, x, y + textOffsetY, this.format);
 
 					// Labels drawn earlier in a pass push later ones away, so the order of
 					// plotObjectsByTag decides which label moves.
