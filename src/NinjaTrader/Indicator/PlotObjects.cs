@@ -500,15 +500,15 @@ namespace NinjaTrader.Indicator
 
 			internal override void DrawObject(Graphics graphics)
 			{
-                RectangleF secondextend = this.MeasureText(graphics, this.parent.chartControl);
+                RectangleF textBounds = this.MeasureText(graphics, this.parent.chartControl);
                 if (this.fillBrush != null)
 				{
-                    graphics.FillRectangle(this.fillBrush, (int)secondextend.X - padding, (int)secondextend.Y - padding, (int)secondextend.Width + padding * 2, (int)secondextend.Height + padding * 2);
+                    graphics.FillRectangle(this.fillBrush, (int)textBounds.X - padding, (int)textBounds.Y - padding, (int)textBounds.Width + padding * 2, (int)textBounds.Height + padding * 2);
 				}
 
                 if (this.pen.Width > 0 && this.pen.Color != Color.Empty)
 				{
-					graphics.DrawRectangle(this.pen, (int)secondextend.X - padding, (int)secondextend.Y - padding, (int)secondextend.Width + 2 * padding, (int)secondextend.Height + 2 * padding);
+					graphics.DrawRectangle(this.pen, (int)textBounds.X - padding, (int)textBounds.Y - padding, (int)textBounds.Width + 2 * padding, (int)textBounds.Height + 2 * padding);
 				}
 
 				// EndBars equals the start bar for text, so EndX is the text anchor.
@@ -601,23 +601,23 @@ namespace NinjaTrader.Indicator
 
 			internal override void DrawObject(Graphics graphics)
 			{
-				RectangleF rectangleF = this.MeasureAlignedText(graphics, this.parent.chartControl);
+				RectangleF textBounds = this.MeasureAlignedText(graphics, this.parent.chartControl);
 				
 				// sfOffset moves the string's draw point to match its own alignment inside the
 				// box. extOffset moves the box itself so it ends at, or is centred on, the anchor.
-				float sfOffset = this.format.Alignment == StringAlignment.Far ? rectangleF.Width : this.format.Alignment == StringAlignment.Center ? rectangleF.Width/2 : 0;
-				float extOffset = this.horizontalAlignment == StringAlignment.Far ? -rectangleF.Width : this.horizontalAlignment == StringAlignment.Center ? -rectangleF.Width/2 : 0;
+				float sfOffset = this.format.Alignment == StringAlignment.Far ? textBounds.Width : this.format.Alignment == StringAlignment.Center ? textBounds.Width/2 : 0;
+				float extOffset = this.horizontalAlignment == StringAlignment.Far ? -textBounds.Width : this.horizontalAlignment == StringAlignment.Center ? -textBounds.Width/2 : 0;
 				if (this.fillBrush != null)
 				{
-					graphics.FillRectangle(this.fillBrush, (int)(rectangleF.X + extOffset), (int)rectangleF.Y, (int)rectangleF.Width, (int)rectangleF.Height);
+					graphics.FillRectangle(this.fillBrush, (int)(textBounds.X + extOffset), (int)textBounds.Y, (int)textBounds.Width, (int)textBounds.Height);
 				}
 
 				if (this.pen.Width > 0 && this.pen.Color != Color.Empty)
 				{
-					graphics.DrawRectangle(this.pen, (int)(rectangleF.X + extOffset), (int)rectangleF.Y, (int)rectangleF.Width, (int)rectangleF.Height);
+					graphics.DrawRectangle(this.pen, (int)(textBounds.X + extOffset), (int)textBounds.Y, (int)textBounds.Width, (int)textBounds.Height);
 				}
 				
-				graphics.DrawString(this.text, this.font, this.textBrush, rectangleF.X + sfOffset + extOffset, GetAlignedTextY(), this.format);
+				graphics.DrawString(this.text, this.font, this.textBrush, textBounds.X + sfOffset + extOffset, GetAlignedTextY(), this.format);
 			}
 		}
 
@@ -680,33 +680,33 @@ namespace NinjaTrader.Indicator
 				else
 				{
 					markerOffsetY = -(4 + this.textPadding) - this.stackOffset;
-					int num = 1;
+					int lineCount = 1;
 					if (this.text != null)
 					{	
-						string[] arrS = this.text.Split('\n');
-						num = (arrS).Length;
+						string[] lines = this.text.Split('\n');
+						lineCount = lines.Length;
 					}
 					// Below-case text sits above the marker and is lifted by its line count. For
 					// example, with labelOffset 21, font height 13 and two lines, the offset is
 					// -21 - 26 - 2 = -49.
-					textOffsetY = -this.labelOffset - (int)this.font.GetHeight() * num - 2;
+					textOffsetY = -this.labelOffset - (int)this.font.GetHeight() * lineCount - 2;
 				}
 				int x = this.XPosition + this.xOffset;
 				int y = this.YPosition + markerOffsetY;
 				if (this.text != null)
 				{
-					SizeF sizeF = graphics.MeasureString(this.text, this.font, new PointF(0, 0), this.format);
-					bool flag = true;
+					SizeF textSize = graphics.MeasureString(this.text, this.font, new PointF(0, 0), this.format);
+					bool overlapping = true;
 					// Moves the label 5 px further away from the price for as long as its box
 					// overlaps any label already drawn in this paint, then checks again from the
 					// start. The box only moves one way and drawnLabels is finite, so the loop
 					// ends.
-					while (flag)
+					while (overlapping)
 					{
-						flag = false;
+						overlapping = false;
                         // The box is centred on x because format is centred in Initialize, and it
                         // adds 2 px of margin on each side.
-                        this.labelBounds = new Rectangle((int)(x - sizeF.Width / 2) - 2, y + textOffsetY - 2, (int)sizeF.Width + 4, (int)sizeF.Height + 4);
+                        this.labelBounds = new Rectangle((int)(x - textSize.Width / 2) - 2, y + textOffsetY - 2, (int)textSize.Width + 4, (int)textSize.Height + 4);
 						foreach (ChartMarker other in this.parent.drawnLabels)
 						{
 							if (other.labelBounds.IntersectsWith(this.labelBounds))
@@ -719,7 +719,7 @@ namespace NinjaTrader.Indicator
 								{
 									y -= 5;
 								}
-								flag = true;
+								overlapping = true;
 								break;
 							}
 						}
@@ -1161,9 +1161,9 @@ namespace NinjaTrader.Indicator
 					// size so its base rests at the price.
 					if (this.isAbove == false)
 					{
-						for (int Num = 0; Num < points.Length; Num++)
+						for (int i = 0; i < points.Length; i++)
 						{
-                            this.points[Num].Offset(0, -this.size);
+                            this.points[i].Offset(0, -this.size);
 						}
 					}
 				}
@@ -1178,9 +1178,9 @@ namespace NinjaTrader.Indicator
 					// A short triangle points down. When above, it is moved down one size.
 					if (this.isAbove == true)
 					{
-						for (int Num = 0; Num < this.points.Length; Num++)
+						for (int i = 0; i < this.points.Length; i++)
 						{
-							this.points[Num].Offset(0, this.size);
+							this.points[i].Offset(0, this.size);
 						}
 					}
 				}
@@ -1395,14 +1395,14 @@ namespace NinjaTrader.Indicator
         {
 			if (plotObjectsByTag.ContainsKey(tag) == true)
 			{
-				IPO inp = plotObjectsByTag[tag];
+				IPO removed = plotObjectsByTag[tag];
 				this.plotObjectsByTag.Remove(tag);
-				this.iposList.Remove(inp);
+				this.iposList.Remove(removed);
 				// An object that was never reported (IsNew true) has nothing to undo, so it is not
 				// recorded.
-				if (savePO == true && !inp.IsNew)
+				if (savePO == true && !removed.IsNew)
 				{
-					changedObjects.Add(inp);
+					changedObjects.Add(removed);
 				}
 			}
         }
@@ -1549,7 +1549,7 @@ namespace NinjaTrader.Indicator
         internal ArrowMarker AddEntryArrow(string tag, string text, int barsAgo, double price, bool isLong, double high, double low)
         {
             // Entries anchor at the low for longs and the high for shorts, with isAbove equal to
-            // isLong. Exits at 1463 use the opposite extreme.
+            // isLong. Exits (AddExitArrow) use the opposite extreme.
             ArrowMarker marker = new EntryMarker(tag, text, this.ToBarIndex(barsAgo), isLong ? low : high, price, isLong);
             this.Register(marker);
             return marker;
@@ -1623,13 +1623,13 @@ namespace NinjaTrader.Indicator
             // changed only if it was already reported (IsNew false).
             if (this.plotObjectsByTag.ContainsKey(plotObject.Tag))
             {
-				IPO inp = this.plotObjectsByTag[plotObject.Tag];
+				IPO replaced = this.plotObjectsByTag[plotObject.Tag];
                 this.plotObjectsByTag[plotObject.Tag] = plotObject;
-				this.iposList.Remove(inp);
+				this.iposList.Remove(replaced);
 
-				if (savePO == true && !inp.IsNew)
+				if (savePO == true && !replaced.IsNew)
 				{
-					changedObjects.Add(inp);
+					changedObjects.Add(replaced);
 				}
 			}
             else
@@ -1652,10 +1652,10 @@ namespace NinjaTrader.Indicator
 					// The scan starts at Count - 2 because the last element was already found to
 					// be greater. If no element is less than or equal, the marker goes to the
 					// front.
-					int tempp = this.iposList.Count - 2;
-					for (; tempp >= 0; tempp--)
+					int index = this.iposList.Count - 2;
+					for (; index >= 0; index--)
 					{
-						if (this.iposList[tempp].BarIdx <= plotObject.BarIdx)
+						if (this.iposList[index].BarIdx <= plotObject.BarIdx)
 						{
 							breaked = true;
 							break;
@@ -1663,7 +1663,7 @@ namespace NinjaTrader.Indicator
 					}
 					if (breaked)
 					{
-						this.iposList.Insert(tempp + 1, plotObject);
+						this.iposList.Insert(index + 1, plotObject);
 					}
 					else
 					{
@@ -1727,17 +1727,17 @@ namespace NinjaTrader.Indicator
 		{
 			this.AdjustMarkers();
 
-            foreach (IPO class2 in this.plotObjectsByTag.Values)
+            foreach (IPO item in this.plotObjectsByTag.Values)
             {
                 // For scaling, a range object is kept when its end is at or after the first
                 // painted bar and its start is at or before the last painted bar plus the right
                 // margin. Other objects need their own bar inside the painted bars.
-                bool endOutside = !(class2 is IEndBarsObject) || chartControl.FirstBarPainted > (class2 as IEndBarsObject).EndBars || this.LastBarPainted < barInfo.ConvertBarIndex(class2.BarIdx);
-                if (endOutside && (class2 == null || chartControl.FirstBarPainted > barInfo.ConvertBarIndex(class2.BarIdx) || chartControl.LastBarPainted < barInfo.ConvertBarIndex(class2.BarIdx)))
+                bool endOutside = !(item is IEndBarsObject) || chartControl.FirstBarPainted > (item as IEndBarsObject).EndBars || this.LastBarPainted < barInfo.ConvertBarIndex(item.BarIdx);
+                if (endOutside && (item == null || chartControl.FirstBarPainted > barInfo.ConvertBarIndex(item.BarIdx) || chartControl.LastBarPainted < barInfo.ConvertBarIndex(item.BarIdx)))
                 {
                     continue;
                 }
-                class2.GetMinMaxValues(chartControl, ref min, ref max);
+                item.GetMinMaxValues(chartControl, ref min, ref max);
             }
 		}
 
@@ -1762,46 +1762,46 @@ namespace NinjaTrader.Indicator
                 // or this array changes which objects get cut.
                 RectangleF[] arRectangleF = { clipBounds, rect, clipBounds };
                 
-                foreach (IPO class2 in this.plotObjectsByTag.Values)
+                foreach (IPO item in this.plotObjectsByTag.Values)
                 {
-                    int _1stBar = class2.BarIdx;
+                    int _1stBar = item.BarIdx;
                     int _2ndBar = _1stBar;
-                    if (class2 is IEndBarsObject)
+                    if (item is IEndBarsObject)
                     {
-                        _2ndBar = (class2 as IEndBarsObject).EndBars;
+                        _2ndBar = (item as IEndBarsObject).EndBars;
                     }
                     int firstBar = Math.Min(_1stBar, _2ndBar);
                     int lastBar = Math.Max(_1stBar, _2ndBar);
                     PlotObject plotObject = null;
-                    if (class2 is PlotObject)
+                    if (item is PlotObject)
                     {
-                        plotObject = class2 as PlotObject;
+                        plotObject = item as PlotObject;
                     }
 
                     // An object counts as out of view only when its whole bar range and its start
                     // bar are both outside the painted bars. A range that spans the view is still
                     // drawn even if both of its ends lie off screen.
-                    bool rangeOutside = !(class2 is IEndBarsObject)
+                    bool rangeOutside = !(item is IEndBarsObject)
                         || barInfo.FirstBarIndexPainted > barInfo.ConvertBarIndex(lastBar)
                         || ((plotObject == null || !plotObject.BackFromTheFuture || this.LastBarPainted < plotObject.AdjustForFuture(firstBar))
                             && ((plotObject != null && plotObject.BackFromTheFuture) || barInfo.LastBarIndexPainted < barInfo.ConvertBarIndex(firstBar)));
                     // The start bar may lie up to MaxBarRight bars right of the last painted bar
                     // and still be drawn, so labels just past the last bar are kept.
-                    bool startOutside = class2 == null
+                    bool startOutside = item == null
                         || barInfo.FirstBarIndexPainted > barInfo.ConvertBarIndex(firstBar)
                         || barInfo.LastBarIndexPainted + this.MaxBarRight < barInfo.ConvertBarIndex(firstBar);
 
                     // AlignedTextObject is placed in pixels, not by bar, so it is always drawn. A
                     // first bar of int.MaxValue means it is anchored at the canvas right edge, so
                     // it is always drawn too.
-                    if (!(rangeOutside && startOutside) || class2 is AlignedTextObject || firstBar == int.MaxValue)
+                    if (!(rangeOutside && startOutside) || item is AlignedTextObject || firstBar == int.MaxValue)
                     {
-                        graphics.SetClip(arRectangleF[(int)class2.ClipMode]);
+                        graphics.SetClip(arRectangleF[(int)item.ClipMode]);
                         // Signal objects also need their bar to be at or before the last painted
                         // bar, so they never show ahead of the bars.
-                        if (class2.ClipMode != ClipMode.Signal || barInfo.ConvertBarIndex(class2.BarIdx) <= barInfo.LastBarIndexPainted)
+                        if (item.ClipMode != ClipMode.Signal || barInfo.ConvertBarIndex(item.BarIdx) <= barInfo.LastBarIndexPainted)
                         {
-                            class2.Plot(graphics, bounds, min, max);
+                            item.Plot(graphics, bounds, min, max);
                         }
                     }
                 }
