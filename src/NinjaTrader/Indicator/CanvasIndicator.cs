@@ -52,13 +52,13 @@ namespace NinjaTrader.Indicator
             {
 
                 ChartControl.ChartPanel.MouseDown -= ChartPanel_MouseDown;
-                if (boPlt.ContainsKey(ID))
+                if (plotObjectsById.ContainsKey(ID))
                 {
-                    boPlt.Remove(ID);
+                    plotObjectsById.Remove(ID);
                 }
-                if (objListPlt.ContainsKey(ID))
+                if (plotHelpersById.ContainsKey(ID))
                 {
-                    objListPlt.Remove(ID);
+                    plotHelpersById.Remove(ID);
                 }
                 isMouseDownRegistered = false;
             }
@@ -94,7 +94,7 @@ namespace NinjaTrader.Indicator
                 if (this.activePlotObjects == null && this.ID != 0)
                 {
                     this.activePlotObjects = new PlotObjects(this, this.ChartControl);
-                    boPlt.Add(this.ID, this.activePlotObjects);
+                    plotObjectsById.Add(this.ID, this.activePlotObjects);
                     // Bumped only when a new PlotObjects is created, not when an existing one is
                     // reused.
                     this.uiControlVersion++;
@@ -219,9 +219,9 @@ namespace NinjaTrader.Indicator
 
                     activePlotObjects.GetMinMaxValues(chartControl, ref min, ref max);
 
-                    if (objListPlt.ContainsKey(this.ID))
+                    if (plotHelpersById.ContainsKey(this.ID))
                     {
-                        foreach (var item in objListPlt[this.ID])
+                        foreach (var item in plotHelpersById[this.ID])
                         {
                             // Helpers sit in a static list shared by every instance with this ID,
                             // so each is pointed at this instance before use.
@@ -256,9 +256,9 @@ namespace NinjaTrader.Indicator
                     this.activePlotObjects.Plot(graphics, bounds, min, max);
                 }
 
-                if (objListPlt.ContainsKey(ID))
+                if (plotHelpersById.ContainsKey(ID))
                 {
-                    foreach (var item in objListPlt[ID])
+                    foreach (var item in plotHelpersById[ID])
                     {
                         item.Plot(graphics, bounds, min, max);
                     }
@@ -292,31 +292,31 @@ namespace NinjaTrader.Indicator
         private PlotObjects plotObjectsDataBoxAtRightMouse;
 
         [XmlIgnore]
-        private static Dictionary<long, PlotObjects> boPlt = new Dictionary<long, PlotObjects>();
+        private static Dictionary<long, PlotObjects> plotObjectsById = new Dictionary<long, PlotObjects>();
         [XmlIgnore]
-        private static Dictionary<long, List<PlotHelper>> objListPlt = new Dictionary<long, List<PlotHelper>>();
+        private static Dictionary<long, List<PlotHelper>> plotHelpersById = new Dictionary<long, List<PlotHelper>>();
         internal void AddItem(PlotHelper obj)
         {
-            if (!objListPlt.ContainsKey(this.ID))
+            if (!plotHelpersById.ContainsKey(this.ID))
             {
-                objListPlt.Add(this.ID, new List<PlotHelper>());
+                plotHelpersById.Add(this.ID, new List<PlotHelper>());
             }
-            objListPlt[this.ID].Add(obj);
+            plotHelpersById[this.ID].Add(obj);
         }
         internal void RemoveItem(PlotHelper obj)
         {
-            if (!objListPlt.ContainsKey(this.ID))
+            if (!plotHelpersById.ContainsKey(this.ID))
             {
-                objListPlt.Add(this.ID, new List<PlotHelper>());
+                plotHelpersById.Add(this.ID, new List<PlotHelper>());
             }
-            objListPlt[this.ID].Remove(obj);
+            plotHelpersById[this.ID].Remove(obj);
         }
 
         private PlotObjects getSelectedPlotObjects()
         {
-            if (boPlt.ContainsKey(this.ID))
+            if (plotObjectsById.ContainsKey(this.ID))
             {
-                return boPlt[this.ID];
+                return plotObjectsById[this.ID];
             }
             return null;
         }
@@ -532,68 +532,68 @@ namespace NinjaTrader.Indicator
                 row.Value = value;
             }
 
-            public override void GetMinMaxValues(ChartControl chartControl_1, ref double double_3, ref double double_4)
+            public override void GetMinMaxValues(ChartControl chartControl, ref double min, ref double max)
             {
 
             }
 
-            public override void Plot(System.Drawing.Graphics graphics_0, System.Drawing.Rectangle rectangle_1, double double_3, double double_4)
+            public override void Plot(System.Drawing.Graphics graphics, System.Drawing.Rectangle bounds, double min, double max)
             {
 
                 // Zero marks the first draw: sizes are measured once with the Graphics object, and
                 // totalHeight reflects the row count at that moment.
                 if (stringWidth == 0)
                 {
-                    var siz = graphics_0.MeasureString(measureText, rowFont);
-                    rowHeight = (int)siz.Height;
-                    stringWidth = (int)siz.Width;
+                    var textSize = graphics.MeasureString(measureText, rowFont);
+                    rowHeight = (int)textSize.Height;
+                    stringWidth = (int)textSize.Width;
                     fillBrush = new System.Drawing.SolidBrush(fillColor);
                     valueBrush = new System.Drawing.SolidBrush(Color.Black);
                     labelFormat.Alignment = System.Drawing.StringAlignment.Far;
                     totalHeight = rowHeight * keyOrderList.Count;
                 }
-                var left = rectangle_1.X;
+                var left = bounds.X;
                 // Label column is as wide as the measured sample text, value column
                 // columnWidthFactor times wider. Example: a measured width of 120 with factor 5
                 // gives 120 + 600 = 720.
-                var rec = new System.Drawing.Rectangle(left + 2, rectangle_1.Y + this.topMargin, stringWidth * (1 + this.columnWidthFactor), rowHeight * keyOrderList.Count);
+                var area = new System.Drawing.Rectangle(left + 2, bounds.Y + this.topMargin, stringWidth * (1 + this.columnWidthFactor), rowHeight * keyOrderList.Count);
 
                 // Far alignment anchors the panel to the bottom of the bounds instead of the top.
                 if (this.labelAlignment == StringAlignment.Far)
                 {
-                    rec = new System.Drawing.Rectangle(left + 2, rectangle_1.Bottom - this.topMargin - rowHeight * keyOrderList.Count, stringWidth * (1 + this.columnWidthFactor), rowHeight * keyOrderList.Count);
+                    area = new System.Drawing.Rectangle(left + 2, bounds.Bottom - this.topMargin - rowHeight * keyOrderList.Count, stringWidth * (1 + this.columnWidthFactor), rowHeight * keyOrderList.Count);
 
                 }
-                graphics_0.FillRectangle(this.fillBrush, rec);
+                graphics.FillRectangle(this.fillBrush, area);
 
-                var rec1 = new System.Drawing.Rectangle(rec.X, rec.Y, stringWidth, rowHeight); ;
-                var rec2 = new System.Drawing.Rectangle(rec.X + stringWidth, rec.Y, stringWidth * this.columnWidthFactor, rowHeight); ;
+                var labelCell = new System.Drawing.Rectangle(area.X, area.Y, stringWidth, rowHeight);
+                var valueCell = new System.Drawing.Rectangle(area.X + stringWidth, area.Y, stringWidth * this.columnWidthFactor, rowHeight);
 
                 int i = 0;
                 foreach (var item in keyOrderList)
                 {
 
-                    var s = rowsByKey[item];
-                    rec1.X = rec.X;
-                    rec2.X = rec.X + stringWidth;
+                    var row = rowsByKey[item];
+                    labelCell.X = area.X;
+                    valueCell.X = area.X + stringWidth;
 
-                    rec1.Y = rec.Y + i * rowHeight;
-                    rec2.Y = rec.Y + i * rowHeight;
+                    labelCell.Y = area.Y + i * rowHeight;
+                    valueCell.Y = area.Y + i * rowHeight;
 
 
-                    graphics_0.DrawRectangle(this.borderPen, rec1);
-                    graphics_0.DrawRectangle(this.borderPen, rec2);
+                    graphics.DrawRectangle(this.borderPen, labelCell);
+                    graphics.DrawRectangle(this.borderPen, valueCell);
 
                     // Text is inset 2 pixels from the borders: the right-aligned label moves left,
                     // the value moves right.
-                    rec1.X = rec1.X - 2;
-                    rec2.X = rec2.X + 2;
+                    labelCell.X = labelCell.X - 2;
+                    valueCell.X = valueCell.X + 2;
                     // One brush is recoloured per row, so every row must set it before drawing.
-                    this.valueBrush.Color = s.TextColor;
-                    graphics_0.DrawString(s.Label, this.rowFont, this.valueBrush, rec1, this.labelFormat);
-                    if (s.Value != null)
+                    this.valueBrush.Color = row.TextColor;
+                    graphics.DrawString(row.Label, this.rowFont, this.valueBrush, labelCell, this.labelFormat);
+                    if (row.Value != null)
                     {
-                        graphics_0.DrawString(s.Value, this.rowFont, this.valueBrush, rec2);
+                        graphics.DrawString(row.Value, this.rowFont, this.valueBrush, valueCell);
                     }
                     i++;
                 }
