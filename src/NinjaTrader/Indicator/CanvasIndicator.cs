@@ -114,8 +114,7 @@ namespace NinjaTrader.Indicator
                     var bc = backColorDict[ID][0];
                     if (!double.IsNaN(bc) && bc != 0)
                     {
-                        Color c = Color.FromArgb((int)bc);
-                        this.BackColorAll = c;
+                        this.BackColorAll = Color.FromArgb((int)bc);
                     }
                 }
 
@@ -125,8 +124,7 @@ namespace NinjaTrader.Indicator
                     var bc = barColorDict[ID][0];
                     if (!double.IsNaN(bc) && bc != 0)
                     {
-                        Color c = Color.FromArgb((int)bc);
-                        this.BarColor = c;
+                        this.BarColor = Color.FromArgb((int)bc);
                     }
                 }
             }
@@ -169,13 +167,11 @@ namespace NinjaTrader.Indicator
 
         public int Mouse_GetBar()
         {
-            int barIdx = GetBar(currentX);
-            return barIdx;
+            return GetBar(currentX);
         }
         public double Mouse_GetPrice()
         {
-            var price = GetValueByY(currentY);
-            return price;
+            return GetValueByY(currentY);
         }
 
         public double GetValueByY(int y)
@@ -183,8 +179,7 @@ namespace NinjaTrader.Indicator
             // Linear map from pixel row to price using the bounds and price range saved by the
             // last Plot call. Example: bounds Y=0, Height=200, min 100, max 110, y=50 gives
             // (200-50)*10/200+100 = 107.5.
-            var x = (plotBounds.Y + plotBounds.Height - y) * ChartControl.MaxMinusMin(priceMax, priceMin) / plotBounds.Height + priceMin;
-            return x;
+            return (plotBounds.Y + plotBounds.Height - y) * ChartControl.MaxMinusMin(priceMax, priceMin) / plotBounds.Height + priceMin;
         }
 
 
@@ -193,8 +188,7 @@ namespace NinjaTrader.Indicator
         internal double priceMin;
         public int GetBar(int x)
         {
-            int num = GetBarIdxByX(x);
-            return num;
+            return GetBarIdxByX(x);
         }
         [XmlIgnore]
         private static Dictionary<long, DataSeries> backColorDict = new Dictionary<long, DataSeries>();
@@ -372,10 +366,7 @@ namespace NinjaTrader.Indicator
 
         public override string ToString()
         {
-
-            string ret = "";
-
-            return ret;
+            return "";
         }
 
 

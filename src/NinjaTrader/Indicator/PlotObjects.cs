@@ -1456,8 +1456,7 @@ namespace NinjaTrader.Indicator
 
         internal RectangleObject AddRectangle(string tag, int startBarsAgo, double startY, int endBarsAgo, double endY, Color color)
         {
-            RectangleObject rectangle = this.AddFilledRectangle(tag, startBarsAgo, startY, endBarsAgo, endY, color, Color.Empty, 0);
-            return rectangle;
+            return this.AddFilledRectangle(tag, startBarsAgo, startY, endBarsAgo, endY, color, Color.Empty, 0);
         }
 
         internal RectangleObject AddFilledRectangle(string tag, int startBarsAgo, double startY, int endBarsAgo, double endY, Color color, Color fillColor, double fillAlpha)
@@ -1476,8 +1475,7 @@ namespace NinjaTrader.Indicator
 
         internal TextObject AddText(string tag, string text, int barsAgo, double y, Color color)
         {
-            TextObject textObject = this.AddTextWithFont(tag, text, barsAgo, y, color, new Font("Arial", 8), StringAlignment.Center, Color.Empty, Color.Empty, 0);
-            return textObject;
+            return this.AddTextWithFont(tag, text, barsAgo, y, color, new Font("Arial", 8), StringAlignment.Center, Color.Empty, Color.Empty, 0);
         }
 
         internal TextObject AddTextWithFont(string tag, string text, int barsAgo, double y, Color color, Font font, StringAlignment alignment, Color borderColor, Color fillColor, int fillAlpha)
@@ -1542,8 +1540,7 @@ namespace NinjaTrader.Indicator
         {
             // The tag holds the current bar and L or S, so each bar keeps at most one long and one
             // short entry. Adding it again replaces the earlier one.
-            ArrowMarker marker = this.AddEntryArrow("ENTRY:" + this.currentBar.ToString() + (isLong ? "L" : "S"), text, barsAgo, price, isLong, high, low);
-            return marker;
+            return this.AddEntryArrow("ENTRY:" + this.currentBar.ToString() + (isLong ? "L" : "S"), text, barsAgo, price, isLong, high, low);
         }
 
         internal ArrowMarker AddEntryArrow(string tag, string text, int barsAgo, double price, bool isLong, double high, double low)
@@ -1580,14 +1577,12 @@ namespace NinjaTrader.Indicator
         {
             // This is a prefix match, so both the L and the S entry of the current bar are
             // removed.
-            string tag = "ENTRY:" + this.currentBar.ToString();
-            this.RemoveByPrefix(tag);
+            this.RemoveByPrefix("ENTRY:" + this.currentBar.ToString());
         }
 
         internal ArrowMarker AddExit(string text, int barsAgo, double price, bool isLong, double high, double low)
         {
-            ArrowMarker marker = this.AddExitArrow("EXIT:" + this.currentBar.ToString(), text, barsAgo, price, isLong, high, low);
-            return marker;
+            return this.AddExitArrow("EXIT:" + this.currentBar.ToString(), text, barsAgo, price, isLong, high, low);
         }
 
         internal ArrowMarker AddExitArrow(string tag, string text, int barsAgo, double price, bool isLong, double high, double low)
