@@ -55,7 +55,7 @@ namespace NinjaTrader.Indicator
 		private double	prevHigh		= -double.MaxValue;
 		private double	prevLow			= double.MaxValue;
 		
-		private Bars	bars3 = null;
+		private Bars	dailyBars = null;
 		
 		private bool	havePreviousDayBar 					= false;
 		
@@ -151,7 +151,7 @@ namespace NinjaTrader.Indicator
 							DateTime potentialLastBarDay = CalculateLastBarDay(Time[0], Bars, PivotRange.Daily);
 							
 							// Look up the retrieved daily bar for the current session
-							priorDataHolder = bars3.Get(bars3.GetBar(potentialLastBarDay));
+							priorDataHolder = dailyBars.Get(dailyBars.GetBar(potentialLastBarDay));
 							// GetBar can return a bar later than the requested session. Step back
 							// one day at a time until a bar's date matches exactly or the first
 							// retrieved bar is passed. If nothing matches, the last bar looked up
@@ -159,9 +159,9 @@ namespace NinjaTrader.Indicator
 							if (priorDataHolder.Time.Date > potentialLastBarDay.Date)
 							{
 								// We failed to find what we expected, let's look backwards until we find something
-								for (DateTime rollbackDate = potentialLastBarDay; rollbackDate >= bars3.GetTime(0); rollbackDate = rollbackDate.AddDays(-1))
+								for (DateTime rollbackDate = potentialLastBarDay; rollbackDate >= dailyBars.GetTime(0); rollbackDate = rollbackDate.AddDays(-1))
 								{
-									priorDataHolder = bars3.Get(bars3.GetBar(rollbackDate));
+									priorDataHolder = dailyBars.Get(dailyBars.GetBar(rollbackDate));
 									if (priorDataHolder.Time.Date == rollbackDate.Date)
 										break;
 								}
@@ -243,10 +243,10 @@ namespace NinjaTrader.Indicator
 			if (Disposed)
 				return;
 			// Pull daily bars for the instrument.
-			bars3 = Bars.GetBars(Bars.Instrument, new Data.Period(Data.PeriodType.Day, 1, Bars.Period.MarketDataType), Bars.From.AddDays(-7), Bars.To, (Data.Session)Bars.Session.Clone(), Bars.SplitAdjust, Bars.DividendAdjust);
+			dailyBars = Bars.GetBars(Bars.Instrument, new Data.Period(Data.PeriodType.Day, 1, Bars.Period.MarketDataType), Bars.From.AddDays(-7), Bars.To, (Data.Session)Bars.Session.Clone(), Bars.SplitAdjust, Bars.DividendAdjust);
 			
 			// At least two daily bars are required. Otherwise the chart's own bars are used.
-			havePreviousDayBar 			= bars3.Count > 1;
+			havePreviousDayBar 			= dailyBars.Count > 1;
 			calcRetrievedData 			= true;
 			
 			// Re-enable the indicator for updates
@@ -462,8 +462,8 @@ namespace NinjaTrader.Indicator
 		
 		protected override void OnTermination()
 		{
-			if (bars3 != null)
-				bars3.Dispose();
+			if (dailyBars != null)
+				dailyBars.Dispose();
 			
 			solidBrushLongMessage.Dispose();
 				
@@ -510,10 +510,10 @@ namespace NinjaTrader.Indicator
 				else
 					if ( (hlcCoreRule == HLCCalculationMode.DailyBars) && havePreviousDayBar )
 					{
-						DateTime tempLastBar = bars3.Count == 0 ? Globals.MaxDate : (ChartControl.EquidistantBars ? bars3.GetTime(Math.Min(bars3.Count-1, ChartControl.LastBarPainted)).Date : bars3.GetTime(Math.Min(bars3.Count-1, bars3.GetBar(ChartControl.LastBarTimePainted))).Date);
+						DateTime tempLastBar = dailyBars.Count == 0 ? Globals.MaxDate : (ChartControl.EquidistantBars ? dailyBars.GetTime(Math.Min(dailyBars.Count-1, ChartControl.LastBarPainted)).Date : dailyBars.GetTime(Math.Min(dailyBars.Count-1, dailyBars.GetBar(ChartControl.LastBarTimePainted))).Date);
 						bool showMessage = true;
 						if (tempLastBar != Globals.MaxDate)
-							showMessage = IsHistoryInsufficient(bars3.GetTime(0).Date, tempLastBar);
+							showMessage = IsHistoryInsufficient(dailyBars.GetTime(0).Date, tempLastBar);
 						
 						if (showMessage)
 							graphics.DrawString(UNAVAILABLE_INTRADAY_DATA_LONG_MESAGE, ChartControl.Font, solidBrushLongMessage, bounds.X+bounds.Width-unavailableIntradayDataMessageLongSizeX, bounds.Y+bounds.Height-unavailableIntradayDataMessageLongSizeY, stringFormatMessage);
