@@ -153,7 +153,7 @@ internal class PlotHelper
 	/// <summary>
 	/// Clears only the current bar (barsAgo 0).
 	/// </summary>
-	internal void ResetAll()
+	internal void ResetCurrentBar()
 	{
 		this.ResetAt(0);
 	}

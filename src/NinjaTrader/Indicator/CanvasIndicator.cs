@@ -400,9 +400,9 @@ namespace NinjaTrader.Indicator
         [XmlIgnore]
         CanvasIndicator.DataBoxPanel dataBox = null;
 
-        private void SetDataBoxFlag(bool show)
+        private void SetDataBoxFlag(bool toggle)
         {
-            if (show)
+            if (toggle)
             {
                 // Ctrl flips visibility; a plain click keeps the current setting and only
                 // refreshes the panel for the clicked bar.
