@@ -33,10 +33,10 @@ namespace NinjaTrader.Indicator
 
 	public class ConstantLines : Indicator
 	{
-		public double Double_0 { get; set; }
-		public double Double_1 { get; set; }
-		public double Double_2 { get; set; }
-		public double Double_3 { get; set; }
+		public double Line1Value { get; set; }
+		public double Line2Value { get; set; }
+		public double Line3Value { get; set; }
+		public double Line4Value { get; set; }
 	}
 
 	public class CurrentDayOHL : Indicator

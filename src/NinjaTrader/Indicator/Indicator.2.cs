@@ -277,15 +277,15 @@ namespace NinjaTrader.Indicator
 		/// <summary>
 		/// Uses this indicator's own Input as the data series.
 		/// </summary>
-		public ConstantLines ConstantLines(double double_1, double double_2, double double_3, double double_4)
+		public ConstantLines ConstantLines(double line1Value, double line2Value, double line3Value, double line4Value)
 		{
-			return ConstantLines(Input, double_1, double_2, double_3, double_4);
+			return ConstantLines(Input, line1Value, line2Value, line3Value, line4Value);
 		}
 
 		/// <summary>
 		/// Keyed on four line levels and the input.
 		/// </summary>
-		public ConstantLines ConstantLines(Data.IDataSeries input, double double_1, double double_2, double double_3, double double_4)
+		public ConstantLines ConstantLines(Data.IDataSeries input, double line1Value, double line2Value, double line3Value, double line4Value)
 		{
 			// The tolerance double.Epsilon is the smallest positive double, so in practice the
 			// match is exact: 1.0 and 1.0 + 1e-15 count as different keys. A NaN level never falls
@@ -293,26 +293,23 @@ namespace NinjaTrader.Indicator
 			// instance on every call.
 			if (constantLinesInstances != null)
 				for (int idx = 0; idx < constantLinesInstances.Length; idx++)
-					if (Math.Abs(constantLinesInstances[idx].Double_0 - double_1) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Double_1 - double_2) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Double_2 - double_3) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Double_3 - double_4) <= double.Epsilon && constantLinesInstances[idx].EqualsInput(input))
+					if (Math.Abs(constantLinesInstances[idx].Line1Value - line1Value) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Line2Value - line2Value) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Line3Value - line3Value) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Line4Value - line4Value) <= double.Epsilon && constantLinesInstances[idx].EqualsInput(input))
 						return constantLinesInstances[idx];
 
 			lock (constantLinesPrototype)
 			{
-				// Each argument is stored in the property whose index is one lower: double_1 goes
-				// to Double_0, and so on up to double_4 in Double_3. The scans and the assignments
-				// below follow the same mapping.
-				constantLinesPrototype.Double_0 = double_1;
-				double_1 = constantLinesPrototype.Double_0;
-				constantLinesPrototype.Double_1 = double_2;
-				double_2 = constantLinesPrototype.Double_1;
-				constantLinesPrototype.Double_2 = double_3;
-				double_3 = constantLinesPrototype.Double_2;
-				constantLinesPrototype.Double_3 = double_4;
-				double_4 = constantLinesPrototype.Double_3;
+				constantLinesPrototype.Line1Value = line1Value;
+				line1Value = constantLinesPrototype.Line1Value;
+				constantLinesPrototype.Line2Value = line2Value;
+				line2Value = constantLinesPrototype.Line2Value;
+				constantLinesPrototype.Line3Value = line3Value;
+				line3Value = constantLinesPrototype.Line3Value;
+				constantLinesPrototype.Line4Value = line4Value;
+				line4Value = constantLinesPrototype.Line4Value;
 
 				if (constantLinesInstances != null)
 					for (int idx = 0; idx < constantLinesInstances.Length; idx++)
-						if (Math.Abs(constantLinesInstances[idx].Double_0 - double_1) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Double_1 - double_2) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Double_2 - double_3) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Double_3 - double_4) <= double.Epsilon && constantLinesInstances[idx].EqualsInput(input))
+						if (Math.Abs(constantLinesInstances[idx].Line1Value - line1Value) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Line2Value - line2Value) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Line3Value - line3Value) <= double.Epsilon && Math.Abs(constantLinesInstances[idx].Line4Value - line4Value) <= double.Epsilon && constantLinesInstances[idx].EqualsInput(input))
 							return constantLinesInstances[idx];
 
 				ConstantLines indicator = new ConstantLines();
@@ -321,10 +318,10 @@ namespace NinjaTrader.Indicator
 				indicator.ForceMaximumBarsLookBack256 = ForceMaximumBarsLookBack256;
 				indicator.MaximumBarsLookBack = MaximumBarsLookBack;
 				indicator.Input = input;
-				indicator.Double_0 = double_1;
-				indicator.Double_1 = double_2;
-				indicator.Double_2 = double_3;
-				indicator.Double_3 = double_4;
+				indicator.Line1Value = line1Value;
+				indicator.Line2Value = line2Value;
+				indicator.Line3Value = line3Value;
+				indicator.Line4Value = line4Value;
 				Indicators.Add(indicator);
 				indicator.SetUp();
 
