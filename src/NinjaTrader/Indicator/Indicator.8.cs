@@ -163,7 +163,7 @@ namespace NinjaTrader.Indicator
             foscShared = new FOSC();
             heikenAshiShared = new HeikenAshi();
             hmaShared = new HMA();
-            kamaInstance = new KAMA();
+            kamaShared = new KAMA();
             keltnerChannelShared = new KeltnerChannel();
             keyReversalDownShared = new KeyReversalDown();
             keyReversalUpShared = new KeyReversalUp();

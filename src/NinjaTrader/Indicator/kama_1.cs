@@ -10,10 +10,9 @@ namespace NinjaTrader.Indicator
 	public abstract partial class Indicator : IndicatorBase
 	{
 		/// <summary>
-		/// Serves as the lock object and settings normalizer for KAMA. Its name differs from the
-		/// other helpers, but its role is the same.
+		/// Serves as the lock object and settings normalizer for KAMA.
 		/// </summary>
-		private static KAMA kamaInstance = new KAMA();
+		private static KAMA kamaShared = new KAMA();
 		private KAMA[] kamaCache = null;
 
 		/// <summary>
@@ -32,16 +31,16 @@ namespace NinjaTrader.Indicator
 					if (kamaCache[idx] != null && kamaCache[idx].Fast == fast && kamaCache[idx].Period == period && kamaCache[idx].Slow == slow && kamaCache[idx].EqualsInput(input))
 						return kamaCache[idx];
 
-			lock (kamaInstance)
+			lock (kamaShared)
 			{
 				// Each of fast, period and slow is set and then read back before the search under
 				// the lock.
-				kamaInstance.Fast = fast;
-				fast = kamaInstance.Fast;
-				kamaInstance.Period = period;
-				period = kamaInstance.Period;
-				kamaInstance.Slow = slow;
-				slow = kamaInstance.Slow;
+				kamaShared.Fast = fast;
+				fast = kamaShared.Fast;
+				kamaShared.Period = period;
+				period = kamaShared.Period;
+				kamaShared.Slow = slow;
+				slow = kamaShared.Slow;
 
 				// A match needs all three values and the input to agree.
 				if (kamaCache != null)
