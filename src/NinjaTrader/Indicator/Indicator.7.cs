@@ -819,20 +819,20 @@ namespace NinjaTrader.Indicator
                     }
                 }
             }
-            JurikDMX jurikDMX2 = new JurikDMX();
-            jurikDMX2.SetUp();
-            jurikDMX2.CalculateOnBarClose = this.CalculateOnBarClose;
-            jurikDMX2.Input = input;
-            jurikDMX2.Smoothing = smoothing;
+            JurikDMX indicator = new JurikDMX();
+            indicator.SetUp();
+            indicator.CalculateOnBarClose = this.CalculateOnBarClose;
+            indicator.Input = input;
+            indicator.Smoothing = smoothing;
             JurikDMX[] array = new JurikDMX[(this.jurikDmxInstances == null) ? 1 : (this.jurikDmxInstances.Length + 1)];
             if (this.jurikDmxInstances != null)
             {
                 this.jurikDmxInstances.CopyTo(array, 0);
             }
-            array[array.Length - 1] = jurikDMX2;
+            array[array.Length - 1] = indicator;
             this.jurikDmxInstances = array;
-            base.Indicators.Add(jurikDMX2);
-            return jurikDMX2;
+            base.Indicators.Add(indicator);
+            return indicator;
         }
 
         /// <summary>
@@ -856,23 +856,23 @@ namespace NinjaTrader.Indicator
             {
                 for (int i = 0; i < this.jurikJmaInstances.Length; i++)
                 {
-                    if (Math.Abs(this.jurikJmaInstances[i].Phase - phase) <= 4.9406564584124654E-324 && Math.Abs(this.jurikJmaInstances[i].Smoothing - smoothing) <= 4.9406564584124654E-324 && this.jurikJmaInstances[i].EqualsInput(input))
+                    if (Math.Abs(this.jurikJmaInstances[i].Phase - phase) <= double.Epsilon && Math.Abs(this.jurikJmaInstances[i].Smoothing - smoothing) <= double.Epsilon && this.jurikJmaInstances[i].EqualsInput(input))
                         return this.jurikJmaInstances[i];
                 }
             }
-            JurikJMA jurikJMA1 = new JurikJMA();
-            jurikJMA1.SetUp();
-            jurikJMA1.CalculateOnBarClose = this.CalculateOnBarClose;
-            jurikJMA1.Input = input;
-            jurikJMA1.Phase = phase;
-            jurikJMA1.Smoothing = smoothing;
+            JurikJMA indicator = new JurikJMA();
+            indicator.SetUp();
+            indicator.CalculateOnBarClose = this.CalculateOnBarClose;
+            indicator.Input = input;
+            indicator.Phase = phase;
+            indicator.Smoothing = smoothing;
             JurikJMA[] array = new JurikJMA[this.jurikJmaInstances == null ? 1 : this.jurikJmaInstances.Length + 1];
             if (this.jurikJmaInstances != null)
-                this.jurikJmaInstances.CopyTo((Array)array, 0);
-            array[array.Length - 1] = jurikJMA1;
+                this.jurikJmaInstances.CopyTo(array, 0);
+            array[array.Length - 1] = indicator;
             this.jurikJmaInstances = array;
-            this.Indicators.Add(jurikJMA1);
-            return jurikJMA1;
+            this.Indicators.Add(indicator);
+            return indicator;
         }
 
         /// <summary>
@@ -894,22 +894,22 @@ namespace NinjaTrader.Indicator
             {
                 for (int i = 0; i < this.jurikRsxInstances.Length; i++)
                 {
-                    if (Math.Abs(this.jurikRsxInstances[i].Smooth - smooth) <= 4.9406564584124654E-324 && this.jurikRsxInstances[i].EqualsInput(input))
+                    if (Math.Abs(this.jurikRsxInstances[i].Smooth - smooth) <= double.Epsilon && this.jurikRsxInstances[i].EqualsInput(input))
                         return this.jurikRsxInstances[i];
                 }
             }
-            JurikRSX jurikRSX1 = new JurikRSX();
-            jurikRSX1.SetUp();
-            jurikRSX1.CalculateOnBarClose = this.CalculateOnBarClose;
-            jurikRSX1.Input = input;
-            jurikRSX1.Smooth = smooth;
+            JurikRSX indicator = new JurikRSX();
+            indicator.SetUp();
+            indicator.CalculateOnBarClose = this.CalculateOnBarClose;
+            indicator.Input = input;
+            indicator.Smooth = smooth;
             JurikRSX[] array = new JurikRSX[this.jurikRsxInstances == null ? 1 : this.jurikRsxInstances.Length + 1];
             if (this.jurikRsxInstances != null)
-                this.jurikRsxInstances.CopyTo((Array)array, 0);
-            array[array.Length - 1] = jurikRSX1;
+                this.jurikRsxInstances.CopyTo(array, 0);
+            array[array.Length - 1] = indicator;
             this.jurikRsxInstances = array;
-            this.Indicators.Add(jurikRSX1);
-            return jurikRSX1;
+            this.Indicators.Add(indicator);
+            return indicator;
         }
 
         /// <summary>
