@@ -124,7 +124,7 @@ namespace NinjaTrader.Indicator
             {
                 using (StreamWriter streamWriter = new StreamWriter(Core.UserDataDir + "\\log\\ntDataLog.txt", true))
                 {
-                    streamWriter.WriteLine(string.Format("{0};{1};{2}", (object)DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss"), (object)name, (object)value));
+                    streamWriter.WriteLine(string.Format("{0};{1};{2}", DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss"), name, value));
                 }
             }
         }
@@ -182,14 +182,14 @@ namespace NinjaTrader.Indicator
 
         public void write_tsdbg(double id, double value)
         {
-            string GetText1 = string.Format(this.debugFilePrefix + "ind_data.DEBUG{0:F2}.txt", (object)id);
+            string fileName = string.Format(this.debugFilePrefix + "ind_data.DEBUG{0:F2}.txt", id);
             bool append = this.debugWrittenValues.ContainsKey(id);
             if (!append)
             {
                 this.debugWrittenValues.Add(id, id);
             }
-            using (StreamWriter streamWriter = new StreamWriter(GetText1, append))
-                streamWriter.WriteLine("{0},{1}", (object)this.Time[0].ToString("yyyy.MM.dd HH:mm:ss"), (object)value);
+            using (StreamWriter streamWriter = new StreamWriter(fileName, append))
+                streamWriter.WriteLine("{0},{1}", this.Time[0].ToString("yyyy.MM.dd HH:mm:ss"), value);
         }
 
         public bool tsdbg(double id, double value)
@@ -197,15 +197,15 @@ namespace NinjaTrader.Indicator
             Dictionary<DateTime, double> dictionary;
             if (!this.debugSeries.ContainsKey(id))
             {
-                string GetText1 = string.Format(this.debugFilePrefix + "ind_data.DEBUG{0:F2}.txt", (object)id);
-                FileInfo fileInfo = new FileInfo(GetText1);
+                string fileName = string.Format(this.debugFilePrefix + "ind_data.DEBUG{0:F2}.txt", id);
+                FileInfo fileInfo = new FileInfo(fileName);
                 if (fileInfo.Exists)
                 {
                     dictionary = this.readDebugSeries(fileInfo.FullName);
                 }
                 else
                 {
-                    this.log("TradeStation Debug file not found DEBUG{0:F2}", (object)id);
+                    this.log("TradeStation Debug file not found DEBUG{0:F2}", id);
                     dictionary = new Dictionary<DateTime, double>();
                 }
                 this.debugSeries.Add(id, dictionary);
@@ -213,7 +213,7 @@ namespace NinjaTrader.Indicator
             else
                 dictionary = this.debugSeries[id];
             if (dictionary.ContainsKey(this.Time[0]) && Math.Abs(dictionary[this.Time[0]] - value) > 0.000001)
-                Indicator.msglog(string.Format("DEBUG{0:F2}", (object)id), "{0} cb {1}    {2:F6} != {3:F6}", (object)this.Time[0], (object)this.CurrentBar, (object)dictionary[this.Time[0]], (object)value);
+                Indicator.msglog(string.Format("DEBUG{0:F2}", id), "{0} cb {1}    {2:F6} != {3:F6}", this.Time[0], this.CurrentBar, dictionary[this.Time[0]], value);
             return true;
         }
         public DateTime ParseLogDate(string val)
@@ -222,25 +222,23 @@ namespace NinjaTrader.Indicator
             if (val.IndexOf('/') > 0)
             {
                 string[] strArray = val.Split(' ');
-                dateTime = DateTime.ParseExact(strArray[0], "MM/dd/yyyy", (IFormatProvider)CultureInfo.InvariantCulture);
+                dateTime = DateTime.ParseExact(strArray[0], "MM/dd/yyyy", CultureInfo.InvariantCulture);
                 int result = Convert.ToInt32(strArray[1]);
                 dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, result / 100, result % 100, 0);
-                DateTime date = dateTime;
-                return date;
+                return dateTime;
             }
             if (val.IndexOf('.') > 0)
             {
                 if (val.Length == 16)
-                    dateTime = DateTime.ParseExact(val, "yyyy.MM.dd HH:mm", (IFormatProvider)CultureInfo.InvariantCulture);
+                    dateTime = DateTime.ParseExact(val, "yyyy.MM.dd HH:mm", CultureInfo.InvariantCulture);
                 else
-                    dateTime = DateTime.ParseExact(val, "yyyy.MM.dd HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
+                    dateTime = DateTime.ParseExact(val, "yyyy.MM.dd HH:mm:ss", CultureInfo.InvariantCulture);
             }
             else if (val.Length > 11)
-                dateTime = DateTime.ParseExact(val, "yyyyMMdd HHmm", (IFormatProvider)CultureInfo.InvariantCulture);
+                dateTime = DateTime.ParseExact(val, "yyyyMMdd HHmm", CultureInfo.InvariantCulture);
             else
-                dateTime = DateTime.ParseExact(val, "yyyyMMdd mm", (IFormatProvider)CultureInfo.InvariantCulture);
-            DateTime date1 = dateTime;
-            return date1;
+                dateTime = DateTime.ParseExact(val, "yyyyMMdd mm", CultureInfo.InvariantCulture);
+            return dateTime;
         }
         public Dictionary<DateTime, double> readDebugSeries(string fileName)
         {
