@@ -236,14 +236,14 @@ public partial class Scripted
 			var lines = new System.Collections.Generic.List<string>();
 			var listener = new TraceLines(lines);
 			System.Diagnostics.Trace.Listeners.Add(listener);
-			Indicator.IsLicenseChecked = true;
+			Indicator.LogToTrace = true;
 			try
 			{
 				Run(Closes(100, 100, 100), t => t.logPrefix = "probe: ", t => { if (t.CurrentBar == 1) t.TradeSignal(1); });
 			}
 			finally
 			{
-				Indicator.IsLicenseChecked = false;
+				Indicator.LogToTrace = false;
 				System.Diagnostics.Trace.Listeners.Remove(listener);
 			}
 			Assert.Contains(lines, l => l.StartsWith("LOG:,,Scripted,,Info,probe: Long signal, enter Long"));

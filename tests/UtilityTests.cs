@@ -41,7 +41,7 @@ public class Probe : NinjaTrader.Indicator.Indicator
 			var lines = new List<string>();
 			var listener = new TraceLines(lines);
 			System.Diagnostics.Trace.Listeners.Add(listener);
-			NinjaTrader.Indicator.Indicator.IsLicenseChecked = true;
+			NinjaTrader.Indicator.Indicator.LogToTrace = true;
 			try
 			{
 				var bars = Charts.Minutes(new DateTime(2026, 12, 1, 9, 30, 0), new double[] { 100, 100, 100, 100, 1 }, new double[] { 101, 101, 101, 101, 1 });
@@ -55,7 +55,7 @@ public class Probe : NinjaTrader.Indicator.Indicator
 			}
 			finally
 			{
-				NinjaTrader.Indicator.Indicator.IsLicenseChecked = false;
+				NinjaTrader.Indicator.Indicator.LogToTrace = false;
 				System.Diagnostics.Trace.Listeners.Remove(listener);
 			}
 

@@ -85,11 +85,11 @@ namespace NinjaTrader.Indicator
         [Browsable(false)]
         public bool EnableTrace
         {
-            get { return IsLicenseChecked; }
+            get { return LogToTrace; }
 
             set
             {
-                IsLicenseChecked = value;
+                LogToTrace = value;
                 if (logger != null)
                 {
                     logger.logToTrace = value;
@@ -103,7 +103,7 @@ namespace NinjaTrader.Indicator
         /// </summary>
         internal void WriteBarDataLog()
         {
-            lock (CachedLicenseKey)
+            lock (DataLogLock)
             {
                 using (StreamWriter log = new StreamWriter(Core.UserDataDir + @"\log\ntDataLog.txt", (CurrentBar > 0)))
                 {
@@ -120,7 +120,7 @@ namespace NinjaTrader.Indicator
 
         internal static void WriteDataLog(string name, string value)
         {
-            lock (CachedLicenseKey)
+            lock (DataLogLock)
             {
                 using (StreamWriter streamWriter = new StreamWriter(Core.UserDataDir + "\\log\\ntDataLog.txt", true))
                 {
@@ -134,7 +134,7 @@ namespace NinjaTrader.Indicator
             if (logger == null)
             {
                 logger = new Logger(GetType().Name, "IND", "IND");
-                logger.logToTrace = IsLicenseChecked;
+                logger.logToTrace = LogToTrace;
             }
             string message = String.Format(msg, args);
             logger.LogMessage("INFO", message);
@@ -145,7 +145,7 @@ namespace NinjaTrader.Indicator
             if (logger == null)
             {
                 logger = new Logger(GetType().Name, "IND", "IND");
-                logger.logToTrace = IsLicenseChecked;
+                logger.logToTrace = LogToTrace;
             }
 
             // get caller info
@@ -177,7 +177,7 @@ namespace NinjaTrader.Indicator
 
         public static void msglog(string module, string msg, params object[] args)
         {
-            Logger.log(module, IsLicenseChecked, msg, args);
+            Logger.log(module, LogToTrace, msg, args);
         }
 
         public void write_tsdbg(double id, double value)

@@ -227,11 +227,11 @@ namespace NinjaTrader.Indicator
             zigZagShared = new ZigZag();
             zlemaShared = new ZLEMA();
             canvasIndicatorShared = new CanvasIndicator();
-            // License state starts out unchecked and invalid, with no check method or target
-            // bound.
-            IsLicenseChecked = false;
+            // Trace starts off and the data log gets its lock. License state starts out invalid,
+            // with no check method or target bound.
+            LogToTrace = false;
             LicenseStatusMessage = "NinjaTrader";
-            CachedLicenseKey = "lock";
+            DataLogLock = "lock";
             IsLicenseValid = false;
             LicenseCheckMethod = null;
             LicenseCheckTarget = null;

@@ -185,11 +185,11 @@ private static ZLEMA zlemaShared;
 
 private static CanvasIndicator canvasIndicatorShared;
 
-internal static bool IsLicenseChecked = false;
+internal static bool LogToTrace = false;
 
 internal static string LicenseStatusMessage;
 
-private static string CachedLicenseKey;
+private static string DataLogLock;
 
 private static bool IsLicenseValid = false;
 

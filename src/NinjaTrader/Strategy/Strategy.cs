@@ -51,12 +51,12 @@ namespace NinjaTrader.Strategy
 
 		protected void log(string msg, params object[] args)
 		{
-			Logger.log(Name, NinjaTrader.Indicator.Indicator.IsLicenseChecked, msg, args);
+			Logger.log(Name, NinjaTrader.Indicator.Indicator.LogToTrace, msg, args);
 		}
 
 		protected void error(string msg, params object[] args)
 		{
-			Logger.error(Name, NinjaTrader.Indicator.Indicator.IsLicenseChecked, msg, args);
+			Logger.error(Name, NinjaTrader.Indicator.Indicator.LogToTrace, msg, args);
 		}
 
 		internal void LogException(string msg, Exception ex)
