@@ -78,12 +78,13 @@ namespace NinjaTrader.Indicator
                 {
                     Value.Set(Close[0]);
                     current_bar_index = this.CurrentBar;
-                    // current_bar_1 is the secondary series' CurrentBar, and current_bar copies it
-                    // at the end of each full pass. A primary update therefore goes no further
-                    // until the secondary index has changed since that pass. Both start at 0, so
-                    // setup waits until the secondary series reaches bar 1. Value and
-                    // current_bar_index above are still updated on every call.
-                    if (current_bar == current_bar_1)
+                    // secondaryCurrentBar is the secondary series' CurrentBar, and
+                    // lastPassSecondaryBar copies it at the end of each full pass. A primary
+                    // update therefore goes no further until the secondary index has changed
+                    // since that pass. Both start at 0, so setup waits until the secondary series
+                    // reaches bar 1. Value and current_bar_index above are still updated on every
+                    // call.
+                    if (lastPassSecondaryBar == secondaryCurrentBar)
                         return;
 
                     if (!AllowToRun()) return;
@@ -156,10 +157,10 @@ namespace NinjaTrader.Indicator
                     Bars bars = this.BarsArray[1];
                     int bar = bars.GetBar(Time[0]);
                     // Nothing is fed while either series is on bar 0. Feeding starts at secondary
-                    // index 1 because tmp_index begins at 0.
+                    // index 1 because lastFedSecondaryBar begins at 0.
                     if (bar > 0 && CurrentBar > 0)
                     {
-                        for (int i = tmp_index + 1; i <= bar; i++)
+                        for (int i = lastFedSecondaryBar + 1; i <= bar; i++)
                         {
                             // A bar counts as closed when it is historical, when
                             // CalculateOnBarClose is set, or when a newer secondary bar follows
@@ -167,11 +168,12 @@ namespace NinjaTrader.Indicator
                             AddBarData(bars, Historical || CalculateOnBarClose || (i < bar),
                                 i == bar, i);
                         }
-                        // In real time tmp_index stays one behind the newest secondary bar, so
-                        // that bar is fed again on the next update; bar 50 leaves tmp_index at 49.
+                        // In real time lastFedSecondaryBar stays one behind the newest secondary
+                        // bar, so that bar is fed again on the next update; bar 50 leaves
+                        // lastFedSecondaryBar at 49.
                         // Historical bars move it to the bar itself. Math.Max keeps it from moving
                         // backwards.
-                        tmp_index = Math.Max(tmp_index, bar - (Historical ? 0 : 1));
+                        lastFedSecondaryBar = Math.Max(lastFedSecondaryBar, bar - (Historical ? 0 : 1));
                     }
 
                     // While history loads, _startDate is MaxValue and no session is plotted here.
@@ -179,17 +181,17 @@ namespace NinjaTrader.Indicator
                     if (sessionManager.TpoSessions.Count > 0 && _startDate != DateTime.MaxValue)
                     {
                         // On historical bars other than the last two, only sessions before the
-                        // last one are plotted, each exactly once as virgin_start_index advances.
+                        // last one are plotted, each exactly once as lastPlottedSessionIndex advances.
                         // Starting from -1 with five sessions, indexes 0 to 3 are plotted and the
                         // last session stays open.
                         if (Historical && CurrentBar < Bars.Count - 2)
                         {
-                            while (virgin_start_index < sessionManager.TpoSessions.Count - 2)
+                            while (lastPlottedSessionIndex < sessionManager.TpoSessions.Count - 2)
                             {
-                                TpoSession nextSession = sessionManager.TpoSessions[virgin_start_index + 1];
+                                TpoSession nextSession = sessionManager.TpoSessions[lastPlottedSessionIndex + 1];
                                 currentSession = nextSession;
                                 UpdateProfilePlot(nextSession);
-                                virgin_start_index++;
+                                lastPlottedSessionIndex++;
                             }
                         }
                         else
@@ -197,11 +199,11 @@ namespace NinjaTrader.Indicator
                             // In real time or on the last bars, a newly started session triggers
                             // one final replot of the previous one. The last session is replotted
                             // on every pass.
-                            if (virgin_start_index != sessionManager.TpoSessions.Count - 2 && sessionManager.TpoSessions.Count > 1)
+                            if (lastPlottedSessionIndex != sessionManager.TpoSessions.Count - 2 && sessionManager.TpoSessions.Count > 1)
                             {
                                 TpoSession previousSession = sessionManager.TpoSessions[sessionManager.TpoSessions.Count - 2];
                                 UpdateProfilePlot(previousSession);
-                                virgin_start_index = sessionManager.TpoSessions.Count - 2;
+                                lastPlottedSessionIndex = sessionManager.TpoSessions.Count - 2;
                             }
 
                             TpoSession lastSession = sessionManager.TpoSessions[sessionManager.TpoSessions.Count - 1];
@@ -210,7 +212,7 @@ namespace NinjaTrader.Indicator
                         }
                     }
                     bIgniteCalculations = false;
-                    current_bar = current_bar_1;
+                    lastPassSecondaryBar = secondaryCurrentBar;
                     if (!showBars)
                     {
                         BarColor = Color.Transparent;
@@ -220,7 +222,7 @@ namespace NinjaTrader.Indicator
                 else
                 {
                     // Recorded for the next primary pass and for RebuildProfiles.
-                    current_bar_1 = this.CurrentBar;
+                    secondaryCurrentBar = this.CurrentBar;
                 }
             }
             catch (Exception e)
@@ -283,8 +285,8 @@ namespace NinjaTrader.Indicator
             {
                 if ((object)ChartControl != null)
                 {
-                    ChartControl.ChartPanel.MouseDown -= panel1_MouseDown;
-                    ChartControl.ChartPanel.MouseMove -= panel1_MouseMove;
+                    ChartControl.ChartPanel.MouseDown -= ChartPanel_MouseDown;
+                    ChartControl.ChartPanel.MouseMove -= ChartPanel_MouseMove;
                     RemoveMenuItems();
                 }
             }
@@ -321,13 +323,13 @@ namespace NinjaTrader.Indicator
                 // Mouse events serve both the menu actions and the hover data box.
                 if (enableContexMenu || databox_show)
                 {
-                    base.ChartControl.ChartPanel.MouseDown += this.panel1_MouseDown;
-                    base.ChartControl.ChartPanel.MouseMove += this.panel1_MouseMove;
+                    base.ChartControl.ChartPanel.MouseDown += this.ChartPanel_MouseDown;
+                    base.ChartControl.ChartPanel.MouseMove += this.ChartPanel_MouseMove;
                 }
 
                 if (databox_show)
                 {
-                    // The 75 ms interval acts as a pause detector. panel1_MouseMove restarts the
+                    // The 75 ms interval acts as a pause detector. ChartPanel_MouseMove restarts the
                     // timer, so the box refreshes only after the pointer rests that long.
                     hoverTimer = new System.Windows.Forms.Timer();
                     // Adds the event and the event handler for the method that will 
@@ -403,21 +405,21 @@ namespace NinjaTrader.Indicator
         }
 
         /// <summary>
-        /// bar_1 and bar_2 are absolute bar indexes. The start time is taken from the bar before
-        /// bar_1: with CurrentBarArray[0] 1000 and bar_1 900, Times[0][101] is bar 899.
+        /// startBar and endBar are absolute bar indexes. The start time is taken from the bar before
+        /// startBar: with CurrentBarArray[0] 1000 and startBar 900, Times[0][101] is bar 899.
         /// </summary>
-        private void CreateRangeSelectionProfile(int bar_1, int bar_2)
+        private void CreateRangeSelectionProfile(int startBar, int endBar)
         {
-            log("Range Select {0} {1} {2} {3}", bar_1, bar_2,
-                Times[0][CurrentBarArray[0] - bar_1 + 1],
-                Times[0][CurrentBarArray[0] - bar_2]);
+            log("Range Select {0} {1} {2} {3}", startBar, endBar,
+                Times[0][CurrentBarArray[0] - startBar + 1],
+                Times[0][CurrentBarArray[0] - endBar]);
             sessionManager.CustomSplits = null;
             sessionManager.SessionRanges.Clear();
             sessionManager.ClearCustomSessions();
 
-            sessionManager.CreateCustomSession(bar_1, bar_2,
-                Times[0][CurrentBarArray[0] - bar_1 + 1],
-                Times[0][CurrentBarArray[0] - bar_2]);
+            sessionManager.CreateCustomSession(startBar, endBar,
+                Times[0][CurrentBarArray[0] - startBar + 1],
+                Times[0][CurrentBarArray[0] - endBar]);
             this.ReloadChart();
         }
 
@@ -477,14 +479,14 @@ namespace NinjaTrader.Indicator
         /// Any button records the bar and the letter hit. The menu actions use activeSession,
         /// activePeriod and clickBarIndex from this click, and a pending range selection ends here.
         /// </summary>
-        private void panel1_MouseDown(object sender, MouseEventArgs e)
+        private void ChartPanel_MouseDown(object sender, MouseEventArgs e)
         {
             double dPrice = base.Bars.Instrument.MasterInstrument.Round2TickSize(this.GetValueByY(e.Y));
 
             activePeriod = null;
             activeSession = null;
             clickBarIndex = this.GetBarIdxByX(e.X);
-            if (getSessionIndex(e.X, dPrice, ref activeSession, ref activePeriod))
+            if (FindSessionAt(e.X, dPrice, ref activeSession, ref activePeriod))
             {
                 string sLetter = "";
                 if (activePeriod != null)
@@ -502,7 +504,7 @@ namespace NinjaTrader.Indicator
             }
         }
 
-        private void panel1_MouseMove(object sender, MouseEventArgs e)
+        private void ChartPanel_MouseMove(object sender, MouseEventArgs e)
         {
             try
             {
@@ -554,7 +556,7 @@ namespace NinjaTrader.Indicator
         /// </summary>
         internal void RebuildProfiles(object state)
         {
-            log("Start reload {0} {1}", current_bar_index, current_bar_1);
+            log("Start reload {0} {1}", current_bar_index, secondaryCurrentBar);
             foreach (TpoSession session in sessionManager.TpoSessions)
                 session.Reset();
             sessionManager.CurrentSession = null;
@@ -565,7 +567,7 @@ namespace NinjaTrader.Indicator
             this.profileObjects.ClearObjects();
             this.currentSession = null;
             // idx counts bars ago, so the loop runs from the oldest bar to the newest.
-            for (int idx = current_bar_1 - 1; idx >= 0; --idx)
+            for (int idx = secondaryCurrentBar - 1; idx >= 0; --idx)
             {
                 int primary_idx = this.BarsArray[0].GetBar(Time[idx]);
                 DateTime dt = this.Time[idx];
@@ -604,14 +606,14 @@ namespace NinjaTrader.Indicator
 
         /// <summary>
         /// Fills the data box for the session under the pointer. The session is used even when no
-        /// letter was hit, because getSessionIndex sets it from the horizontal position alone.
+        /// letter was hit, because FindSessionAt sets it from the horizontal position alone.
         /// </summary>
         private void realMouseMove()
         {
             double dPrice = base.Bars.Instrument.MasterInstrument.Round2TickSize(GetValueByY(mouseY));
             TpoPeriod period = null;
             TpoSession session = null;
-            getSessionIndex(mouseX, dPrice, ref session, ref period);
+            FindSessionAt(mouseX, dPrice, ref session, ref period);
             if (session != null)
             {
                 // Only a change of session or of tick-rounded price refreshes the box.
@@ -911,7 +913,7 @@ namespace NinjaTrader.Indicator
         /// covering the price. With intStart 300 and columnWidth 10, the third covering period
         /// spans x 320 to 330.
         /// </summary>
-        private bool getSessionIndex(int x, double price, ref TpoSession session, ref TpoPeriod period)
+        private bool FindSessionAt(int x, double price, ref TpoSession session, ref TpoPeriod period)
         {
             period = null;
             session = null;
@@ -1308,7 +1310,7 @@ namespace NinjaTrader.Indicator
                     if (bIgniteCalculations && this.currentSession != null)
                     {
                         Bars bars = this.BarsArray[1];
-                        this.AddBarData(bars, false, true, current_bar_1);
+                        this.AddBarData(bars, false, true, secondaryCurrentBar);
                         this.UpdateProfilePlot(this.currentSession);
                         bIgniteCalculations = false;
                     }
@@ -1430,19 +1432,19 @@ namespace NinjaTrader.Indicator
         /// </summary>
         int current_bar_index = 0;
 
-        int current_bar_1 = 0;
+        int secondaryCurrentBar = 0;
 
         bool bUseCurrentVolume = false;
 
         /// <summary>
         /// Last secondary bar index handed to the session manager.
         /// </summary>
-        int tmp_index = 0;
+        int lastFedSecondaryBar = 0;
 
         /// <summary>
         /// Index of the last session plotted during historical processing; -1 means none yet.
         /// </summary>
-        int virgin_start_index = -1;
+        int lastPlottedSessionIndex = -1;
 
         bool _get_history = false;
 
@@ -1454,7 +1456,7 @@ namespace NinjaTrader.Indicator
 
         bool bIgniteCalculations = true;
 
-        int current_bar = 0;
+        int lastPassSecondaryBar = 0;
 
         bool isRangeSelect = false;
         /// <summary>
@@ -2237,11 +2239,11 @@ namespace NinjaTrader.Indicator
 
         public class IBColorBag : TPOChart2.ColorBag
         {
-            private Color color_0 = Color.Red;
-            private Color color_1 = Color.Yellow;
-            private Color color_2 = Color.PaleGreen;
-            private Color color_3 = Color.FromArgb(255, 198, 170);
-            private Color color_4 = Color.Blue;
+            private Color ibColor = Color.Red;
+            private Color ib150Color = Color.Yellow;
+            private Color ib200Color = Color.PaleGreen;
+            private Color ib300Color = Color.FromArgb(255, 198, 170);
+            private Color openRangeColor = Color.Blue;
 
             [Description("IB (Initial Balance)")]
             [Gui.Design.DisplayName("01: IB (Initial Balance)")]
@@ -2250,8 +2252,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color IBColor
             {
-                get { return this.color_0; }
-                set { this.color_0 = value; }
+                get { return this.ibColor; }
+                set { this.ibColor = value; }
             }
 
             [Browsable(false)]
@@ -2268,8 +2270,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color IB150
             {
-                get { return this.color_1; }
-                set { this.color_1 = value; }
+                get { return this.ib150Color; }
+                set { this.ib150Color = value; }
             }
 
             [Browsable(false)]
@@ -2286,8 +2288,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color IB200
             {
-                get { return this.color_2; }
-                set { this.color_2 = value; }
+                get { return this.ib200Color; }
+                set { this.ib200Color = value; }
             }
 
             [Browsable(false)]
@@ -2304,8 +2306,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color IB300
             {
-                get { return this.color_3; }
-                set { this.color_3 = value; }
+                get { return this.ib300Color; }
+                set { this.ib300Color = value; }
             }
 
             [Browsable(false)]
@@ -2322,8 +2324,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color OpenRange
             {
-                get { return this.color_4; }
-                set { this.color_4 = value; }
+                get { return this.openRangeColor; }
+                set { this.openRangeColor = value; }
             }
 
             [Browsable(false)]
@@ -2336,10 +2338,10 @@ namespace NinjaTrader.Indicator
 
         public class VAColorBag : TPOChart2.ColorBag
         {
-            private Color color_0 = Color.Yellow;
-            private Color color_1 = Color.Red;
-            private Color color_2 = Color.Blue;
-            private Color color_3 = Color.Green;
+            private Color vaRangeColor = Color.Yellow;
+            private Color highRangeColor = Color.Red;
+            private Color lowRangeColor = Color.Blue;
+            private Color pocRangeColor = Color.Green;
 
             [Description("VA Range")]
             [Gui.Design.DisplayName("01: VA Range")]
@@ -2348,8 +2350,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color VARange
             {
-                get { return this.color_0; }
-                set { this.color_0 = value; }
+                get { return this.vaRangeColor; }
+                set { this.vaRangeColor = value; }
             }
 
             [Browsable(false)]
@@ -2366,8 +2368,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color HighRange
             {
-                get { return this.color_1; }
-                set { this.color_1 = value; }
+                get { return this.highRangeColor; }
+                set { this.highRangeColor = value; }
             }
 
             [Browsable(false)]
@@ -2384,8 +2386,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color LowRange
             {
-                get { return this.color_2; }
-                set { this.color_2 = value; }
+                get { return this.lowRangeColor; }
+                set { this.lowRangeColor = value; }
             }
 
             [Browsable(false)]
@@ -2402,8 +2404,8 @@ namespace NinjaTrader.Indicator
             [GridCategory("Display")]
             public Color POCRange
             {
-                get { return this.color_3; }
-                set { this.color_3 = value; }
+                get { return this.pocRangeColor; }
+                set { this.pocRangeColor = value; }
             }
 
             [Browsable(false)]
@@ -2651,7 +2653,7 @@ namespace NinjaTrader.Indicator
                 }
 
                 // plotRect spans from the top of the high row to the bottom of the low row.
-                // getSessionIndex tests x against it.
+                // FindSessionAt tests x against it.
                 plotRect = new System.Drawing.Rectangle(startX, this.PriceToYOffset(this.chart.toPrice(this.highTick)),
                     endX - startX,
                     this.PriceToYOffset(this.chart.toPrice(this.lowTick) - this.chart.sessionManager.TickSize) - this.PriceToYOffset(this.chart.toPrice(this.highTick)));
@@ -2795,8 +2797,8 @@ namespace NinjaTrader.Indicator
             {
                 int width = this.chart.coloredBarsWidth;
                 int y = this.PriceToYOffset(highPrice);
-                int k = this.PriceToYOffset(lowPrice - (double)this.chart.sessionManager.TickSize);
-                graphics.FillRectangle(brush, x - width, y, width, k - y);
+                int yBottom = this.PriceToYOffset(lowPrice - (double)this.chart.sessionManager.TickSize);
+                graphics.FillRectangle(brush, x - width, y, width, yBottom - y);
             }
         }
 
