@@ -13,15 +13,15 @@ internal class TpoPeriod
     internal double RawHigh;
     internal double RawLow;
     internal DateTime StartTime;
-    internal int SessionIndex;
+    internal int StartBar;
     internal int PeriodIndex;
     internal TimeSpan Offset;
-    internal int ChartIndex;
+    internal int LabelIndex;
 
-    internal TpoPeriod(int periodIndex, int sessionIndex, DateTime startTime, TimeSpan offset, int chartIndex)
+    internal TpoPeriod(int periodIndex, int startBar, DateTime startTime, TimeSpan offset, int labelIndex)
     {
         this.PeriodIndex = periodIndex;
-        this.SessionIndex = sessionIndex;
+        this.StartBar = startBar;
         this.StartTime = startTime;
         this.Low = double.MaxValue;
         this.High = double.MinValue;
@@ -30,7 +30,7 @@ internal class TpoPeriod
         this.RawLow = double.MaxValue;
         this.RawHigh = double.MinValue;
         this.Offset = offset;
-        this.ChartIndex = chartIndex;
+        this.LabelIndex = labelIndex;
     }
 
     /// <summary>

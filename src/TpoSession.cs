@@ -16,21 +16,21 @@ internal class TpoSession
     internal double InitialLow;
     internal double OverallLow;
     internal double OverallHigh;
-    internal double Unused;
+    internal double LastClose;
     internal int LabelIndex;
     internal TpoSessionManager Context;
     internal double HighestPrice = double.MinValue;
     internal double LowestPrice = double.MaxValue;
     internal bool RangeChanged = true;
     internal double OpenPrice = double.NaN;
-    internal double SessionHigh;
-    internal double SessionLow;
+    internal double OpenRangeHigh;
+    internal double OpenRangeLow;
     internal double PointOfControl;
-    internal TpoSession PriorSession;
-    internal TpoSession ParentSession;
-    internal TpoSession NextSession;
+    internal TpoSession VpocLineEnd;
+    internal TpoSession VvahLineEnd;
+    internal TpoSession VvalLineEnd;
     internal DateTime BarTime;
-    internal int SessionId;
+    internal int StartBar;
     internal int LastUpdateBar;
     internal DateTime SessionBegin;
     internal DateTime SessionStart;
@@ -60,16 +60,16 @@ internal class TpoSession
     /// AdjustSessionBounds works on local copies. Afterwards SessionBegin and SessionStart take
     /// barTime itself, while only SessionEnd takes the adjusted value.
     /// </summary>
-    internal TpoSession(TpoSessionManager context, int sessionId, DateTime barTime, DateTime sessionBegin, DateTime sessionEnd, DateTime referenceTime, int labelMode)
+    internal TpoSession(TpoSessionManager context, int startBar, DateTime barTime, DateTime sessionBegin, DateTime sessionEnd, DateTime referenceTime, int labelMode)
     {
         this.Levels = new SortedList();
         this.IsCalculated = false;
-        this.PeriodLimit = sessionId;
+        this.PeriodLimit = startBar;
         this.LabelIndex = -1;
         this.Periods = new List<TpoPeriod>();
         this.Context = context;
         this.BarTime = barTime;
-        this.SessionId = sessionId;
+        this.StartBar = startBar;
         DateTime timeNow = sessionBegin;
         DateTime timeSessBegin = sessionBegin;
         DateTime timeSessEnd = sessionEnd;
@@ -77,8 +77,8 @@ internal class TpoSession
         this.SessionBegin = barTime;
         this.SessionStart = barTime;
         this.SessionEnd = timeSessEnd;
-        this.SessionLow = double.MaxValue;
-        this.SessionHigh = double.MinValue;
+        this.OpenRangeLow = double.MaxValue;
+        this.OpenRangeHigh = double.MinValue;
         // Split sessions pass labelMode 1 and are labelled by the clock time of the adjusted
         // begin. A begin after 20:00 is labelled with the following calendar date.
         if (labelMode > 0)
@@ -109,8 +109,8 @@ internal class TpoSession
     }
 
     /// <summary>
-    /// Snaps the three times to the period that holds barTime, by SessionType. PeriodMinutes is the
-    /// period length in that type's unit: minutes, days, weeks or months. Only the Minute type
+    /// Snaps the three times to the period that holds barTime, by SessionType. SessionLength is the
+    /// session length in that type's unit: minutes, days, weeks or months. Only the Minute type
     /// returns a nonzero period number. Year snaps to blocks of whole years.
     /// </summary>
     internal static int AdjustSessionBounds(TpoSessionManager context, DateTime barTime, ref DateTime sessionBegin, ref DateTime sessionStart, ref DateTime sessionEnd)
@@ -120,24 +120,24 @@ internal class TpoSession
         int num = 0;
         if (context.SessionType == SessionTypeInternal.Minute)
         {
-            // Example: begin 09:30, bar 10:47, PeriodMinutes 30 gives floor(77 / 30) = 2, so the
+            // Example: begin 09:30, bar 10:47, SessionLength 30 gives floor(77 / 30) = 2, so the
             // begin becomes 10:30 and the end 11:00.
-            num = (int)Math.Floor((double)(barTime.Subtract(time).TotalMinutes / ((double)context.PeriodMinutes)));
-            int minutes = num * context.PeriodMinutes;
+            num = (int)Math.Floor((double)(barTime.Subtract(time).TotalMinutes / ((double)context.SessionLength)));
+            int minutes = num * context.SessionLength;
             sessionBegin = sessionBegin.AddMinutes((double)minutes);
             sessionStart = sessionBegin;
             // The end is only pulled in, never pushed past the session end it was given.
-            if (sessionStart.AddMinutes((double)context.PeriodMinutes) < sessionEnd)
+            if (sessionStart.AddMinutes((double)context.SessionLength) < sessionEnd)
             {
-                sessionEnd = sessionStart.AddMinutes((double)context.PeriodMinutes);
+                sessionEnd = sessionStart.AddMinutes((double)context.SessionLength);
             }
             return num;
         }
         if (context.SessionType == SessionTypeInternal.Year)
         {
-            // Blocks of PeriodMinutes years, each starting on 1 January of the bar's year.
+            // Blocks of SessionLength years, each starting on 1 January of the bar's year.
             sessionBegin = new DateTime(barTime.Year, 1, 1);
-            sessionEnd = sessionBegin.AddYears(context.PeriodMinutes);
+            sessionEnd = sessionBegin.AddYears(context.SessionLength);
             return num;
         }
 
@@ -148,40 +148,40 @@ internal class TpoSession
             {
                 // The anchor date is set once and then shared, so every DaysBack window is
                 // measured from the same day.
-                if (context.LastFillTime == DateTime.MinValue)
+                if (context.DaysBackAnchor == DateTime.MinValue)
                 {
-                    context.LastFillTime = DateTime.Now.Date;
-                    context.Log("Set global reference date to {0} {1}", new object[] { context.LastFillTime, context.SessionType });
+                    context.DaysBackAnchor = DateTime.Now.Date;
+                    context.Log("Set global reference date to {0} {1}", new object[] { context.DaysBackAnchor, context.SessionType });
                 }
 
-                // The window ends on the anchor day. With PeriodMinutes 3 and the anchor on the
+                // The window ends on the anchor day. With SessionLength 3 and the anchor on the
                 // 10th, the window starts on the 8th.
-                timeDday = context.LastFillTime.AddDays(-context.PeriodMinutes + 1);
+                timeDday = context.DaysBackAnchor.AddDays(-context.SessionLength + 1);
             }
             timeDday = timeDday.Add(timeOfDay);
 
             // step by whole periods until the period holding the bar time is found
-            while (!(timeDday <= barTime && timeDday.AddDays(context.PeriodMinutes) > barTime))
+            while (!(timeDday <= barTime && timeDday.AddDays(context.SessionLength) > barTime))
             {
                 // A bar later than the anchor stops the search where it stands instead of stepping
                 // forward.
-                if (context.SessionType == SessionTypeInternal.DaysBack && barTime > context.LastFillTime)
+                if (context.SessionType == SessionTypeInternal.DaysBack && barTime > context.DaysBackAnchor)
                 {
                     break;
                 }
                 if (timeDday < barTime)
                 {
-                    timeDday = timeDday.AddDays(context.PeriodMinutes);
+                    timeDday = timeDday.AddDays(context.SessionLength);
                 }
                 else if (timeDday > barTime)
                 {
-                    timeDday = timeDday.AddDays(-context.PeriodMinutes);
+                    timeDday = timeDday.AddDays(-context.SessionLength);
                 }
             }
 
             sessionBegin = timeDday;
             sessionStart = timeDday;
-            sessionEnd = timeDday.AddDays(context.PeriodMinutes);
+            sessionEnd = timeDday.AddDays(context.SessionLength);
 
             if (context.SourceBars != null)
             {
@@ -195,7 +195,7 @@ internal class TpoSession
                 context.SourceBars.Session.GetNextBeginEnd(timeNextSess.AddMinutes(10.0), out timeLastSess, out timeNextSess);
 
                 // for single day profiles, end the session where the instrument's session begins
-                if (sessionEnd > timeLastSess && timeLastSess > sessionStart && context.PeriodMinutes == 1)
+                if (sessionEnd > timeLastSess && timeLastSess > sessionStart && context.SessionLength == 1)
                 {
                     context.Log("Adjust session end time from {0} tp {1}", new object[] { sessionEnd, timeLastSess });
                     sessionEnd = timeLastSess;
@@ -206,29 +206,29 @@ internal class TpoSession
         }
         if (context.SessionType == SessionTypeInternal.Week)
         {
-            // sessionStart is not changed for Week. The length is 7 * PeriodMinutes days, so 2
+            // sessionStart is not changed for Week. The length is 7 * SessionLength days, so 2
             // gives 14.
             barTime = TpoSessionManager.GetWeekStart(barTime, DayOfWeek.Sunday);
             sessionBegin = barTime;
-            sessionEnd = sessionBegin.AddDays((double)((7 * (context.PeriodMinutes - 1)) + 7));
+            sessionEnd = sessionBegin.AddDays((double)((7 * (context.SessionLength - 1)) + 7));
             return num;
         }
 
         if (context.SessionType == SessionTypeInternal.Month)
         {
-            // Blocks of PeriodMinutes months are counted from January of the bar's year. With 3,
+            // Blocks of SessionLength months are counted from January of the bar's year. With 3,
             // they start in January, April, July and October.
             DateTime monthStart = new DateTime(barTime.Year, 1, 1);
 
-            while (!(monthStart <= barTime && monthStart.AddMonths(context.PeriodMinutes) > barTime))
+            while (!(monthStart <= barTime && monthStart.AddMonths(context.SessionLength) > barTime))
             {
                 if (monthStart < barTime)
                 {
-                    monthStart = monthStart.AddMonths(context.PeriodMinutes);
+                    monthStart = monthStart.AddMonths(context.SessionLength);
                 }
                 else if (monthStart > barTime)
                 {
-                    monthStart = monthStart.AddMonths(-context.PeriodMinutes);
+                    monthStart = monthStart.AddMonths(-context.SessionLength);
                 }
             }
 
@@ -238,7 +238,7 @@ internal class TpoSession
             // The end walks day by day to the first day after the block. An April start with 3
             // months ends on July 1, a December start with 1 month on January 1, and a January
             // start with 12 months on January 1 of the next year.
-            while (sessionEnd < monthStart.AddMonths(context.PeriodMinutes))
+            while (sessionEnd < monthStart.AddMonths(context.SessionLength))
             {
                 sessionEnd = sessionEnd.AddDays(1.0);
             }
@@ -265,11 +265,11 @@ internal class TpoSession
         this.LowestPrice = double.MaxValue;
         this.OpenPrice = double.NaN;
         this.Periods.Clear();
-        this.SessionLow = double.MaxValue;
-        this.SessionHigh = double.MinValue;
-        this.PriorSession = null;
-        this.ParentSession = null;
-        this.NextSession = null;
+        this.OpenRangeLow = double.MaxValue;
+        this.OpenRangeHigh = double.MinValue;
+        this.VpocLineEnd = null;
+        this.VvahLineEnd = null;
+        this.VvalLineEnd = null;
     }
 
     /// <summary>
@@ -448,7 +448,7 @@ internal class TpoSession
         double initialHigh = double.MinValue;
         double overallHigh = double.MinValue;
         double overallLow = double.MaxValue;
-        int rowCount = this.Context.StartSessionId;
+        int rowCount = this.Context.InitialBalancePeriods;
         this.TotalTpoCount = 0;
         this.AboveCount = 0;
         this.BelowCount = 0;
@@ -496,8 +496,8 @@ internal class TpoSession
             previous = period;
         }
         this.PriceRange = this.Context.RoundToTick(this.HighestPrice - this.LowestPrice);
-        // The initial balance spans the first StartSessionId periods, or as many as exist. With no
-        // periods it stays at the MinValue/MaxValue start values.
+        // The initial balance spans the first InitialBalancePeriods periods, or as many as exist.
+        // With no periods it stays at the MinValue/MaxValue start values.
         for (int i = 0; i < rowCount; i++)
         {
             if (this.Periods.Count > i)
@@ -570,16 +570,16 @@ internal class TpoSession
 
     internal int GetLabelIndex(TpoPeriod period)
     {
-        int num = period.ChartIndex;
+        int num = period.LabelIndex;
         return num;
     }
 
     internal string GetLabelCharacter(TpoPeriod period)
     {
         int index = this.GetLabelIndex(period);
-        // The letter wraps around SessionName. With 26 characters, index 27 gives the second
+        // The letter wraps around TpoChars. With 26 characters, index 27 gives the second
         // character.
-        string str = this.Context.SessionName.Substring(index % this.Context.SessionName.Length, 1);
+        string str = this.Context.TpoChars.Substring(index % this.Context.TpoChars.Length, 1);
         return str;
     }
 
@@ -698,7 +698,7 @@ internal class TpoSession
                 {
                     this.OpenPrice = open;
                 }
-                this.Unused = close;
+                this.LastClose = close;
                 this.IsCalculated = false;
                 TpoPeriod period = null;
                 if (this.Periods.Count > 0)
@@ -710,18 +710,18 @@ internal class TpoSession
                 if ((period == null) || (period.EndTime < time))
                 {
                     TimeSpan offset;
-                    int chartIndex;
-                    DateTime periodStart = this.Context.GetTpoStart(time, out offset, out chartIndex);
-                    this.Periods.Add(new TpoPeriod(this.Periods.Count, barIndex, periodStart, offset, chartIndex));
+                    int labelIndex;
+                    DateTime periodStart = this.Context.GetTpoStart(time, out offset, out labelIndex);
+                    this.Periods.Add(new TpoPeriod(this.Periods.Count, barIndex, periodStart, offset, labelIndex));
                     period = this.Periods[this.Periods.Count - 1];
                     this.IsCalculated = false;
                 }
-                // Only bars within ProfileLevels minutes after SessionBegin count here, and a bar
+                // Only bars within OpenRangeMinutes minutes after SessionBegin count here, and a bar
                 // exactly at the begin is excluded.
-                if ((time > this.SessionBegin) && (time <= this.SessionBegin.AddMinutes((double)this.Context.ProfileLevels)))
+                if ((time > this.SessionBegin) && (time <= this.SessionBegin.AddMinutes((double)this.Context.OpenRangeMinutes)))
                 {
-                    this.SessionLow = Math.Min(this.SessionLow, lowTick);
-                    this.SessionHigh = Math.Max(this.SessionHigh, highTick);
+                    this.OpenRangeLow = Math.Min(this.OpenRangeLow, lowTick);
+                    this.OpenRangeHigh = Math.Max(this.OpenRangeHigh, highTick);
                 }
                 // A zero-volume bar still widens the range and opens periods but adds no TPO to
                 // any level.
@@ -866,8 +866,8 @@ internal class TpoSession
         {
             this.WasSplit = true;
             NinjaTrader.Indicator.Indicator.msglog("TPO", "SplitSession {0} :{1} {2}", new object[] { this.BarTime, this.SessionStart, period.StartTime });
-            // The new session takes the period's SessionIndex as its id and uses labelMode 1.
-            TpoSession session = new TpoSession(this.Context, period.SessionIndex, period.StartTime, this.SessionStart, this.SessionEnd, period.StartTime, 1);
+            // The new session takes the period's StartBar as its start bar and uses labelMode 1.
+            TpoSession session = new TpoSession(this.Context, period.StartBar, period.StartTime, this.SessionStart, this.SessionEnd, period.StartTime, 1);
             session.SessionStart = period.StartTime;
             session.SessionBegin = period.StartTime;
             session.SessionEnd = this.SessionEnd;

@@ -63,24 +63,24 @@ class TpoSessionManager
         }
     }
 
-    internal int StartSessionId;
+    internal int InitialBalancePeriods;
 
     internal Indicator Host;
 
     internal double DebugStage = 0.0;
 
-    internal TpoSessionManager(Indicator host, double tickSize, bool useFixedSessionTimes, TimeSpan sessionStartTime, TimeSpan sessionEndTime, string sessionName, string splitDefinition, ValueAreaCalculation valueAreaMode, SessionTypeInternal sessionType, int periodMinutes, double valueAreaPercent, int startSessionId, int profileLevels)
+    internal TpoSessionManager(Indicator host, double tickSize, bool useFixedSessionTimes, TimeSpan sessionStartTime, TimeSpan sessionEndTime, string tpoChars, string splitDefinition, ValueAreaCalculation valueAreaMode, SessionTypeInternal sessionType, int sessionLength, double valueAreaPercent, int initialBalancePeriods, int openRangeMinutes)
     {
         this.TpoSessions = new List<TpoSession>();
-        this.StartSessionId = startSessionId;
-        this.ProfileLevels = profileLevels;
+        this.InitialBalancePeriods = initialBalancePeriods;
+        this.OpenRangeMinutes = openRangeMinutes;
         this.Host = host;
         this.TickSize = tickSize;
         this.UseFixedSessionTimes = useFixedSessionTimes;
         this.SessionStartTime = sessionStartTime;
         this.SessionEndTime = sessionEndTime;
         this.SplitDefinition = splitDefinition;
-        this.SessionName = sessionName;
+        this.TpoChars = tpoChars;
         SortedList<TimeSpan, int> offsets;
         TimeSpan fullDay = new TimeSpan(24, 0, 0);
         // These offsets span a full 24 hours whatever the session end; each SessionRange builds
@@ -89,8 +89,8 @@ class TpoSessionManager
         this.SessionOffsets = offsets;
         this.ValueAreaMode = valueAreaMode;
         this.SessionType = sessionType;
-        // Clamped to at least 1 because the Minute branches divide by PeriodMinutes.
-        this.PeriodMinutes = Math.Max(1, periodMinutes);
+        // Clamped to at least 1 because the Minute branches divide by SessionLength.
+        this.SessionLength = Math.Max(1, sessionLength);
         this.ValueAreaPercent = valueAreaPercent;
     }
 
@@ -199,7 +199,7 @@ class TpoSessionManager
 		return start;
     }
 
-    internal void CreateCustomSession(int barIndex, int seriesIndex, DateTime begin, DateTime end)
+    internal void CreateCustomSession(int startBar, int endBar, DateTime begin, DateTime end)
     {
         this.Log("CreateCustomSession {0} {1}", new object[]
 		{
@@ -210,7 +210,7 @@ class TpoSessionManager
         // creation.
         TpoSessionManager.SessionRange item = new TpoSessionManager.SessionRange(begin, end, this.Host, this.SplitDefinition, 0);
         this.SessionRanges.Add(item);
-        TpoSession session = new TpoSession(this, barIndex, begin, begin, end, begin, 0);
+        TpoSession session = new TpoSession(this, startBar, begin, begin, end, begin, 0);
         session.RangeChanged = true;
         this.TpoSessions.Add(session);
     }
@@ -221,7 +221,7 @@ class TpoSessionManager
         this.TpoSessions.Clear();
     }
 
-    internal void AddData(int barIndex, int seriesIndex, DateTime time, double open, double high, double low, double close, long volume, bool updateFlag, bool recalculate)
+    internal void AddData(int barIndex, int seriesIndex, DateTime time, double open, double low, double high, double close, long volume, bool updateFlag, bool recalculate)
     {
         this.DebugStage = 10.1;
         TpoSession session = this.CurrentSession;
@@ -377,7 +377,7 @@ class TpoSessionManager
 				volume,
 				session.TotalVolume
 			});
-            session.UpdateData(barIndex, seriesIndex, time, open, high, low, close, volume, updateFlag);
+            session.UpdateData(barIndex, seriesIndex, time, open, low, high, close, volume, updateFlag);
             bool doRecalculate = recalculate;
             if (doRecalculate)
             {
@@ -528,14 +528,14 @@ class TpoSessionManager
         if (isMinute)
         {
             TimeSpan elapsed = time.Subtract(start.Add(this.SessionStartTime));
-            periods = (int)Math.Floor(elapsed.TotalMinutes / this.PeriodMinutes);
-            bool onBoundary = periods > 0 && (double)(periods * this.PeriodMinutes) == elapsed.TotalMinutes;
+            periods = (int)Math.Floor(elapsed.TotalMinutes / this.SessionLength);
+            bool onBoundary = periods > 0 && (double)(periods * this.SessionLength) == elapsed.TotalMinutes;
             if (onBoundary)
             {
                 periods--;
             }
         }
-        start = start.AddMinutes((double)(periods * this.PeriodMinutes));
+        start = start.AddMinutes((double)(periods * this.SessionLength));
         start = start.Add(this.SessionStartTime);
         bool isWeek = this.SessionType == SessionTypeInternal.Week;
         if (isWeek)
@@ -569,17 +569,17 @@ class TpoSessionManager
         if (isMinute)
         {
             TimeSpan elapsed = time.Subtract(key);
-            periods = (int)Math.Floor(elapsed.TotalMinutes / this.PeriodMinutes);
+            periods = (int)Math.Floor(elapsed.TotalMinutes / this.SessionLength);
             // A time exactly on a period boundary stays in the earlier period. Example: period 30,
             // begin 09:30. At 10:30, 60 minutes give 2 periods, reduced to 1, so the key is 10:00.
             // At 10:31 the key is 10:30. A time equal to begin keeps begin as its key.
-            bool onBoundary = periods > 0 && (double)(periods * this.PeriodMinutes) == elapsed.TotalMinutes;
+            bool onBoundary = periods > 0 && (double)(periods * this.SessionLength) == elapsed.TotalMinutes;
             if (onBoundary)
             {
                 periods--;
             }
         }
-        key = key.AddMinutes((double)(periods * this.PeriodMinutes));
+        key = key.AddMinutes((double)(periods * this.SessionLength));
         bool isWeek = this.SessionType == SessionTypeInternal.Week;
         if (isWeek)
         {
@@ -828,7 +828,7 @@ class TpoSessionManager
 		{
 			name,
 			this.SessionType,
-			this.PeriodMinutes
+			this.SessionLength
 		});
         this.ReadCustomSessions(this.TemplatePath);
     }
@@ -838,13 +838,13 @@ class TpoSessionManager
         this.Host.log(format, args);
     }
 
-    internal DateTime LastFillTime = DateTime.MinValue;
+    internal DateTime DaysBackAnchor = DateTime.MinValue;
 
     internal List<TpoSessionManager.SessionRange> SessionRanges = new List<TpoSessionManager.SessionRange>();
 
     internal Bars SourceBars = null;
 
-    internal string SessionName;
+    internal string TpoChars;
 
     private string SplitDefinition;
 
@@ -858,7 +858,7 @@ class TpoSessionManager
 
     internal SessionTypeInternal SessionType;
 
-    internal int PeriodMinutes;
+    internal int SessionLength;
 
     internal TimeSpan SessionStartTime;
 
@@ -866,7 +866,7 @@ class TpoSessionManager
 
     internal double ValueAreaPercent;
 
-    internal int ProfileLevels;
+    internal int OpenRangeMinutes;
 
     internal List<TpoSession> TpoSessions;
 

@@ -48,8 +48,8 @@ public class TpoChartTests
 		// initial balance: the first two periods; open range: the bars of the first 10 minutes
 		Assert.Equal(101.5, day.InitialHigh);
 		Assert.Equal(100, day.InitialLow);
-		Assert.Equal(101, day.SessionHigh);
-		Assert.Equal(100, day.SessionLow);
+		Assert.Equal(101, day.OpenRangeHigh);
+		Assert.Equal(100, day.OpenRangeLow);
 		Assert.Equal(new[] { "D", "E", "F" }, day.Periods.Select(p => day.GetLabelCharacter(p)));
 	}
 

@@ -1089,7 +1089,7 @@ namespace NinjaTrader.Indicator
         }
 
         /// <summary>
-        /// PriorSession, ParentSession and NextSession store where each session's VPOC, VVAH and
+        /// VpocLineEnd, VvahLineEnd and VvalLineEnd store where each session's VPOC, VVAH and
         /// VVAL lines end. The current session is skipped, and so are sessions without a plot. In
         /// range-select mode nothing is skipped, and AddVirginLine logs any session whose plot is
         /// null.
@@ -1101,9 +1101,9 @@ namespace NinjaTrader.Indicator
                 bool skip = (session.ChartPainter == null || session == this.currentSession) && this.operationMode != TPOChart2.TPOChartOperationMode.RangeSelect;
                 if (!skip)
                 {
-                    session.PriorSession = FindVirginLineEnd(session, "VPOC", session.PointOfControl, session.PriorSession, this.VirginPocLines);
-                    session.ParentSession = FindVirginLineEnd(session, "VVAH", session.ValueAreaLow, session.ParentSession, this.VirginVahLines);
-                    session.NextSession = FindVirginLineEnd(session, "VVAL", session.ValueAreaHigh, session.NextSession, this.VirginValLines);
+                    session.VpocLineEnd = FindVirginLineEnd(session, "VPOC", session.PointOfControl, session.VpocLineEnd, this.VirginPocLines);
+                    session.VvahLineEnd = FindVirginLineEnd(session, "VVAH", session.ValueAreaLow, session.VvahLineEnd, this.VirginVahLines);
+                    session.VvalLineEnd = FindVirginLineEnd(session, "VVAL", session.ValueAreaHigh, session.VvalLineEnd, this.VirginValLines);
                     session.RangeChanged = false;
                 }
             }
@@ -1163,7 +1163,7 @@ namespace NinjaTrader.Indicator
                     // chart apart.
                     dataPlotSession = new ProfilePlot(this, session, session.Label + "[" + this.GetHashCode().ToString() + "]");
                     // Temporary start and end. UpdateLayout rewrites them while bars are hidden.
-                    dataPlotSession.startBarIndex = session.SessionId;
+                    dataPlotSession.startBarIndex = session.StartBar;
                     dataPlotSession.endBarIndex = session.LastUpdateBar;
                     profilePlots[session] = dataPlotSession;
                 }
@@ -1223,9 +1223,9 @@ namespace NinjaTrader.Indicator
                         maxColumn = this.AddTpoMark(session, dataPlotSession, maxColumn, sLetter, periodIndex, solidBrush, price, bOpen);
                     }
                 }
-                // The "#" mark at session.Unused goes in column maxColumn when auto-split,
+                // The "#" mark at session.LastClose goes in column maxColumn when auto-split,
                 // otherwise next to the marks already at that price.
-                maxColumn = this.AddTpoMark(session, dataPlotSession, maxColumn, "#", maxColumn, this.specialTextBrush, sessionManager.RoundToTick(session.Unused), false);
+                maxColumn = this.AddTpoMark(session, dataPlotSession, maxColumn, "#", maxColumn, this.specialTextBrush, sessionManager.RoundToTick(session.LastClose), false);
                 // Highest column used. ComputeLayout sizes the TPO area as (columnIndex + 1) *
                 // columnWidth + 10, e.g. 6 * 8 + 10 = 58 px for column 5.
                 dataPlotSession.columnIndex = maxColumn;
@@ -2692,8 +2692,8 @@ namespace NinjaTrader.Indicator
                         FillColoredBar(graphics, barX, this.session.InitialHigh, this.session.InitialLow, (Brush)this.chart.ibBrush);
                     }
                     // MinValue means no open range has been set yet.
-                    if (this.session.SessionHigh != double.MinValue)
-                        FillColoredBar(graphics, barX, this.session.SessionHigh, this.session.SessionLow, (Brush)this.chart.openRangeBrush);
+                    if (this.session.OpenRangeHigh != double.MinValue)
+                        FillColoredBar(graphics, barX, this.session.OpenRangeHigh, this.session.OpenRangeLow, (Brush)this.chart.openRangeBrush);
                 }
                 else if (this.chart.coloredBars == TPOChart2.ColoredBars.ValueArea)
                 {
