@@ -122,14 +122,14 @@ internal class TpoSession
         {
             // Example: begin 09:30, bar 10:47, SessionLength 30 gives floor(77 / 30) = 2, so the
             // begin becomes 10:30 and the end 11:00.
-            num = (int)Math.Floor((double)(barTime.Subtract(time).TotalMinutes / ((double)context.SessionLength)));
+            num = (int)Math.Floor(barTime.Subtract(time).TotalMinutes / context.SessionLength);
             int minutes = num * context.SessionLength;
-            sessionBegin = sessionBegin.AddMinutes((double)minutes);
+            sessionBegin = sessionBegin.AddMinutes(minutes);
             sessionStart = sessionBegin;
             // The end is only pulled in, never pushed past the session end it was given.
-            if (sessionStart.AddMinutes((double)context.SessionLength) < sessionEnd)
+            if (sessionStart.AddMinutes(context.SessionLength) < sessionEnd)
             {
-                sessionEnd = sessionStart.AddMinutes((double)context.SessionLength);
+                sessionEnd = sessionStart.AddMinutes(context.SessionLength);
             }
             return num;
         }
@@ -210,7 +210,7 @@ internal class TpoSession
             // gives 14.
             barTime = TpoSessionManager.GetWeekStart(barTime, DayOfWeek.Sunday);
             sessionBegin = barTime;
-            sessionEnd = sessionBegin.AddDays((double)((7 * (context.SessionLength - 1)) + 7));
+            sessionEnd = sessionBegin.AddDays((7 * (context.SessionLength - 1)) + 7);
             return num;
         }
 
@@ -259,7 +259,7 @@ internal class TpoSession
     {
         this.Levels.Clear();
         this.IsCalculated = false;
-        this.PeriodLimit = 0x7fffffff;
+        this.PeriodLimit = int.MaxValue;
         this.LabelIndex = -1;
         this.HighestPrice = double.MinValue;
         this.LowestPrice = double.MaxValue;
@@ -299,7 +299,7 @@ internal class TpoSession
                 // The highest count wins. On equal counts the level nearer the midpoint wins, and
                 // on equal distance the lower level, found first, is kept. Example: midpoint 102
                 // with 5 TPOs at both 101 and 103 keeps 101.
-                if ((count > maxTpos) || ((count == maxTpos) && (Math.Abs((double)(peakPrice - midPrice)) > Math.Abs((double)(level - midPrice)))))
+                if ((count > maxTpos) || ((count == maxTpos) && (Math.Abs(peakPrice - midPrice) > Math.Abs(level - midPrice))))
                 {
                     maxTpos = count;
                     peakPrice = level;
@@ -328,7 +328,7 @@ internal class TpoSession
                     totalVolume += current.Volume;
                     weightedSum += level * current.Volume;
                 }
-                level = weightedSum / ((double)totalVolume);
+                level = weightedSum / totalVolume;
                 if (totalVolume > 0L)
                 {
                     level = this.Context.RoundToTick(Math.Max(Math.Min(level, this.HighestPrice), this.LowestPrice));
@@ -362,8 +362,8 @@ internal class TpoSession
             {
                 // The peak is mirrored around the midpoint, so a peak of 101 with midpoint 102
                 // gives 103.
-                double upper = this.Context.RoundToTick(midPrice + Math.Abs((double)(midPrice - peakPrice)));
-                double lower = this.Context.RoundToTick(midPrice - Math.Abs((double)(midPrice - peakPrice)));
+                double upper = this.Context.RoundToTick(midPrice + Math.Abs(midPrice - peakPrice));
+                double lower = this.Context.RoundToTick(midPrice - Math.Abs(midPrice - peakPrice));
                 // Only when both mirrored levels are in range, distinct and equal in TPOs does the
                 // side with more TPOs beyond it win. Equal sides fall to the lower level.
                 if ((upper >= this.LowestPrice) && (upper <= this.HighestPrice) && (lower >= this.LowestPrice) && (lower <= this.HighestPrice) && (lower != upper))
@@ -683,7 +683,7 @@ internal class TpoSession
                 double level = lowTick;
                 int ticks = this.Context.PriceToTickIndex(highTick - lowTick);
                 // Example: a span of 4 ticks gives 5 levels, so volume 103 gives 20 per level.
-                long volumePerTick = volume / ((long)(ticks + 1));
+                long volumePerTick = volume / (ticks + 1);
                 if (this.HighestPrice < highTick)
                 {
                     this.HighestPrice = highTick;
@@ -718,7 +718,7 @@ internal class TpoSession
                 }
                 // Only bars within OpenRangeMinutes minutes after SessionBegin count here, and a bar
                 // exactly at the begin is excluded.
-                if ((time > this.SessionBegin) && (time <= this.SessionBegin.AddMinutes((double)this.Context.OpenRangeMinutes)))
+                if ((time > this.SessionBegin) && (time <= this.SessionBegin.AddMinutes(this.Context.OpenRangeMinutes)))
                 {
                     this.OpenRangeLow = Math.Min(this.OpenRangeLow, lowTick);
                     this.OpenRangeHigh = Math.Max(this.OpenRangeHigh, highTick);

@@ -512,7 +512,7 @@ class TpoSessionManager
             // Math.Round defaults to half-to-even, so exactly half a tick goes to the even tick.
             // The 7-decimal round strips floating-point residue. Example: 100.13 with tick 0.25 is
             // 400.52 ticks, rounded to 401, giving 100.25.
-            result = (double)sign * Math.Round(Math.Round(Math.Abs(price) / tickSize, 0) * tickSize, 7);
+            result = sign * Math.Round(Math.Round(Math.Abs(price) / tickSize, 0) * tickSize, 7);
         }
         return result;
     }
@@ -529,13 +529,13 @@ class TpoSessionManager
         {
             TimeSpan elapsed = time.Subtract(start.Add(this.SessionStartTime));
             periods = (int)Math.Floor(elapsed.TotalMinutes / this.SessionLength);
-            bool onBoundary = periods > 0 && (double)(periods * this.SessionLength) == elapsed.TotalMinutes;
+            bool onBoundary = periods > 0 && periods * this.SessionLength == elapsed.TotalMinutes;
             if (onBoundary)
             {
                 periods--;
             }
         }
-        start = start.AddMinutes((double)(periods * this.SessionLength));
+        start = start.AddMinutes(periods * this.SessionLength);
         start = start.Add(this.SessionStartTime);
         bool isWeek = this.SessionType == SessionTypeInternal.Week;
         if (isWeek)
@@ -573,13 +573,13 @@ class TpoSessionManager
             // A time exactly on a period boundary stays in the earlier period. Example: period 30,
             // begin 09:30. At 10:30, 60 minutes give 2 periods, reduced to 1, so the key is 10:00.
             // At 10:31 the key is 10:30. A time equal to begin keeps begin as its key.
-            bool onBoundary = periods > 0 && (double)(periods * this.SessionLength) == elapsed.TotalMinutes;
+            bool onBoundary = periods > 0 && periods * this.SessionLength == elapsed.TotalMinutes;
             if (onBoundary)
             {
                 periods--;
             }
         }
-        key = key.AddMinutes((double)(periods * this.SessionLength));
+        key = key.AddMinutes(periods * this.SessionLength);
         bool isWeek = this.SessionType == SessionTypeInternal.Week;
         if (isWeek)
         {
@@ -610,7 +610,7 @@ class TpoSessionManager
         {
             diff += 7;
         }
-        DateTime result = time.AddDays((double)(-1 * diff));
+        DateTime result = time.AddDays(-1 * diff);
         return result.Date;
     }
 
@@ -639,7 +639,7 @@ class TpoSessionManager
         {
             longYear = true;
         }
-        int weeks = (int)Math.Ceiling((double)((float)(dayOfYear - daysInFirstWeek) / 7f));
+        int weeks = (int)Math.Ceiling((float)(dayOfYear - daysInFirstWeek) / 7f);
         int week = weeks;
         bool firstWeekCounts = daysInFirstWeek >= 4;
         if (firstWeekCounts)
@@ -663,7 +663,7 @@ class TpoSessionManager
 
     internal double TickIndexToPrice(int tickIndex)
     {
-        double result = (double)tickIndex * this.TickSize;
+        double result = tickIndex * this.TickSize;
         return result;
     }
 

@@ -283,7 +283,7 @@ namespace NinjaTrader.Indicator
         {
             try
             {
-                if ((object)ChartControl != null)
+                if (ChartControl != null)
                 {
                     ChartControl.ChartPanel.MouseDown -= ChartPanel_MouseDown;
                     ChartControl.ChartPanel.MouseMove -= ChartPanel_MouseMove;
@@ -301,7 +301,7 @@ namespace NinjaTrader.Indicator
         {
             // Menu items, mouse hooks, the hover timer and the data box are created only when the
             // chart has a context menu strip. Otherwise destDataBox stays null.
-            if ((object)base.ChartControl != null && ((Control)base.ChartControl).ContextMenuStrip != null)
+            if (base.ChartControl != null && base.ChartControl.ContextMenuStrip != null)
             {
                 if (enableContexMenu)
                 {
@@ -456,7 +456,7 @@ namespace NinjaTrader.Indicator
                 messageObjects.AddAlignedText("msg", message, 2, 10d, Color.White,
                                     this.messageFont, StringAlignment.Near, StringAlignment.Near, StringAlignment.Far,
                                     Color.White, Color.Blue, marginTop);
-                if ((object)this.ChartControl != null)
+                if (this.ChartControl != null)
                     this.ChartControl.ChartPanel.Invalidate();
             }
         }
@@ -532,7 +532,7 @@ namespace NinjaTrader.Indicator
         /// </summary>
         public double GetValueByY(int y)
         {
-            return (double)(chartBounds.Y + chartBounds.Height - y) * ChartControl.MaxMinusMin(maxPrice, minPrice) / (double)chartBounds.Height + minPrice;
+            return (chartBounds.Y + chartBounds.Height - y) * ChartControl.MaxMinusMin(maxPrice, minPrice) / chartBounds.Height + minPrice;
         }
 
         private void InvalidatePanel()
@@ -546,7 +546,7 @@ namespace NinjaTrader.Indicator
         /// </summary>
         internal void ReloadChart()
         {
-            base.TriggerCustomEvent(RebuildProfiles, 1, (object)null);
+            base.TriggerCustomEvent(RebuildProfiles, 1, null);
         }
 
         /// <summary>
@@ -640,7 +640,7 @@ namespace NinjaTrader.Indicator
                     // 9999.
                     if (session.TotalVolume >= 10000)
                     {
-                        int intVolume = (int)Math.Floor((double)session.TotalVolume / 1000.0d);
+                        int intVolume = (int)Math.Floor(session.TotalVolume / 1000.0d);
                         destDataBox.UpdateEntry("volume", intVolume.ToString("F0") + "k");
                     }
                     else
@@ -685,7 +685,7 @@ namespace NinjaTrader.Indicator
                     // Minute data is requested here whatever mpDataType holds.
                     Period period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
                     DateTime time = this.Bars.To;
-                    bars = Bars.GetBars(instrument, period, time.AddDays((double)-history_days), this.Bars.To, (Session)this.Bars.Session.Clone(), Bars.SplitAdjust, Bars.DividendAdjust);
+                    bars = Bars.GetBars(instrument, period, time.AddDays(-history_days), this.Bars.To, (Session)this.Bars.Session.Clone(), Bars.SplitAdjust, Bars.DividendAdjust);
                     log("Got historical bars, {0} {1} {2}", bars.From, bars.To, bars.Count);
 
                     lock (this)
@@ -862,7 +862,7 @@ namespace NinjaTrader.Indicator
             textBrush = new SolidBrush(this.Text);
             triangleBrush = new SolidBrush(Color.FromArgb(128, Color.Blue));
             textFormat.Alignment = StringAlignment.Near;
-            backgroundBrush = new SolidBrush(((Control)this.ChartControl).BackColor);
+            backgroundBrush = new SolidBrush(this.ChartControl.BackColor);
         }
 
         private Color GetGradientColor(double ratio, Color minColor, Color maxColor)
@@ -923,7 +923,7 @@ namespace NinjaTrader.Indicator
 
             foreach (TpoSession candidate in sessionManager.TpoSessions)
             {
-                ProfilePlot plot = (ProfilePlot)candidate.ChartPainter;
+                ProfilePlot plot = candidate.ChartPainter;
 
                 if (plot == null)
                     continue;
@@ -974,11 +974,11 @@ namespace NinjaTrader.Indicator
         private void UpdateLayout(System.Drawing.Rectangle bounds, double min, double max)
         {
             debugValue = 20d;
-            double pixelsPerPrice = -((double)bounds.Height / (max - min));
+            double pixelsPerPrice = -(bounds.Height / (max - min));
             debugValue = 20.1d;
             debugValue = 20.2d;
             debugValue = 20.3d;
-            rowHeight = -(int)((double)sessionManager.TickSize * pixelsPerPrice);
+            rowHeight = -(int)(sessionManager.TickSize * pixelsPerPrice);
             debugValue = 20.4d;
             debugValue = 20.5d;
             int scale = 1;
@@ -994,7 +994,7 @@ namespace NinjaTrader.Indicator
                 this.rowHeight = minBlockHeight;
             // Columns are never narrower than 7 px.
             this.columnWidth = Math.Max(this.rowHeight - 2, 7);
-            float fontSize = (float)this.rowHeight;
+            float fontSize = this.rowHeight;
             this.debugValue = 21d;
             if (this.rowHeight < 17)
                 --fontSize;
@@ -1018,14 +1018,14 @@ namespace NinjaTrader.Indicator
             this.drawBlocks = this.rowHeight < 7;
             if (!this.drawBlocks)
             {
-                float largeSize = (float)(this.rowHeight * scale - 3);
+                float largeSize = this.rowHeight * scale - 3;
                 if (this.letterFont != null)
                 {
                     this.letterFont.Dispose();
                     this.boldLetterFont.Dispose();
                     this.largeLetterFont.Dispose();
                 }
-                this.letterFont = new Font("Courier New", fontSize - (float)sizeReduction);
+                this.letterFont = new Font("Courier New", fontSize - sizeReduction);
                 this.boldLetterFont = new Font("Courier New", fontSize, FontStyle.Bold);
                 this.largeLetterFont = new Font("Courier New", largeSize);
             }
@@ -1039,7 +1039,7 @@ namespace NinjaTrader.Indicator
             // because ComputeLayout reads it.
             foreach (TpoSession session in this.sessionManager.TpoSessions)
             {
-                ProfilePlot pobj = (ProfilePlot)session.ChartPainter;
+                ProfilePlot pobj = session.ChartPainter;
                 if (pobj != null)
                 {
                     pobj.volumeWidth = histogramWidth;
@@ -1050,7 +1050,7 @@ namespace NinjaTrader.Indicator
             int totalWidth = 0;
             foreach (TpoSession session in this.sessionManager.TpoSessions)
             {
-                ProfilePlot pobj = (ProfilePlot)session.ChartPainter;
+                ProfilePlot pobj = session.ChartPainter;
                 if (pobj != null)
                 {
                     pobj.profileWidthPixels = pobj.ComputeLayout();
@@ -1066,11 +1066,11 @@ namespace NinjaTrader.Indicator
             if (!this.showBars)
             {
                 int lastBar = this.current_bar_index;
-                double barsPerPixel = (double)this.ChartControl.BarsPainted / (double)bounds.Width;
+                double barsPerPixel = (double)this.ChartControl.BarsPainted / bounds.Width;
                 int offset = 0;
                 foreach (TpoSession session in this.sessionManager.TpoSessions)
                 {
-                    ProfilePlot pobj = (ProfilePlot)session.ChartPainter;
+                    ProfilePlot pobj = session.ChartPainter;
                     if (pobj != null)
                     {
                         this.debugValue = 29.0d;
@@ -1143,7 +1143,7 @@ namespace NinjaTrader.Indicator
             }
             else
             {
-                VirginLine pobj = new VirginLine((ProfilePlot)session.ChartPainter, endSession != null ? (ProfilePlot)endSession.ChartPainter : (ProfilePlot)null, price, pen);
+                VirginLine pobj = new VirginLine(session.ChartPainter, endSession != null ? endSession.ChartPainter : null, price, pen);
                 virginLines[key] = pobj;
             }
         }
@@ -1186,7 +1186,7 @@ namespace NinjaTrader.Indicator
                 foreach (PriceLevel level in session.Levels.Values)
                 {
                     // A level volume of 300 against a 1200 maximum gives 0.25.
-                    double ratio = (double)level.Volume / (double)max_tpo_count;
+                    double ratio = (double)level.Volume / max_tpo_count;
                     // In this class ValueAreaLow holds the upper edge of the value area and
                     // ValueAreaHigh the lower one. This test, the bracket, the colored bars, the
                     // VAH line and the virgin VAH line all follow that order.
@@ -1287,7 +1287,7 @@ namespace NinjaTrader.Indicator
 
         internal void RefreshChart()
         {
-            if (!this.Disposed && (object)this.ChartControl != null)
+            if (!this.Disposed && this.ChartControl != null)
                 this.ChartControl.Invalidate(true);
         }
 
@@ -1361,7 +1361,7 @@ namespace NinjaTrader.Indicator
             Region clip = graphics.Clip;
             graphics.SetClip(new System.Drawing.Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height + marginTop * 10));
             if (!showBars)
-                graphics.FillRectangle((Brush) this.backgroundBrush, bounds.X, bounds.Y + bounds.Height + 1, bounds.Width, 30);
+                graphics.FillRectangle(this.backgroundBrush, bounds.X, bounds.Y + bounds.Height + 1, bounds.Width, 30);
                 
             graphics.SetClip(clip, CombineMode.Replace);
         }
@@ -2429,7 +2429,7 @@ namespace NinjaTrader.Indicator
                 // The property grid shows "Expand To Edit"; the colors are edited in the expanded
                 // sub-properties.
                 return destinationType == typeof(string) && value is TPOChart2.ColorBag 
-                    ? (object)"Expand To Edit" 
+                    ? "Expand To Edit" 
                     : base.ConvertTo(context, culture, value, destinationType);
             }
 
@@ -2539,25 +2539,25 @@ namespace NinjaTrader.Indicator
             /// </summary>
             protected int PriceToYOffset(double price)
             {
-                int y = (int)this.chart.profileObjects.ToYPosition(price + (double)this.chart.sessionManager.TickSize / 2.0);
+                int y = this.chart.profileObjects.ToYPosition(price + this.chart.sessionManager.TickSize / 2.0);
                 return y;
             }
 
             protected int PriceToY(double price)
             {
-                int y = (int)this.chart.profileObjects.ToYPosition(price);
+                int y = this.chart.profileObjects.ToYPosition(price);
                 return y;
             }
 
             protected int BarToX(int barIndex)
             {
-                int x = (int)this.chart.profileObjects.ToXPosition(barIndex);
+                int x = this.chart.profileObjects.ToXPosition(barIndex);
                 return x;
             }
 
             internal int GetRightX(TPOChart2 owner)
             {
-                int startX = (int)owner.profileObjects.ToXPosition(this.startBarIndex);
+                int startX = owner.profileObjects.ToXPosition(this.startBarIndex);
                 int rightX;
                 if (owner.valueAreaDisplay == TPOChart2.ValueAreaDisplay.Bracket)
                     rightX = startX + this.tpoWidth + 1;
@@ -2664,7 +2664,7 @@ namespace NinjaTrader.Indicator
                         // volumeRow and tickRow are tick counts, turned back into prices for y.
                         double price = this.chart.toPrice(volumeBar.volumeRow);
                         int y = this.PriceToYOffset(price);
-                        int height = this.PriceToYOffset(price - (double)this.chart.sessionManager.TickSize) - y;
+                        int height = this.PriceToYOffset(price - this.chart.sessionManager.TickSize) - y;
                         volumeBar.Draw(this.chart, graphics, volumeX, this.volumeWidth, y, height, volumeDirection);
                     }
                 }
@@ -2676,7 +2676,7 @@ namespace NinjaTrader.Indicator
                         // Column offsets run right for direction 1 and left for -1.
                         int x = tpoX + direction * mark.columnIndex * this.chart.columnWidth;
                         int y = this.PriceToYOffset(price);
-                        int height = this.PriceToYOffset(price - (double)this.chart.sessionManager.TickSize) - y;
+                        int height = this.PriceToYOffset(price - this.chart.sessionManager.TickSize) - y;
                         mark.Draw(this.chart, graphics, x, y, height, direction);
                     }
                 }
@@ -2686,22 +2686,22 @@ namespace NinjaTrader.Indicator
                     // widest first, so each narrower band stays visible on top.
                     if (this.session.InitialHigh > 0.0)
                     {
-                        FillColoredBar(graphics, barX, this.session.HighDoubleExtension(), this.session.LowDoubleExtension(), (Brush)this.chart.ib300Brush);
-                        FillColoredBar(graphics, barX, this.session.HighExtension(), this.session.LowExtension(), (Brush)this.chart.ib200Brush);
-                        FillColoredBar(graphics, barX, this.session.HighHalfExtension(), this.session.LowHalfExtension(), (Brush)this.chart.ib150Brush);
-                        FillColoredBar(graphics, barX, this.session.InitialHigh, this.session.InitialLow, (Brush)this.chart.ibBrush);
+                        FillColoredBar(graphics, barX, this.session.HighDoubleExtension(), this.session.LowDoubleExtension(), this.chart.ib300Brush);
+                        FillColoredBar(graphics, barX, this.session.HighExtension(), this.session.LowExtension(), this.chart.ib200Brush);
+                        FillColoredBar(graphics, barX, this.session.HighHalfExtension(), this.session.LowHalfExtension(), this.chart.ib150Brush);
+                        FillColoredBar(graphics, barX, this.session.InitialHigh, this.session.InitialLow, this.chart.ibBrush);
                     }
                     // MinValue means no open range has been set yet.
                     if (this.session.OpenRangeHigh != double.MinValue)
-                        FillColoredBar(graphics, barX, this.session.OpenRangeHigh, this.session.OpenRangeLow, (Brush)this.chart.openRangeBrush);
+                        FillColoredBar(graphics, barX, this.session.OpenRangeHigh, this.session.OpenRangeLow, this.chart.openRangeBrush);
                 }
                 else if (this.chart.coloredBars == TPOChart2.ColoredBars.ValueArea)
                 {
                     // Drawn in order: upper tail, lower tail, value area, then the POC row on top.
-                    FillColoredBar(graphics, barX, this.session.OverallHigh, this.session.ValueAreaLow, (Brush)this.chart.vaHighBrush);
-                    FillColoredBar(graphics, barX, this.session.ValueAreaHigh, this.session.OverallLow, (Brush)this.chart.vaLowBrush);
-                    FillColoredBar(graphics, barX, this.session.ValueAreaLow, this.session.ValueAreaHigh, (Brush)this.chart.vaRangeBrush);
-                    FillColoredBar(graphics, barX, this.session.PointOfControl, this.session.PointOfControl, (Brush)this.chart.pocBrush);
+                    FillColoredBar(graphics, barX, this.session.OverallHigh, this.session.ValueAreaLow, this.chart.vaHighBrush);
+                    FillColoredBar(graphics, barX, this.session.ValueAreaHigh, this.session.OverallLow, this.chart.vaLowBrush);
+                    FillColoredBar(graphics, barX, this.session.ValueAreaLow, this.session.ValueAreaHigh, this.chart.vaRangeBrush);
+                    FillColoredBar(graphics, barX, this.session.PointOfControl, this.session.PointOfControl, this.chart.pocBrush);
                 }
                 if (this.chart.valueAreaDisplay == TPOChart2.ValueAreaDisplay.Bracket && this.chart.showTPO)
                     DrawBracket(graphics, tpoX, bracketX);
@@ -2719,7 +2719,7 @@ namespace NinjaTrader.Indicator
             {
                 Region clip = graphics.Clip;
                 graphics.SetClip(new System.Drawing.Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height + TPOChart2.marginTop * 10));
-                graphics.DrawString(label, owner.labelFont, (Brush)owner.textBrush, (float)x, (float)(bounds.Y + bounds.Height + 3));
+                graphics.DrawString(label, owner.labelFont, owner.textBrush, x, bounds.Y + bounds.Height + 3);
                 graphics.SetClip(clip, CombineMode.Replace);
             }
 
@@ -2743,7 +2743,7 @@ namespace NinjaTrader.Indicator
                 {
                     this.chart.debugValue = 33.1d;
                     double roundedPrice = this.chart.sessionManager.RoundToTick(price);
-                    PriceLevel level = (PriceLevel)this.session.Levels[(object)roundedPrice];
+                    PriceLevel level = (PriceLevel)this.session.Levels[roundedPrice];
                     offset = (level.Rank * this.chart.columnWidth + 2) * direction;
                 }
                 this.chart.debugValue = 33.2d;
@@ -2775,14 +2775,14 @@ namespace NinjaTrader.Indicator
                 int shift = 0;
                 if (startX > bracketX)
                     shift = this.chart.coloredBarsWidth;
-                this.FillColoredBar(graphics, bracketX + shift, this.session.ValueAreaLow, this.session.PointOfControl + this.chart.sessionManager.TickSize, (Brush)this.chart.vaBracketBrush);
-                this.FillColoredBar(graphics, bracketX + shift, this.session.PointOfControl - this.chart.sessionManager.TickSize, this.session.ValueAreaHigh, (Brush)this.chart.vaBracketBrush);
+                this.FillColoredBar(graphics, bracketX + shift, this.session.ValueAreaLow, this.session.PointOfControl + this.chart.sessionManager.TickSize, this.chart.vaBracketBrush);
+                this.FillColoredBar(graphics, bracketX + shift, this.session.PointOfControl - this.chart.sessionManager.TickSize, this.session.ValueAreaHigh, this.chart.vaBracketBrush);
                 int y1 = this.PriceToYOffset(this.session.ValueAreaLow);
                 graphics.DrawLine(this.chart.vaBracketPen, startX, y1, bracketX, y1);
-                int y2 = this.PriceToYOffset(this.session.ValueAreaHigh - (double)this.chart.sessionManager.TickSize);
+                int y2 = this.PriceToYOffset(this.session.ValueAreaHigh - this.chart.sessionManager.TickSize);
                 graphics.DrawLine(this.chart.vaBracketPen, startX, y2, bracketX, y2);
                 int pocTop = this.PriceToYOffset(this.session.PointOfControl);
-                int pocBottom = this.PriceToYOffset(this.session.PointOfControl - (double)this.chart.sessionManager.TickSize);
+                int pocBottom = this.PriceToYOffset(this.session.PointOfControl - this.chart.sessionManager.TickSize);
                 using (Pen pocPen = new Pen(Color.Black, 2f))
                 {
                     graphics.DrawRectangle(pocPen, bracketX - this.chart.coloredBarsWidth - 1 + shift, pocTop, this.chart.coloredBarsWidth + 2, pocBottom - pocTop);
@@ -2797,7 +2797,7 @@ namespace NinjaTrader.Indicator
             {
                 int width = this.chart.coloredBarsWidth;
                 int y = this.PriceToYOffset(highPrice);
-                int yBottom = this.PriceToYOffset(lowPrice - (double)this.chart.sessionManager.TickSize);
+                int yBottom = this.PriceToYOffset(lowPrice - this.chart.sessionManager.TickSize);
                 graphics.FillRectangle(brush, x - width, y, width, yBottom - y);
             }
         }
@@ -2826,9 +2826,9 @@ namespace NinjaTrader.Indicator
                 SolidBrush brush = chart.volumeBrush;
                 brush.Color = this.color;
                 if (direction > 0)
-                    graphics.FillRectangle((Brush)brush, x, y + 1, (int)((double)maxWidth * this.volumeRatio), Math.Max(height - 1, 1));
+                    graphics.FillRectangle(brush, x, y + 1, (int)(maxWidth * this.volumeRatio), Math.Max(height - 1, 1));
                 else
-                    graphics.FillRectangle((Brush)brush, x - (int)((double)maxWidth * this.volumeRatio), y + 1, (int)((double)maxWidth * this.volumeRatio), Math.Max(height - 1, 1));
+                    graphics.FillRectangle(brush, x - (int)(maxWidth * this.volumeRatio), y + 1, (int)(maxWidth * this.volumeRatio), Math.Max(height - 1, 1));
             }
         }
 
@@ -2864,7 +2864,7 @@ namespace NinjaTrader.Indicator
                 }
                 else
                 {
-                    graphics.DrawString(this.text, chart.letterFont, this.brush, (float)x, (float)y);
+                    graphics.DrawString(this.text, chart.letterFont, this.brush, x, y);
                     if (this.isOpen && direction > 0 &&
                         (chart.showTPOOpenPrice == TPOChart2.ShowTPOOpenPrice.Triangle || chart.showTPOOpenPrice == TPOChart2.ShowTPOOpenPrice.LargeTriangle) && !chart.showBars && chart.triangleSize > 0)
                     {
@@ -2873,7 +2873,7 @@ namespace NinjaTrader.Indicator
                             size = size * 2;
                         Point[] points = new Point[3] { new Point(x, y), new Point(x + size, y + size),
 			      new Point(x, y + size * 2) };
-                        graphics.FillPolygon((Brush)chart.triangleBrush, points);
+                        graphics.FillPolygon(chart.triangleBrush, points);
                     }
                 }
             }
@@ -2906,13 +2906,13 @@ namespace NinjaTrader.Indicator
             /// </summary>
             internal void Draw(Graphics graphics, TPOChart2 chart, System.Drawing.Rectangle bounds)
             {
-                int startX = (int)chart.profileObjects.ToXPosition(this.startPlot.EndBars);
+                int startX = chart.profileObjects.ToXPosition(this.startPlot.EndBars);
                 int endX;
                 if (this.endPlot == null)
                     endX = bounds.X + bounds.Width;
                 else
-                    endX = (int)chart.profileObjects.ToXPosition(this.endPlot.BarIdx);
-                int y = (int)chart.profileObjects.ToYPosition(this.linePrice) + 1;
+                    endX = chart.profileObjects.ToXPosition(this.endPlot.BarIdx);
+                int y = chart.profileObjects.ToYPosition(this.linePrice) + 1;
                 graphics.DrawLine(linePen, startX, y, endX, y);
             }
         }
