@@ -61,8 +61,7 @@ internal class TpoPeriod
     {
         get
         {
-            DateTime time = this.StartTime.Add(this.Offset);
-            return time;
+            return this.StartTime.Add(this.Offset);
         }
     }
 }

@@ -291,8 +291,7 @@ internal class TpoSession
             {
                 PriceLevel priceLevel = this[level];
                 this.TotalVolume += priceLevel.Volume;
-                int count = 0;
-                count = priceLevel.PeriodMap.Count;
+                int count = priceLevel.PeriodMap.Count;
                 // The TPO count is the number of distinct periods that touched this level.
                 priceLevel.TpoCount = count;
                 totalTpos += count;
@@ -469,9 +468,8 @@ internal class TpoSession
         }
         this.TrendScore = 0;
         TpoPeriod previous = null;
-        foreach (TpoPeriod item in this.Periods)
+        foreach (TpoPeriod period in this.Periods)
         {
-            TpoPeriod period = item;
             if (previous != null)
             {
                 if (period.High > previous.High)
@@ -570,8 +568,7 @@ internal class TpoSession
 
     internal int GetLabelIndex(TpoPeriod period)
     {
-        int num = period.LabelIndex;
-        return num;
+        return period.LabelIndex;
     }
 
     internal string GetLabelCharacter(TpoPeriod period)
@@ -579,8 +576,7 @@ internal class TpoSession
         int index = this.GetLabelIndex(period);
         // The letter wraps around TpoChars. With 26 characters, index 27 gives the second
         // character.
-        string str = this.Context.TpoChars.Substring(index % this.Context.TpoChars.Length, 1);
-        return str;
+        return this.Context.TpoChars.Substring(index % this.Context.TpoChars.Length, 1);
     }
 
     /// <summary>
@@ -589,14 +585,12 @@ internal class TpoSession
     /// </summary>
     internal double NextTick(double price)
     {
-        double num = this.Context.RoundToTick(price + this.Context.TickSize);
-        return num;
+        return this.Context.RoundToTick(price + this.Context.TickSize);
     }
 
     internal double PreviousTick(double price)
     {
-        double num = this.Context.RoundToTick(price - this.Context.TickSize);
-        return num;
+        return this.Context.RoundToTick(price - this.Context.TickSize);
     }
 
     /// <summary>
@@ -634,8 +628,7 @@ internal class TpoSession
 
     internal int GetPeriodIndex(TpoPeriod period)
     {
-        int num = period.PeriodIndex;
-        return num;
+        return period.PeriodIndex;
     }
 
     /// <summary>
@@ -643,28 +636,24 @@ internal class TpoSession
     /// </summary>
     internal int GetLastPeriodIndex()
     {
-        int num2 = this.GetPeriodIndex(this.Periods[this.Periods.Count - 1]) + 1;
-        return num2;
+        return this.GetPeriodIndex(this.Periods[this.Periods.Count - 1]) + 1;
     }
 
     private double RoundPrecision(double value)
     {
         // Rounding to 7 decimals first stops a ratio such as 4.99999999999 from flooring one tick
         // low.
-        double num = Math.Round(value, 7);
-        return num;
+        return Math.Round(value, 7);
     }
 
     private double FloorToTick(double price)
     {
-        double num = this.Context.RoundToTick(Math.Floor(this.RoundPrecision(price / this.Context.TickSize)) * this.Context.TickSize);
-        return num;
+        return this.Context.RoundToTick(Math.Floor(this.RoundPrecision(price / this.Context.TickSize)) * this.Context.TickSize);
     }
 
     private double CeilingToTick(double price)
     {
-        double num = this.Context.RoundToTick(Math.Ceiling(this.RoundPrecision(price / this.Context.TickSize)) * this.Context.TickSize);
-        return num;
+        return this.Context.RoundToTick(Math.Ceiling(this.RoundPrecision(price / this.Context.TickSize)) * this.Context.TickSize);
     }
 
     /// <summary>
@@ -759,38 +748,32 @@ internal class TpoSession
     /// </summary>
     internal double HighHalfExtension()
     {
-        double num = this.InitialHigh + ((this.InitialHigh - this.InitialLow) / 2.0);
-        return num;
+        return this.InitialHigh + ((this.InitialHigh - this.InitialLow) / 2.0);
     }
 
     internal double HighExtension()
     {
-        double num = this.InitialHigh + (this.InitialHigh - this.InitialLow);
-        return num;
+        return this.InitialHigh + (this.InitialHigh - this.InitialLow);
     }
 
     internal double HighDoubleExtension()
     {
-        double num = this.InitialHigh + ((this.InitialHigh - this.InitialLow) * 2.0);
-        return num;
+        return this.InitialHigh + ((this.InitialHigh - this.InitialLow) * 2.0);
     }
 
     internal double LowHalfExtension()
     {
-        double num = this.InitialLow - ((this.InitialHigh - this.InitialLow) / 2.0);
-        return num;
+        return this.InitialLow - ((this.InitialHigh - this.InitialLow) / 2.0);
     }
 
     internal double LowExtension()
     {
-        double num = this.InitialLow - (this.InitialHigh - this.InitialLow);
-        return num;
+        return this.InitialLow - (this.InitialHigh - this.InitialLow);
     }
 
     internal double LowDoubleExtension()
     {
-        double num = this.InitialLow - ((this.InitialHigh - this.InitialLow) * 2.0);
-        return num;
+        return this.InitialLow - ((this.InitialHigh - this.InitialLow) * 2.0);
     }
 
     internal PriceLevel this[double price]
@@ -805,8 +788,7 @@ internal class TpoSession
                 level = new PriceLevel(price);
                 this.Levels[price] = level;
             }
-            PriceLevel result = level;
-            return result;
+            return level;
         }
         set
         {
@@ -818,8 +800,7 @@ internal class TpoSession
     {
         get
         {
-            string str = this.label;
-            return str;
+            return this.label;
         }
         set
         {
@@ -831,8 +812,7 @@ internal class TpoSession
     {
         get
         {
-            bool flag = this.isHidden;
-            return flag;
+            return this.isHidden;
         }
         set
         {
@@ -844,8 +824,7 @@ internal class TpoSession
     {
         get
         {
-            bool flag = this.autoSplit;
-            return flag;
+            return this.autoSplit;
         }
         // PeakPeriodIndex depends on this flag, so setting it forces a recalculation.
         set
@@ -916,8 +895,7 @@ internal class TpoSession
     {
         get
         {
-            int ticks = (int)Math.Round((this.HighestPrice - this.LowestPrice) / this.Context.TickSize);
-            return ticks;
+            return (int)Math.Round((this.HighestPrice - this.LowestPrice) / this.Context.TickSize);
         }
     }
 }

@@ -58,8 +58,7 @@ class TpoSessionManager
 
         public override string ToString()
         {
-            string str = string.Format("[Session: {0} {1}]", this.Begin, this.End);
-            return str;
+            return string.Format("[Session: {0} {1}]", this.Begin, this.End);
         }
     }
 
@@ -142,8 +141,7 @@ class TpoSessionManager
                 if (start.Add(current) >= time)
                 {
                     periodLength = current.Subtract(previous);
-                    DateTime result = start.Add(previous);
-                    return result;
+                    return start.Add(previous);
                 }
                 previous = current;
                 periodIndex++;
@@ -492,8 +490,7 @@ class TpoSessionManager
     {
         // Needs a nonzero TickSize, since division by zero gives infinity or NaN and
         // Convert.ToInt32 throws OverflowException. Convert.ToInt32 also rounds half to even.
-        int result = Convert.ToInt32(price / this.TickSize);
-        return result;
+        return Convert.ToInt32(price / this.TickSize);
     }
 
     internal double RoundToTick(double price)
@@ -610,8 +607,7 @@ class TpoSessionManager
         {
             diff += 7;
         }
-        DateTime result = time.AddDays(-1 * diff);
-        return result.Date;
+        return time.AddDays(-1 * diff).Date;
     }
 
     private int GetIsoWeekNumber(DateTime time)
@@ -663,8 +659,7 @@ class TpoSessionManager
 
     internal double TickIndexToPrice(int tickIndex)
     {
-        double result = tickIndex * this.TickSize;
-        return result;
+        return tickIndex * this.TickSize;
     }
 
     /// <summary>

@@ -28,16 +28,14 @@ namespace NinjaTrader.Indicator
         /// </summary>
         public override string ToString()
         {
-            string str = string.Format("[{0} {1} {2}]", this.Name, this.Begin, this.End);
-            return str;
+            return string.Format("[{0} {1} {2}]", this.Name, this.Begin, this.End);
         }
 
         public string Name
         {
             get
             {
-                string str = this.name;
-                return str;
+                return this.name;
             }
             set
             {
@@ -49,8 +47,7 @@ namespace NinjaTrader.Indicator
         {
             get
             {
-                DateTime time = this.begin;
-                return time;
+                return this.begin;
             }
             set
             {
@@ -62,8 +59,7 @@ namespace NinjaTrader.Indicator
         {
             get
             {
-                DateTime time = this.end;
-                return time;
+                return this.end;
             }
             set
             {

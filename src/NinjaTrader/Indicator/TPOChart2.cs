@@ -269,9 +269,8 @@ namespace NinjaTrader.Indicator
 
             if (bar.Time > _startDate)
             {
-                long volume = bar.Volume;
                 sessionManager.AddData(CurrentBar, index, bar.Time, bar.Open, bar.Low, bar.High, bar.Close, 
-                    (bUseCurrentVolume || !isClosed) ? 0 : volume, false, isLast);
+                    (bUseCurrentVolume || !isClosed) ? 0 : bar.Volume, false, isLast);
             }
         }
 
@@ -867,14 +866,12 @@ namespace NinjaTrader.Indicator
 
         private Color GetGradientColor(double ratio, Color minColor, Color maxColor)
         {
-            Color color = GradientColor(ratio, 0.0, 1.0, minColor, maxColor);
-            return color;
+            return GradientColor(ratio, 0.0, 1.0, minColor, maxColor);
         }
 
         public Color GradientColor(double Value, double Min, double Max, Color MinColor, Color MaxColor)
         {
-            Color color = MixColor(Value, Min, Max, MinColor, MaxColor);
-            return color;
+            return MixColor(Value, Min, Max, MinColor, MaxColor);
         }
 
         /// <summary>
@@ -1258,8 +1255,7 @@ namespace NinjaTrader.Indicator
 
             TpoMark mark = new TpoMark(column, tickRow, brush, text, isOpen);
             plot.tpoMarks.Add(mark);
-            int result = Math.Max(maxColumn, column);
-            return result;
+            return Math.Max(maxColumn, column);
         }
 
         /// <summary>
@@ -2539,20 +2535,17 @@ namespace NinjaTrader.Indicator
             /// </summary>
             protected int PriceToYOffset(double price)
             {
-                int y = this.chart.profileObjects.ToYPosition(price + this.chart.sessionManager.TickSize / 2.0);
-                return y;
+                return this.chart.profileObjects.ToYPosition(price + this.chart.sessionManager.TickSize / 2.0);
             }
 
             protected int PriceToY(double price)
             {
-                int y = this.chart.profileObjects.ToYPosition(price);
-                return y;
+                return this.chart.profileObjects.ToYPosition(price);
             }
 
             protected int BarToX(int barIndex)
             {
-                int x = this.chart.profileObjects.ToXPosition(barIndex);
-                return x;
+                return this.chart.profileObjects.ToXPosition(barIndex);
             }
 
             internal int GetRightX(TPOChart2 owner)
@@ -2586,8 +2579,7 @@ namespace NinjaTrader.Indicator
                 }
                 else if (this.chart.showVolumeHistogram == TPOChart2.ShowVolumeHistogramMode.BehindTpos || !this.chart.showTPO)
                     total = Math.Max(total, this.volumeWidth);
-                int result = total;
-                return result;
+                return total;
             }
 
             /// <summary>
