@@ -279,8 +279,7 @@ class TpoSessionManager
                 DateTime date = default(DateTime);
                 DateTime begin = default(DateTime);
                 DateTime end = default(DateTime);
-                bool fixedTimes = this.UseFixedSessionTimes;
-                if (fixedTimes)
+                if (this.UseFixedSessionTimes)
                 {
                     this.DebugStage = 10.11;
                     date = time.Date;
@@ -335,18 +334,16 @@ class TpoSessionManager
                 bool newKey = session == null || session.BarTime != sessionKey || sessionKey < this.PendingSplitEnd;
                 if (newKey)
                 {
-                    bool hasSession = session != null;
-                    if (hasSession)
+                    if (session != null)
                     {
                         // The outgoing session is recalculated before a range is looked up for the
                         // new key.
                         session.Recalculate();
                     }
                     TpoSessionManager.SessionRange range = this.GetOrCreateSessionRange(barIndex, time, begin, end, sessionKey);
-                    bool notFound = !found;
                     // A new session is created only when no existing session held the bar; a found
                     // session with a changed key is recalculated and keeps the bar.
-                    if (notFound)
+                    if (!found)
                     {
                         session = new TpoSession(this, barIndex, sessionKey, range.Begin, range.End, time, range.Id);
                         this.Log("{3} {4} Add session Data: {0} {1} {2}", new object[]
@@ -376,8 +373,7 @@ class TpoSessionManager
 				session.TotalVolume
 			});
             session.UpdateData(barIndex, seriesIndex, time, open, low, high, close, volume, updateFlag);
-            bool doRecalculate = recalculate;
-            if (doRecalculate)
+            if (recalculate)
             {
                 session.Recalculate();
             }
@@ -473,8 +469,7 @@ class TpoSessionManager
         // The key is moved 1 ms forward so a key sitting exactly on an earlier range's inclusive
         // End resolves to the range that begins there.
         TpoSessionManager.SessionRange range = this.FindSessionRange(sessionKey.AddMilliseconds(1.0));
-        bool missing = range == null;
-        if (missing)
+        if (range == null)
         {
             DateTime rangeBegin = begin;
             DateTime rangeStart = begin;
@@ -521,8 +516,7 @@ class TpoSessionManager
         // it and returns midnight on 1 January.
         DateTime start = (time.TimeOfDay <= this.SessionStartTime) ? time.Date.AddDays(-1.0) : time.Date;
         int periods = 0;
-        bool isMinute = this.SessionType == SessionTypeInternal.Minute;
-        if (isMinute)
+        if (this.SessionType == SessionTypeInternal.Minute)
         {
             TimeSpan elapsed = time.Subtract(start.Add(this.SessionStartTime));
             periods = (int)Math.Floor(elapsed.TotalMinutes / this.SessionLength);
@@ -534,21 +528,18 @@ class TpoSessionManager
         }
         start = start.AddMinutes(periods * this.SessionLength);
         start = start.Add(this.SessionStartTime);
-        bool isWeek = this.SessionType == SessionTypeInternal.Week;
-        if (isWeek)
+        if (this.SessionType == SessionTypeInternal.Week)
         {
             while (start.DayOfWeek != DayOfWeek.Sunday)
             {
                 start = start.AddDays(-1.0);
             }
         }
-        bool isMonth = this.SessionType == SessionTypeInternal.Month;
-        if (isMonth)
+        if (this.SessionType == SessionTypeInternal.Month)
         {
             start = new DateTime(start.Year, start.Month, 1, start.Hour, start.Minute, start.Second);
         }
-        bool isYear = this.SessionType == SessionTypeInternal.Year;
-        if (isYear)
+        if (this.SessionType == SessionTypeInternal.Year)
         {
             start = new DateTime(start.Year, 1, 1);
         }
@@ -562,8 +553,7 @@ class TpoSessionManager
     {
         DateTime key = begin;
         int periods = 0;
-        bool isMinute = this.SessionType == SessionTypeInternal.Minute;
-        if (isMinute)
+        if (this.SessionType == SessionTypeInternal.Minute)
         {
             TimeSpan elapsed = time.Subtract(key);
             periods = (int)Math.Floor(elapsed.TotalMinutes / this.SessionLength);
@@ -577,19 +567,16 @@ class TpoSessionManager
             }
         }
         key = key.AddMinutes(periods * this.SessionLength);
-        bool isWeek = this.SessionType == SessionTypeInternal.Week;
-        if (isWeek)
+        if (this.SessionType == SessionTypeInternal.Week)
         {
             key = TpoSessionManager.GetWeekStart(key, DayOfWeek.Sunday);
             this.GetIsoWeekNumber(key);
         }
-        bool isMonth = this.SessionType == SessionTypeInternal.Month;
-        if (isMonth)
+        if (this.SessionType == SessionTypeInternal.Month)
         {
             key = new DateTime(key.Year, key.Month, 1, 0, 0, 0);
         }
-        bool isYear = this.SessionType == SessionTypeInternal.Year;
-        if (isYear)
+        if (this.SessionType == SessionTypeInternal.Year)
         {
             key = new DateTime(key.Year, 1, 1, 0, 0, 0);
         }
@@ -718,8 +705,7 @@ class TpoSessionManager
 
     internal void LoadCustomSessions()
     {
-        bool hasPath = !string.IsNullOrEmpty(this.TemplatePath);
-        if (hasPath)
+        if (!string.IsNullOrEmpty(this.TemplatePath))
         {
             this.SaveCustomSessions(this.TemplatePath);
         }
@@ -734,8 +720,7 @@ class TpoSessionManager
         List<CustomSessionSplit> list = new List<CustomSessionSplit>();
         foreach (TpoSession current in this.TpoSessions)
         {
-            bool wasSplit = current.WasSplit;
-            if (wasSplit)
+            if (current.WasSplit)
             {
                 list.Add(new CustomSessionSplit(current.Label, current.SessionBegin, current.SessionEnd));
                 this.Log("Custom Sessions: {0} {1} {2}", new object[]
@@ -778,8 +763,7 @@ class TpoSessionManager
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<CustomSessionSplit>));
             FileInfo fileInfo = new FileInfo(path);
-            bool exists = fileInfo.Exists;
-            if (exists)
+            if (fileInfo.Exists)
             {
                 fileStream = fileInfo.OpenRead();
                 XmlReaderSettings settings = new XmlReaderSettings();
@@ -812,8 +796,7 @@ class TpoSessionManager
     internal void LoadTemplate(string name)
     {
         DirectoryInfo directoryInfo = new DirectoryInfo(Core.UserDataDir + string.Format("templates\\TPOChart", new object[0]));
-        bool missing = !directoryInfo.Exists;
-        if (missing)
+        if (!directoryInfo.Exists)
         {
             directoryInfo.Create();
         }
