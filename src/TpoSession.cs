@@ -70,10 +70,10 @@ internal class TpoSession
         this.Context = context;
         this.BarTime = barTime;
         this.StartBar = startBar;
-        DateTime timeNow = sessionBegin;
+        DateTime adjustedBegin = sessionBegin;
         DateTime timeSessBegin = sessionBegin;
         DateTime timeSessEnd = sessionEnd;
-        TpoSession.AdjustSessionBounds(context, barTime, ref timeNow, ref timeSessBegin, ref timeSessEnd);
+        TpoSession.AdjustSessionBounds(context, barTime, ref adjustedBegin, ref timeSessBegin, ref timeSessEnd);
         this.SessionBegin = barTime;
         this.SessionStart = barTime;
         this.SessionEnd = timeSessEnd;
@@ -83,9 +83,9 @@ internal class TpoSession
         // begin. A begin after 20:00 is labelled with the following calendar date.
         if (labelMode > 0)
         {
-            this.label = timeNow.ToString("HH:mm");
+            this.label = adjustedBegin.ToString("HH:mm");
         }
-        else if (timeNow.TimeOfDay > new TimeSpan(20, 0, 0))
+        else if (adjustedBegin.TimeOfDay > new TimeSpan(20, 0, 0))
         { this.label = barTime.AddDays(1).ToString("MM/dd"); }
         else if (context.SessionType == SessionTypeInternal.Week)
         { this.label = barTime.ToString("MM/dd/yy"); }
@@ -117,13 +117,13 @@ internal class TpoSession
     {
         DateTime time = sessionBegin;
         TimeSpan timeOfDay = sessionBegin.TimeOfDay;
-        int num = 0;
+        int periodNumber = 0;
         if (context.SessionType == SessionTypeInternal.Minute)
         {
             // Example: begin 09:30, bar 10:47, SessionLength 30 gives floor(77 / 30) = 2, so the
             // begin becomes 10:30 and the end 11:00.
-            num = (int)Math.Floor(barTime.Subtract(time).TotalMinutes / context.SessionLength);
-            int minutes = num * context.SessionLength;
+            periodNumber = (int)Math.Floor(barTime.Subtract(time).TotalMinutes / context.SessionLength);
+            int minutes = periodNumber * context.SessionLength;
             sessionBegin = sessionBegin.AddMinutes(minutes);
             sessionStart = sessionBegin;
             // The end is only pulled in, never pushed past the session end it was given.
@@ -131,14 +131,14 @@ internal class TpoSession
             {
                 sessionEnd = sessionStart.AddMinutes(context.SessionLength);
             }
-            return num;
+            return periodNumber;
         }
         if (context.SessionType == SessionTypeInternal.Year)
         {
             // Blocks of SessionLength years, each starting on 1 January of the bar's year.
             sessionBegin = new DateTime(barTime.Year, 1, 1);
             sessionEnd = sessionBegin.AddYears(context.SessionLength);
-            return num;
+            return periodNumber;
         }
 
         if (context.SessionType == SessionTypeInternal.DaysBack)
@@ -202,7 +202,7 @@ internal class TpoSession
                 }
             }
 
-            return num;
+            return periodNumber;
         }
         if (context.SessionType == SessionTypeInternal.Week)
         {
@@ -211,7 +211,7 @@ internal class TpoSession
             barTime = TpoSessionManager.GetWeekStart(barTime, DayOfWeek.Sunday);
             sessionBegin = barTime;
             sessionEnd = sessionBegin.AddDays((7 * (context.SessionLength - 1)) + 7);
-            return num;
+            return periodNumber;
         }
 
         if (context.SessionType == SessionTypeInternal.Month)
@@ -243,7 +243,7 @@ internal class TpoSession
                 sessionEnd = sessionEnd.AddDays(1.0);
             }
         }
-        return num;
+        return periodNumber;
     }
 
     public void LogMessage(string format, params object[] args)

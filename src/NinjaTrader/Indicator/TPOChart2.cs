@@ -1170,7 +1170,7 @@ namespace NinjaTrader.Indicator
                 dataPlotSession.tpoMarks.Clear();
                 dataPlotSession.volumeBars.Clear();
                 
-                long max_tpo_count = 0;
+                long maxVolume = 0;
 
                 foreach (PriceLevel level in session.Levels.Values)
                 {
@@ -1178,12 +1178,12 @@ namespace NinjaTrader.Indicator
                     // DrawValueAreaLine reads the final count.
                     level.Rank = 0;
                     // Holds the highest level volume, which maps to a ratio of 1.0.
-                    max_tpo_count = Math.Max(level.Volume, max_tpo_count);
+                    maxVolume = Math.Max(level.Volume, maxVolume);
                 }
                 foreach (PriceLevel level in session.Levels.Values)
                 {
                     // A level volume of 300 against a 1200 maximum gives 0.25.
-                    double ratio = (double)level.Volume / max_tpo_count;
+                    double ratio = (double)level.Volume / maxVolume;
                     // In this class ValueAreaLow holds the upper edge of the value area and
                     // ValueAreaHigh the lower one. This test, the bracket, the colored bars, the
                     // VAH line and the virgin VAH line all follow that order.
