@@ -1263,7 +1263,7 @@ namespace NinjaTrader.Strategy
 						// Example: dailyLoss 300, dailyPnl -100, unrealised 0 and qnt 2 give (300
 						// - 100) / 2 = 100. The result is used as a tick count, because
 						// usedStopLoss is later sent with CalculationMode.Ticks.
-						int lossTicks = method_9((dailyLoss + dailyPnl + unrealizedPnl) / (qnt));
+						int lossTicks = MoneyToTicks((dailyLoss + dailyPnl + unrealizedPnl) / (qnt));
 						// int.MaxValue (no stop and target) loses every Math.Min, so the
 						// daily-loss ticks win. The outer Math.Max keeps the stop at one tick or
 						// more, even when the remaining allowance is zero or negative.
@@ -1280,7 +1280,7 @@ namespace NinjaTrader.Strategy
 
 					if (!double.IsNaN(dailyProfit) && dailyProfit > 0)
 					{
-						int usedTarget = method_9(((dailyProfit - dailyPnl - unrealizedPnl)) / (qnt));
+						int usedTarget = MoneyToTicks(((dailyProfit - dailyPnl - unrealizedPnl)) / (qnt));
 						this.maxTargetTicks = Math.Max(1, usedTarget);
 						if (!double.IsNaN(this.initialTarget))
 						{
@@ -3088,18 +3088,18 @@ namespace NinjaTrader.Strategy
 					}
 				}
 
-				double_0 = 71;
+				debugStep = 71;
 
 				if (OrderIsAlive(order))
 				{
 					if (isStopLoss(order) || isProfitTarget(order))
 					{
 						// this is a stop or target order
-						double_0 = 72;
+						debugStep = 72;
 						string fromEntrySignal = order.FromEntrySignal;
 						if (!string.IsNullOrEmpty(fromEntrySignal))
 						{
-							double_0 = 73;
+							debugStep = 73;
 							OrderTracker tracker;
 							// Working stops and targets are attached to their entry's tracker
 							// through FromEntrySignal. Clearing isBreakEven cancels any pending
@@ -3107,7 +3107,7 @@ namespace NinjaTrader.Strategy
 							if (activeTrades.TryGetValue(fromEntrySignal, out tracker))
 							{
 								tracker.isBreakEven = false;
-								double_0 = 74;
+								debugStep = 74;
 								if (this.isStopLoss(order))
 								{
 									tracker.stopOrder = order;
@@ -3116,18 +3116,18 @@ namespace NinjaTrader.Strategy
 								{
 									tracker.targetOrder = order;
 								}
-								double_0 = 75;
+								debugStep = 75;
 							}
 							else
 							{
-								double_0 = 76;
+								debugStep = 76;
 								log("Failed to assign stop or target order to TradeInfo {0}, order {1}", fromEntrySignal, order);
 							}
-							double_0 = 77;
+							debugStep = 77;
 						}
 					}
 				}
-				double_0 = 78;
+				debugStep = 78;
 				if (drawRTOrders && isRealtime)
 				{
 					UpdateRtOrders(order);
@@ -3875,10 +3875,10 @@ namespace NinjaTrader.Strategy
 					base.Log(string.Format("Error data box value: {0} [{1}]", name, value), LogLevel.Error);
 					log("Error data box value: {0} [{1}]", name, value);
 					string source = "DataBox";
-					log("ERROR: {0} dbg={1}", source, double_0);
+					log("ERROR: {0} dbg={1}", source, debugStep);
 					log("ERROR: {0}", e.ToString());
 					log("ERROR: {0}", e.StackTrace.ToString());
-					base.Log(string.Format("ERROR: {0} dbg={1}", source, double_0), LogLevel.Error);
+					base.Log(string.Format("ERROR: {0} dbg={1}", source, debugStep), LogLevel.Error);
 					base.Log(string.Format("ERROR: {0}", e.ToString()), LogLevel.Error);
 					base.Log(string.Format("ERROR: {0}", e.StackTrace.ToString()), LogLevel.Error);
 					// A bad format string is replaced with "Format Error". The inner try keeps
@@ -4014,13 +4014,13 @@ namespace NinjaTrader.Strategy
 				String printDataBox = "";
 				String barDataBox = "";
 
-				double_0 = 90;
+				debugStep = 90;
 				int index = this.CurrentBarArray[0] - barsAgo;
-				double_0 = 91;
+				debugStep = 91;
 				Dictionary<string, string> barValues;
 				if (dataBoxValues.TryGetValue(index, out barValues))
 				{
-					double_0 = 92;
+					debugStep = 92;
 					foreach (string name in barValues.Keys)
 					{
 						string item = string.Format("   {0} = {1}\r\n", name, barValues[name]);
@@ -4038,20 +4038,20 @@ namespace NinjaTrader.Strategy
 					log("DataBox: {0}", printDataBox);
 				}
 
-				double_0 = 93;
+				debugStep = 93;
 				if (barDataBoxValueChange)
 				{
-					double_0 = 94;
+					debugStep = 94;
 
 					if (this.FirstTickOfBar || barDataBox != this.lastDataBoxSnapshot)
 					{
 						this.lastDataBoxSnapshot = barDataBox;
 					}
 
-					double_0 = 95;
+					debugStep = 95;
 					dataBox(barsAgo, "Time", Time[barsAgo] + " " + (this.CurrentBarArray[0] - barsAgo));
 				}
-				double_0 = 96;
+				debugStep = 96;
 			}
 
 		}
@@ -4347,19 +4347,19 @@ namespace NinjaTrader.Strategy
 			log("Order changed: {0}", order);
 			if ((this.isStopLoss(order)) && order.OrderState == OrderState.Cancelled)
 			{
-				this.double_0 = 90;
+				this.debugStep = 90;
 			}
 
-			this.double_0 = 89;
+			this.debugStep = 89;
 			Dictionary<int, int> tmpRTOrders = new Dictionary<int, int>();
-			this.double_0 = 89.1;
+			this.debugStep = 89.1;
 			foreach (OrderTracker tracker in this.activeTrades.Values)
 			{
 				AccumulateRtOrder(tmpRTOrders, tracker.EntryOrder());
 				AccumulateRtOrder(tmpRTOrders, tracker.stopOrder);
 				AccumulateRtOrder(tmpRTOrders, tracker.targetOrder);
 			}
-			double_0 = 89.2;
+			debugStep = 89.2;
 			foreach (int key in tmpRTOrders.Keys)
 			{
 				int qnt = tmpRTOrders[key];

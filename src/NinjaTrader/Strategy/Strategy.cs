@@ -17,9 +17,9 @@ namespace NinjaTrader.Strategy
 		internal const string _devMachineId = NinjaTrader.Indicator.Indicator.LicensedMachineId;
 
 		/// <summary>
-		/// Debug value, logged with exceptions.
+		/// Debug value: the step a method last reached, logged with exceptions.
 		/// </summary>
-		internal double double_0;
+		internal double debugStep;
 
 		private StrategyIndicator indicator;
 
@@ -61,15 +61,15 @@ namespace NinjaTrader.Strategy
 
 		internal void LogException(string msg, Exception ex)
 		{
-			log("ERROR: {0} dbg={1} CurrentBar={2}", msg, double_0, CurrentBar);
+			log("ERROR: {0} dbg={1} CurrentBar={2}", msg, debugStep, CurrentBar);
 			Logger.LogException(Name, msg, ex);
-			Log(string.Format("ERROR: {0} dbg={1} {2}", msg, double_0, ex), LogLevel.Error);
+			Log(string.Format("ERROR: {0} dbg={1} {2}", msg, debugStep, ex), LogLevel.Error);
 		}
 
 		/// <summary>
 		/// Money per contract as a whole number of ticks.
 		/// </summary>
-		protected int method_9(double money)
+		protected int MoneyToTicks(double money)
 		{
 			return (int)(money / (Instrument.MasterInstrument.PointValue * TickSize));
 		}
