@@ -15,13 +15,13 @@ public partial class Scripted : FinalStrategy
 	public readonly System.Collections.Generic.List<NinjaTrader.Cbi.IExecution> Executions = new System.Collections.Generic.List<NinjaTrader.Cbi.IExecution>();
 	public readonly System.Collections.Generic.List<NinjaTrader.Cbi.IOrder> Updates = new System.Collections.Generic.List<NinjaTrader.Cbi.IOrder>();
 	public Func<Scripted, System.Windows.Forms.ToolStripItem[]> Buttons = s => null;
-	public Func<Scripted, IDrawStop> DrawStop = s => new DrawStops(s.canvas.activePlotObjects);
+	public Func<Scripted, DrawStopBase> DrawStop = s => new DrawStops(s.canvas.activePlotObjects);
 
 	protected override void Initialize() { Setup(this); }
 
 	public override System.Windows.Forms.ToolStripItem[] AddButtons() { return Buttons(this); }
 
-	protected override IDrawStop CreateDrawStop() { return DrawStop(this); }
+	protected override DrawStopBase CreateDrawStop() { return DrawStop(this); }
 
 	protected override void OnOrderUpdate(NinjaTrader.Cbi.IOrder order)
 	{

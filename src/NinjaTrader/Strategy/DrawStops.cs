@@ -12,7 +12,7 @@ namespace NinjaTrader.Strategy
     /// labelled arrow per fill. All bar positions are absolute bar numbers and are turned into
     /// bars-ago values when drawn.
     /// </summary>
-    public class DrawStops : IDrawStop
+    public class DrawStops : DrawStopBase
     {
         private static Logger logger = new Logger("DrawStops", "DrawStops", "DrawStops");
 

@@ -12,7 +12,7 @@ namespace NinjaTrader.Strategy
     /// average price, plus fill arrows. A line whose key also existed on the immediately preceding
     /// bar is extended instead of drawn again.
     /// </summary>
-    public class DrawStops2 : IDrawStop
+    public class DrawStops2 : DrawStopBase
     {
         private static Logger logger = new Logger("DrawStops", "DrawStops", "DrawStops");
 

@@ -308,7 +308,7 @@ namespace NinjaTrader.Strategy
 
 		protected CanvasIndicator canvas = null;
 
-		private IDrawStop drawStop = null;
+		private DrawStopBase drawStop = null;
 
 		/// <summary>
 		/// 0 or 1
@@ -1521,7 +1521,7 @@ namespace NinjaTrader.Strategy
 			return qntTarget1 + qntTarget2 + qntTarget3 + qntExtraA + qntExtraB + qntExtraC + qntExtraD;
 		}
 
-		protected virtual IDrawStop CreateDrawStop()
+		protected virtual DrawStopBase CreateDrawStop()
 		{
 			return new DrawStops(canvas.activePlotObjects);
 		}

@@ -7,7 +7,7 @@ namespace NinjaTrader.Strategy
 	/// Base for strategy helpers that draw stop, entry and target levels on a chart, driven by bar,
 	/// order and execution updates.
 	/// </summary>
-	public abstract class IDrawStop
+	public abstract class DrawStopBase
 	{
 		/// <summary>
 		/// CurrentBar is passed in explicitly, along with the bar's high and low and the current
