@@ -15,35 +15,35 @@ namespace NinjaTrader.Strategy
 		/// </summary>
 		internal abstract void ProcessBar(double high, double low, IPosition pos, int CurrentBar);
 
-		internal abstract void ClearDrawings(bool doClear);
+		internal abstract void Redraw(bool doClear);
 
 		internal abstract void OnOrderUpdate(IOrder order);
 
 		internal abstract void OnExecution(IExecution execution);
 
-		internal abstract void RemoveDrawing(string name);
+		internal abstract void SetExitName(string name);
 
 		internal PlotObjects PlotObjects;
 
-		internal bool IsVisible = true;
+		internal bool ShowExecutions = true;
 
-		internal bool IsActive = true;
+		internal bool ShowExecutionText = true;
 
-		internal bool ShowLines = true;
+		internal bool ShowStopLine = true;
 
-		internal bool ShowPrices = true;
+		internal bool ShowTargetLine = true;
 
-		internal bool ShowLevels = true;
+		internal bool ShowEntryLine = true;
 
-		internal int LabelOffset = 7;
+		internal int SignalSize = 7;
 
-		internal bool AutoAdjust = true;
+		internal bool AddSignalName = true;
 
-		internal Pen StopPen = new Pen(Color.Blue, 2f);
+		internal Pen TargetPen = new Pen(Color.Blue, 2f);
 
-		internal Pen EntryPen = new Pen(Color.Black, 2f);
+		internal Pen StopPen = new Pen(Color.Black, 2f);
 
-		internal Pen TargetPen = new Pen(Color.Green);
+		internal Pen EntryPen = new Pen(Color.Green);
 
 		internal Pen MarkerPen = new Pen(Color.Magenta, 2f);
 	}

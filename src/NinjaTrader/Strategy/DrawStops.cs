@@ -56,7 +56,7 @@ namespace NinjaTrader.Strategy
             PlotObjects = po;
         }
 
-        internal override void RemoveDrawing(string name)
+        internal override void SetExitName(string name)
         {
             exitName = name;
         }
@@ -106,9 +106,9 @@ namespace NinjaTrader.Strategy
             int e = this.barNumber;
             return e;
         }
-        internal override void ClearDrawings(bool doClear)
+        internal override void Redraw(bool doClear)
         {
-            if (IsVisible)
+            if (ShowExecutions)
             {
                 foreach (var execution in executions)
                 {
@@ -127,7 +127,7 @@ namespace NinjaTrader.Strategy
                     }
                     point2 = PlotObjects.AddEntryArrow(
                         execution.Label,
-                        this.IsActive ? execution.Tag : "",
+                        this.ShowExecutionText ? execution.Tag : "",
                         PlotObjects.CurrentBar - execution.BarIndex,
                         execution.Price,
                         execution.IsEnabled,
@@ -135,7 +135,7 @@ namespace NinjaTrader.Strategy
                         low);
                     point2.isOutlineOnly = false;
                     point2.color = execution.Color;
-                    point2.size = LabelOffset;
+                    point2.size = SignalSize;
 
                     Log("Draw execution {0} high {1} low {2} high1 {3} low1 {4} currentBar {5} BarNo {6}", execution.Tag, barHigh, barLow, prevBarHigh, prevBarLow, PlotObjects.CurrentBar, execution.BarIndex);
                 }
@@ -227,12 +227,12 @@ namespace NinjaTrader.Strategy
             
             if (entryBar >= 0)
             {
-                if (ShowLevels)
+                if (ShowEntryLine)
                 {
-                    DrawPriceLine(previousBar, "Entry", entryBar, entryPrice, TargetPen.Color, TargetPen.DashStyle, TargetPen.Width);
+                    DrawPriceLine(previousBar, "Entry", entryBar, entryPrice, EntryPen.Color, EntryPen.DashStyle, EntryPen.Width);
                 }
 
-                if (stopBar >= 0 && ShowLines)
+                if (stopBar >= 0 && ShowStopLine)
                 {
                     // When the stop moved on a later bar with the same action, the old level is
                     // frozen. Example: stop 100 at bar 10, then 102 at bar 15. stopBar becomes 14,
@@ -241,11 +241,11 @@ namespace NinjaTrader.Strategy
                     if (lastStopBar >= 0 && lastStopBar != stopBar && lastStopAction == stopAction)
                     {
                         stopBar--;
-                        this.PlotObjects.AddLineWithStyle("Stop" + lastStopBar.ToString(), this.GetBarNumber() - lastStopBar + num, lastStopPrice, this.GetBarNumber() - stopBar + num, lastStopPrice, this.EntryPen.Color, this.EntryPen.DashStyle, this.EntryPen.Width);
-                        this.PlotObjects.AddLineWithStyle("MiscStop" + stopBar.ToString(), this.GetBarNumber() - stopBar + num, stopPrice, this.GetBarNumber() - stopBar + num, lastStopPrice, this.EntryPen.Color, this.EntryPen.DashStyle, this.EntryPen.Width);
+                        this.PlotObjects.AddLineWithStyle("Stop" + lastStopBar.ToString(), this.GetBarNumber() - lastStopBar + num, lastStopPrice, this.GetBarNumber() - stopBar + num, lastStopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
+                        this.PlotObjects.AddLineWithStyle("MiscStop" + stopBar.ToString(), this.GetBarNumber() - stopBar + num, stopPrice, this.GetBarNumber() - stopBar + num, lastStopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
                     }
 
-                    DrawPriceLine(previousBar, "Stop", stopBar, stopPrice, this.EntryPen.Color, this.EntryPen.DashStyle, this.EntryPen.Width);
+                    DrawPriceLine(previousBar, "Stop", stopBar, stopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
 
                     // Stored after drawing, so the next call sees lastStopBar == stopBar and does
                     // not draw the joint again.
@@ -254,17 +254,17 @@ namespace NinjaTrader.Strategy
                     lastStopAction = this.stopAction;
                 }
 
-                if (targetBar >= 0 && ShowPrices)
+                if (targetBar >= 0 && ShowTargetLine)
                 {
                     // Same freeze-and-join step as for the stop, applied to the target level.
                     if (lastTargetBar >= 0 && lastTargetBar != targetBar && lastTargetAction == targetAction)
                     {
                         targetBar--;
-                        this.PlotObjects.AddLineWithStyle("Target" + lastTargetBar.ToString(), this.GetBarNumber() - lastTargetBar + num, lastTargetPrice, this.GetBarNumber() - targetBar + num, lastTargetPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
-                        this.PlotObjects.AddLineWithStyle("MiscTarget" + targetBar.ToString(), this.GetBarNumber() - targetBar + num, targetPrice, this.GetBarNumber() - targetBar + num, lastTargetPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
+                        this.PlotObjects.AddLineWithStyle("Target" + lastTargetBar.ToString(), this.GetBarNumber() - lastTargetBar + num, lastTargetPrice, this.GetBarNumber() - targetBar + num, lastTargetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
+                        this.PlotObjects.AddLineWithStyle("MiscTarget" + targetBar.ToString(), this.GetBarNumber() - targetBar + num, targetPrice, this.GetBarNumber() - targetBar + num, lastTargetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
                     }
 
-                    DrawPriceLine(previousBar, "Target", targetBar, targetPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
+                    DrawPriceLine(previousBar, "Target", targetBar, targetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
 
                     lastTargetBar = targetBar;
                     lastTargetPrice = targetPrice;
@@ -296,8 +296,8 @@ namespace NinjaTrader.Strategy
                 name = name.Replace(" " + execution.Instrument.FullName, "");
             }
 
-            // Generic exit names take the name last passed to RemoveDrawing. The name is then
-            // reset, so an exit with no prior RemoveDrawing is labelled "EOD". "Sell short" is
+            // Generic exit names take the name last passed to SetExitName. The name is then
+            // reset, so an exit with no prior SetExitName is labelled "EOD". "Sell short" is
             // the default short entry, not an exit.
             if (name.StartsWith("Buy to cover") || (name.StartsWith("Sell") && !name.StartsWith("Sell short")) || name.StartsWith("Close position"))
             {
@@ -327,9 +327,9 @@ namespace NinjaTrader.Strategy
                 sExecName = string.Format("{1}", execution.MarketPosition.ToString(), name);
             }
 
-            // The order name heads the stack only once and only with AutoAdjust set. Later fills
+            // The order name heads the stack only once and only with AddSignalName set. Later fills
             // on the same bar add just their quantity lines.
-            if (executionLines.Count == 0 && AutoAdjust)
+            if (executionLines.Count == 0 && AddSignalName)
             {
                 executionLines.Add(sExecName);
             }
@@ -396,7 +396,7 @@ namespace NinjaTrader.Strategy
             }
             // Redraws every stored arrow. Each fill on a bar adds a new spec carrying the whole
             // stack so far.
-            ClearDrawings(false);
+            Redraw(false);
         }
     }
 }

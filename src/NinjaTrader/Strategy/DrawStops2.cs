@@ -45,7 +45,7 @@ namespace NinjaTrader.Strategy
             PlotObjects = po;
         }
 
-        internal override void RemoveDrawing(string name)
+        internal override void SetExitName(string name)
         {
             exitName = name;
         }
@@ -69,7 +69,7 @@ namespace NinjaTrader.Strategy
             barNumber = CurrentBar;
             entryPrice = pos.AvgPrice;
 
-            if (pos.MarketPosition != MarketPosition.Flat && ShowLevels)
+            if (pos.MarketPosition != MarketPosition.Flat && ShowEntryLine)
             {
                 // The key is the average price plus "E", e.g. "1234.5E", which keeps it apart from
                 // order keys (price plus order name).
@@ -86,7 +86,7 @@ namespace NinjaTrader.Strategy
                     else
                     {
                         entryPriceLine = PlotObjects.AddShortLine(CurrentBar + "AvgPrice", 0, pos.AvgPrice, System.Drawing.Color.Orange);
-                        entryPriceLine.pen = TargetPen;
+                        entryPriceLine.pen = EntryPen;
                     }
 
                     // Recorded for this bar, so later calls within the same bar neither extend nor
@@ -95,7 +95,7 @@ namespace NinjaTrader.Strategy
                 }
             }
 
-            ClearDrawings(false);
+            Redraw(false);
         }
 
         private void StartNewBar(int newBar)
@@ -144,7 +144,7 @@ namespace NinjaTrader.Strategy
             }
            
             // Every order update redraws arrows and order lines.
-            ClearDrawings(false);
+            Redraw(false);
         }
 
         internal override void OnExecution(IExecution execution)
@@ -191,7 +191,7 @@ namespace NinjaTrader.Strategy
                 sExecName = string.Format("{1}", execution.MarketPosition.ToString(), name);
             }
 
-            if (executionLines.Count == 0 && AutoAdjust)
+            if (executionLines.Count == 0 && AddSignalName)
             {
                 executionLines.Add(sExecName);
             }
@@ -252,13 +252,13 @@ namespace NinjaTrader.Strategy
                     executions.Add(item);
                 }
             }
-            ClearDrawings(false);
+            Redraw(false);
         }
 
 
-        internal override void ClearDrawings(bool doClear)
+        internal override void Redraw(bool doClear)
         {
-            if (IsVisible)
+            if (ShowExecutions)
             {
                 foreach (var execution in executions)
                 {
@@ -274,7 +274,7 @@ namespace NinjaTrader.Strategy
                     }
                     point2 = PlotObjects.AddEntryArrow(
                         execution.Label,
-                        this.IsActive ? execution.Tag : "",
+                        this.ShowExecutionText ? execution.Tag : "",
                         PlotObjects.CurrentBar - execution.BarIndex,
                         execution.Price,
                         execution.IsEnabled,
@@ -282,7 +282,7 @@ namespace NinjaTrader.Strategy
                         low);
                     point2.isOutlineOnly = false;
                     point2.color = execution.Color;
-                    point2.size = LabelOffset;
+                    point2.size = SignalSize;
                 }
             }
 
@@ -319,8 +319,8 @@ namespace NinjaTrader.Strategy
         }
 
         /// <summary>
-        /// Pens go by order name: "target" or "profit" uses StopPen, "stop" uses EntryPen, and
-        /// anything else uses MarkerPen. A name containing both "profit" and "stop" gets StopPen.
+        /// Pens go by order name: "target" or "profit" uses TargetPen, "stop" uses StopPen, and
+        /// anything else uses MarkerPen. A name containing both "profit" and "stop" gets TargetPen.
         /// </summary>
         protected virtual void DrawOrderPrice(IOrder order, double price, bool doClear)
         {
@@ -328,10 +328,10 @@ namespace NinjaTrader.Strategy
             var type_ = order.Name.ToLower();
             if (type_.Contains("target") || type_.Contains("profit"))
             {
-                PriceColor = StopPen;
+                PriceColor = TargetPen;
             } else if (type_.Contains("stop"))
             {
-                PriceColor = EntryPen;
+                PriceColor = StopPen;
             }
 
             // With doClear set, num2 is -1 and barIndex becomes CurrentBar + 1.

@@ -1155,23 +1155,23 @@ namespace NinjaTrader.Strategy
 					{
 						drawStop = this.CreateDrawStop();
 
-						drawStop.IsVisible = this.drawStopsLines_enableDrawExecutions;
-						drawStop.IsActive = this.drawStopsLines_enableDrawExecutionsText;
-						drawStop.ShowLines = this.drawStopsLines_enableDrawStopLine;
-						drawStop.ShowPrices = this.drawStopsLines_enableDrawTargetLine;
-						drawStop.ShowLevels = this.drawStopsLines_enableDrawEntryLine;
-						drawStop.LabelOffset = this.drawStopsLines_signalSize;
-						drawStop.AutoAdjust = this.drawStopsLines_addSignalName;
-						drawStop.StopPen = this.drawStopsLines_targetLine;
-						drawStop.EntryPen = this.drawStopsLines_stopLine;
-						drawStop.TargetPen = this.drawStopsLines_entryLine;
+						drawStop.ShowExecutions = this.drawStopsLines_enableDrawExecutions;
+						drawStop.ShowExecutionText = this.drawStopsLines_enableDrawExecutionsText;
+						drawStop.ShowStopLine = this.drawStopsLines_enableDrawStopLine;
+						drawStop.ShowTargetLine = this.drawStopsLines_enableDrawTargetLine;
+						drawStop.ShowEntryLine = this.drawStopsLines_enableDrawEntryLine;
+						drawStop.SignalSize = this.drawStopsLines_signalSize;
+						drawStop.AddSignalName = this.drawStopsLines_addSignalName;
+						drawStop.TargetPen = this.drawStopsLines_targetLine;
+						drawStop.StopPen = this.drawStopsLines_stopLine;
+						drawStop.EntryPen = this.drawStopsLines_entryLine;
 					}
 				}
 
 				if (drawStop != null && this.BarsInProgress == 0)
 				{
 					drawStop.ProcessBar(High[0], Low[0], Position, CurrentBar);
-					drawStop.ClearDrawings(true);
+					drawStop.Redraw(true);
 				}
 			}
 
@@ -3432,7 +3432,7 @@ namespace NinjaTrader.Strategy
 		{
 			if (drawStop != null)
 			{
-				drawStop.RemoveDrawing(tag);
+				drawStop.SetExitName(tag);
 			}
 		}
 
