@@ -13,28 +13,28 @@ using NinjaTrader.Strategy;
 /// </summary>
 internal class OrderTracker
 {
-    private bool enabled = false;
+    private bool movedToBreakEven = false;
     private IOrder entryOrder;
     internal IOrder stopOrder = null;
     internal IOrder targetOrder = null;
     private string name;
     private int quantity;
     internal int openQuantity;
-    internal int contracts;
-    internal int exitQuantity = 0;
-    internal bool isBreakEven = false;
-    internal int filledCount = 0;
+    internal int entryBar;
+    internal int barsInProgress = 0;
+    internal bool pendingRemoval = false;
+    internal int fillBar = 0;
     internal MarketPosition position = MarketPosition.Flat;
     /// <summary>
     /// NaN marks a price that has not been recorded yet.
     /// </summary>
-    internal double bestPrice = double.NaN;
-    internal double highWaterMark;
-    internal double worstPrice = double.NaN;
-    internal double lowWaterMark;
-    internal double entryStopDistance;
-    internal CalculationMode calculationMode;
-    internal CalculationMode secondaryCalculationMode;
+    internal double stopLossValue = double.NaN;
+    internal double stopLimitOffset;
+    internal double targetValue = double.NaN;
+    internal double entryLimitPrice;
+    internal double entryStopPrice;
+    internal CalculationMode stopLossMode;
+    internal CalculationMode targetMode;
     internal double lastPrice = double.NaN;
     internal string tag;
     internal int sequence;
@@ -45,13 +45,13 @@ internal class OrderTracker
     /// <summary>
     /// Name and Quantity are not set here.
     /// </summary>
-    internal OrderTracker(IOrder entryOrder, double stopPrice, double limitPrice, int contracts, int exitQuantity, string tag)
+    internal OrderTracker(IOrder entryOrder, double stopPrice, double limitPrice, int entryBar, int barsInProgress, string tag)
     {
         this.entryOrder = entryOrder;
         this.stopPrice = stopPrice;
         this.limitPrice = limitPrice;
-        this.contracts = contracts;
-        this.exitQuantity = exitQuantity;
+        this.entryBar = entryBar;
+        this.barsInProgress = barsInProgress;
         this.tag = tag;
     }
 
@@ -125,14 +125,14 @@ internal class OrderTracker
         quantity = value;
     }
 
-    internal bool IsEnabled()
+    internal bool MovedToBreakEven()
     {
-        return this.enabled;
+        return this.movedToBreakEven;
     }
 
-    internal void IsEnabled(bool value)
+    internal void MovedToBreakEven(bool value)
     {
-        this.enabled = value;
+        this.movedToBreakEven = value;
     }
 
     internal IOrder EntryOrder()

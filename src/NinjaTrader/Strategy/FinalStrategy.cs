@@ -1357,37 +1357,37 @@ namespace NinjaTrader.Strategy
 						continue;
 
 					// A simulated stop entry triggers when the close reaches the stop level in the
-					// trade's direction. Example: a long with entryStopDistance 100.50 fires once
-					// Close >= 100.50. It then enters with a limit order at lowWaterMark, the
+					// trade's direction. Example: a long with entryStopPrice 100.50 fires once
+					// Close >= 100.50. It then enters with a limit order at entryLimitPrice, the
 					// limit price of the original stop-limit request.
 					int dir = (tracker.position == MarketPosition.Long) ? 1 : -1;
 
 					// enter trade if condition met
-					if ((Close[0] * dir) >= (tracker.entryStopDistance * dir))
+					if ((Close[0] * dir) >= (tracker.entryStopPrice * dir))
 					{
-						// The stop and target values (bestPrice/calculationMode and
-						// worstPrice/secondaryCalculationMode) were stored on the tracker when the
+						// The stop and target values (stopLossValue/stopLossMode and
+						// targetValue/targetMode) were stored on the tracker when the
 						// signal was processed, so they are replayed here now that an entry order
 						// exists.
 						IOrder entryOrder = null;
 						if (dir > 0)
 						{
-							entryOrder = self_EnterLongLimit(executionBIP, liveUntilCancelled, tracker.Quantity(), tracker.lowWaterMark, tracker.Name());
+							entryOrder = self_EnterLongLimit(executionBIP, liveUntilCancelled, tracker.Quantity(), tracker.entryLimitPrice, tracker.Name());
 						}
 						else
 						{
-							entryOrder = self_EnterShortLimit(executionBIP, liveUntilCancelled, tracker.Quantity(), tracker.lowWaterMark, tracker.Name());
+							entryOrder = self_EnterShortLimit(executionBIP, liveUntilCancelled, tracker.Quantity(), tracker.entryLimitPrice, tracker.Name());
 						}
 
 						// Finish set Stop / Target orders
-						_SetStopLoss(tracker.Name(), tracker.calculationMode, tracker.bestPrice, tracker.highWaterMark);
-						_SetProfitTarget(tracker.Name(), tracker.secondaryCalculationMode, tracker.worstPrice, "Init");
+						_SetStopLoss(tracker.Name(), tracker.stopLossMode, tracker.stopLossValue, tracker.stopLimitOffset);
+						_SetProfitTarget(tracker.Name(), tracker.targetMode, tracker.targetValue, "Init");
 
 						// Storing the entry order marks the simulated trade as triggered. The null
 						// check at the top of the loop then skips it on later bars.
 						tracker.EntryOrder(entryOrder);
 
-						log("Simulated Stop entry hit, Excute Trade {0} {1} {2} {3} {4} {5} {6}", tracker.Name(), tracker.entryStopDistance, tracker.lowWaterMark, tracker.calculationMode, tracker.bestPrice, tracker.secondaryCalculationMode, tracker.worstPrice);
+						log("Simulated Stop entry hit, Excute Trade {0} {1} {2} {3} {4} {5} {6}", tracker.Name(), tracker.entryStopPrice, tracker.entryLimitPrice, tracker.stopLossMode, tracker.stopLossValue, tracker.targetMode, tracker.targetValue);
 					}
 				}
 			}
@@ -1410,9 +1410,9 @@ namespace NinjaTrader.Strategy
 				{
 					// Simulated trades with no order yet are skipped. A tracker is checked only on
 					// its own series, or on checkStopBIP when that is set.
-					if (tracker.EntryOrder() == null || (tracker.exitQuantity != BarsInProgress && this.checkStopBIP != BarsInProgress))
+					if (tracker.EntryOrder() == null || (tracker.barsInProgress != BarsInProgress && this.checkStopBIP != BarsInProgress))
 					{
-						log("Check Stop A29, trailing stop {0} {1} {2}", tracker.exitQuantity, BarsInProgress, checkStopBIP);
+						log("Check Stop A29, trailing stop {0} {1} {2}", tracker.barsInProgress, BarsInProgress, checkStopBIP);
 						continue;
 					}
 
@@ -1450,7 +1450,7 @@ namespace NinjaTrader.Strategy
 			if (CalculateOnBarClose == false && !Historical)
 			{
 				// In real-time tick mode the forming bar is one ahead of CurrentBar. Fills get
-				// this value in filledCount, which HandleTrailingStop compares against.
+				// this value in fillBar, which HandleTrailingStop compares against.
 				currentBarCounter = this.CurrentBar + 1;
 				if (drawStop != null && BarsInProgress == 0)
 				{
@@ -1808,7 +1808,7 @@ namespace NinjaTrader.Strategy
 					continue;
 				}
 
-				if (tracker.IsEnabled())
+				if (tracker.MovedToBreakEven())
 				{
 					return true;
 				}
@@ -1888,7 +1888,7 @@ namespace NinjaTrader.Strategy
 			{
 				foreach (OrderTracker tracker in this.activeTrades.Values)
 				{
-					if (!MatchesEntry(signal, tracker) || tracker.IsEnabled())
+					if (!MatchesEntry(signal, tracker) || tracker.MovedToBreakEven())
 					{
 						continue;
 					}
@@ -1900,7 +1900,7 @@ namespace NinjaTrader.Strategy
 					double price = RoundPrice(tracker.EntryOrder().AvgFillPrice + (sign) * offsetTicks * TickSize);
 					log("MoveBE, move stop to {0}", price);
 					ApplyStopLoss(tracker, price, "MoveToBE", true);
-					tracker.IsEnabled(true);
+					tracker.MovedToBreakEven(true);
 					changed = true;
 				}
 			}
@@ -2250,8 +2250,8 @@ namespace NinjaTrader.Strategy
 					// _SetStopLoss and _SetProfitTarget find it and record their values on it.
 					OrderTracker tracker = new OrderTracker(order, double.NaN, double.NaN, CurrentBar, executionBIP, EntryAdditionalInfo);
 					tracker.position = MarketPosition.Short;
-					tracker.lowWaterMark = shortLimitPrice;
-					tracker.entryStopDistance = shortStopPrice;
+					tracker.entryLimitPrice = shortLimitPrice;
+					tracker.entryStopPrice = shortStopPrice;
 					tracker.Name(signalName);
 					tracker.Quantity(qnt);
 					activeTrades[signalName] = tracker;
@@ -2415,8 +2415,8 @@ namespace NinjaTrader.Strategy
 				{
 					OrderTracker tracker = new OrderTracker(order, double.NaN, double.NaN, CurrentBar, executionBIP, EntryAdditionalInfo);
 					tracker.position = MarketPosition.Long;
-					tracker.lowWaterMark = longLimitPrice;
-					tracker.entryStopDistance = longStopPrice;
+					tracker.entryLimitPrice = longLimitPrice;
+					tracker.entryStopPrice = longStopPrice;
 					tracker.Name(signalName);
 					tracker.Quantity(qnt);
 					activeTrades[signalName] = tracker;
@@ -2502,7 +2502,7 @@ namespace NinjaTrader.Strategy
 
 			if ((tracker.ResolvePosition() == MarketPosition.Long) &&
 					beUse &&
-					!tracker.IsEnabled() &&
+					!tracker.MovedToBreakEven() &&
 				!double.IsNaN(beTrigger) &&
 				Compare(High[0], beTrigger) >= 0)
 			{
@@ -2514,14 +2514,14 @@ namespace NinjaTrader.Strategy
 				}
 
 				log("Breakeven level hit, move stop from {0} to {1} (v1)", currentStop, beStop);
-				// IsEnabled(true) makes breakeven a one-time move per tracker. MoveToBreakEven
+				// MovedToBreakEven(true) makes breakeven a one-time move per tracker. MoveToBreakEven
 				// also skips trackers that already carry the flag.
-				tracker.IsEnabled(true);
+				tracker.MovedToBreakEven(true);
 				reason = "MovedToBE";
 			}
 			if ((tracker.ResolvePosition() == MarketPosition.Short) &&
 					beUse &&
-					!tracker.IsEnabled() &&
+					!tracker.MovedToBreakEven() &&
 				!double.IsNaN(beTrigger) &&
 				Compare(Low[0], beTrigger) <= 0)
 			{
@@ -2533,7 +2533,7 @@ namespace NinjaTrader.Strategy
 				}
 
 				log("Breakeven level hit, move stop from {0} to {1} (v2)", currentStop, beStop);
-				tracker.IsEnabled(true);
+				tracker.MovedToBreakEven(true);
 
 				reason = "MovedToBE";
 			}
@@ -2644,7 +2644,7 @@ namespace NinjaTrader.Strategy
 			string name = tracker.Name().ToLower();
 			signal = signal.ToLower();
 
-			if (this.multiInstruments && tracker.exitQuantity != BarsInProgress)
+			if (this.multiInstruments && tracker.barsInProgress != BarsInProgress)
 			{
 				return false;
 			}
@@ -2722,7 +2722,7 @@ namespace NinjaTrader.Strategy
 				high = Close[0];
 				low = Close[0];
 			}
-			else if ((base.Historical || this.CalculateOnBarClose) && tracker.filledCount == this.currentBarCounter)
+			else if ((base.Historical || this.CalculateOnBarClose) && tracker.fillBar == this.currentBarCounter)
 			{
 				// improve value accuracy for intra bar previous bar partial fill
 				if (tracker.ResolvePosition() == MarketPosition.Long && Close[barsAgo] < Open[barsAgo])
@@ -2731,12 +2731,12 @@ namespace NinjaTrader.Strategy
 					// the bar's high may come from before the fill. The close is used instead, so
 					// profit is not overstated.
 					high = Close[0];
-					log("handleTrailingStop Adjusted High value {0} {1} {2}", tracker.filledCount, high, tracker);
+					log("handleTrailingStop Adjusted High value {0} {1} {2}", tracker.fillBar, high, tracker);
 				}
 				if (tracker.ResolvePosition() == MarketPosition.Short && Close[barsAgo] > Open[barsAgo])
 				{
 					low = Close[0];
-					log("handleTrailingStop Adjusted Low value {0} {1} {2}", tracker.filledCount, high, tracker);
+					log("handleTrailingStop Adjusted Low value {0} {1} {2}", tracker.fillBar, high, tracker);
 				}
 			}
 
@@ -2868,7 +2868,7 @@ namespace NinjaTrader.Strategy
 						// A tracker that is flat and whose entry order is no longer alive is
 						// removed. The checks that follow catch trades that no longer match the
 						// position's direction.
-						log("Remove order C0 {0} {1} {2} last update {3} {4} pending {5}", tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.isBreakEven);
+						log("Remove order C0 {0} {1} {2} last update {3} {4} pending {5}", tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.pendingRemoval);
 						removeList.Add(tracker);
 					}
 
@@ -2876,21 +2876,21 @@ namespace NinjaTrader.Strategy
 					if (tracker.ResolvePosition() != MarketPosition.Flat && tracker.ResolvePosition() != position.MarketPosition && !OrderIsAlive(tracker.EntryOrder()))
 					{
 						log("Remove order C1 {0} {1} {2} last update {3} {4} pending {5} Order {6} {7}"
-							, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.isBreakEven, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
+							, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.pendingRemoval, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
 						removeList.Add(tracker);
 					}
 
 					// Long position with short entry signal
 					if (position.MarketPosition == MarketPosition.Long && (tracker.EntryOrder().OrderAction == OrderAction.Sell || tracker.EntryOrder().OrderAction == OrderAction.SellShort) && !OrderIsAlive(tracker.EntryOrder()))
 					{
-						log("Remove order C2 {0} {1} {2} last update {3} {4} pending {5}", tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.isBreakEven);
+						log("Remove order C2 {0} {1} {2} last update {3} {4} pending {5}", tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.pendingRemoval);
 						removeList.Add(tracker);
 					}
 
 					// Short position with long entry signal
 					if (position.MarketPosition == MarketPosition.Short && tracker.EntryOrder().OrderAction == OrderAction.Buy && !OrderIsAlive(tracker.EntryOrder()))
 					{
-						log("Remove order C3 {0} {1} {2} last update {3} {4} pending {5}", tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.isBreakEven);
+						log("Remove order C3 {0} {1} {2} last update {3} {4} pending {5}", tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, this.lastOrderEventTick, tickCounter, tracker.pendingRemoval);
 						removeList.Add(tracker);
 					}
 
@@ -2901,7 +2901,7 @@ namespace NinjaTrader.Strategy
 			{
 				// delete only marked orders once enough ticks have passed
 				if (this.Historical ||
-					(tracker.isBreakEven &&
+					(tracker.pendingRemoval &&
 					 ((CalculateOnBarClose == false && this.lastOrderEventTick + 200 < tickCounter) || (this.CalculateOnBarClose && this.lastOrderEventTick + 6 < tickCounter))))
 				{
 					string key = tracker.EntryOrder().Name;
@@ -2909,25 +2909,25 @@ namespace NinjaTrader.Strategy
 					if (simulatedStopTrades.ContainsKey(key))
 					{
 						log("Remove order C5 {0} {1} {2} last update {3} {4} pending {5} Order {6} {7}"
-							, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, lastOrderEventTick, tickCounter, tracker.isBreakEven, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
+							, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, lastOrderEventTick, tickCounter, tracker.pendingRemoval, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
 						simulatedStopTrades.Remove(key);
 
 					}
 					else
 					{
 						log("Remove order C7 {0} {1} {2} last update {3} {4} pending {5} Order {6} {7}"
-							, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, lastOrderEventTick, tickCounter, tracker.isBreakEven, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
+							, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, lastOrderEventTick, tickCounter, tracker.pendingRemoval, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
 					}
 				}
 				else
 				{
 					log("Mark to remove C6 {0} {1} {2} last update {3} {4} pending {5} Order {6} {7}"
-						, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, lastOrderEventTick, tickCounter, tracker.isBreakEven, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
-					// The first pass only marks the tracker and restarts the tick gap. isBreakEven
+						, tracker.EntryOrder().Name, tracker.ResolvePosition(), position.MarketPosition, lastOrderEventTick, tickCounter, tracker.pendingRemoval, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().Name, (tracker.EntryOrder() == null) ? "NULL" : tracker.EntryOrder().OrderState.ToString());
+					// The first pass only marks the tracker and restarts the tick gap. pendingRemoval
 					// serves as the removal mark here. A later pass, once enough ticks have gone
 					// by, removes it. An order or execution event for the tracker clears the mark,
 					// so a trade that becomes active again is kept.
-					tracker.isBreakEven = true;
+					tracker.pendingRemoval = true;
 					lastOrderEventTick = tickCounter;
 				}
 			}
@@ -3102,11 +3102,11 @@ namespace NinjaTrader.Strategy
 							debugStep = 73;
 							OrderTracker tracker;
 							// Working stops and targets are attached to their entry's tracker
-							// through FromEntrySignal. Clearing isBreakEven cancels any pending
+							// through FromEntrySignal. Clearing pendingRemoval cancels any pending
 							// removal mark.
 							if (activeTrades.TryGetValue(fromEntrySignal, out tracker))
 							{
-								tracker.isBreakEven = false;
+								tracker.pendingRemoval = false;
 								debugStep = 74;
 								if (this.isStopLoss(order))
 								{
@@ -3166,8 +3166,8 @@ namespace NinjaTrader.Strategy
 				if (activeTrades.TryGetValue(execution.Order.Name, out tracker))
 				{
 					// The bar of the latest fill, on the same counter as currentBarCounter.
-					tracker.filledCount = this.currentBarCounter;
-					tracker.isBreakEven = false;
+					tracker.fillBar = this.currentBarCounter;
+					tracker.pendingRemoval = false;
 				}
 				else if (!isStopLoss(execution.Order) && !isProfitTarget(execution.Order))
 				{
@@ -3990,7 +3990,7 @@ namespace NinjaTrader.Strategy
 				{
 					dataBox(
 						string.Format("Simulated Entry {0}", tracker.Name()),
-						string.Format("{0} {1} {2} {3}", tracker.position, tracker.Quantity(), tracker.entryStopDistance, tracker.lowWaterMark));
+						string.Format("{0} {1} {2} {3}", tracker.position, tracker.Quantity(), tracker.entryStopPrice, tracker.entryLimitPrice));
 				}
 
 				if (CurrentPosition.MarketPosition == tracker.ResolvePosition())
@@ -4476,26 +4476,26 @@ namespace NinjaTrader.Strategy
 			int barsInProgressIndex = ((FinalOrder)tracker.EntryOrder()).entryBarsInProgress;
 			int covered = ((FinalOrder)tracker.EntryOrder()).coveredQuantity;
 
-			if ((tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.bestPrice))
+			if ((tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.stopLossValue))
 			{
 				int sign = (tracker.EntryOrder().OrderAction == OrderAction.Buy ? 1 : -1);
 				double usedStopLoss;
-				if (tracker.calculationMode == CalculationMode.Price)
+				if (tracker.stopLossMode == CalculationMode.Price)
 				{
-					usedStopLoss = tracker.bestPrice;
+					usedStopLoss = tracker.stopLossValue;
 				}
 				else
 				{
 					// In Ticks mode the stop is measured from the average fill. Example: a long
 					// filled at 100.00 with 8 ticks and TickSize 0.25 gives a stop of 98.00.
-					usedStopLoss = tracker.EntryOrder().AvgFillPrice - sign * tracker.bestPrice * this.TickSize;
+					usedStopLoss = tracker.EntryOrder().AvgFillPrice - sign * tracker.stopLossValue * this.TickSize;
 				}
 				usedStopLoss = RoundPrice(usedStopLoss);
-				// The stop-limit's limit sits highWaterMark ticks beyond the stop. Example: stop
+				// The stop-limit's limit sits stopLimitOffset ticks beyond the stop. Example: stop
 				// 98.00 with an offset of 10 ticks gives a limit of 95.50 for a long.
-				double gotoLimit = RoundPrice(usedStopLoss - sign * tracker.highWaterMark * this.TickSize);
+				double gotoLimit = RoundPrice(usedStopLoss - sign * tracker.stopLimitOffset * this.TickSize);
 
-				log("Apply stop orders Stop:{0} Limit:{1} Avg {2} SValue {3} {4}", usedStopLoss, gotoLimit, tracker.EntryOrder().AvgFillPrice, tracker.bestPrice, tracker);
+				log("Apply stop orders Stop:{0} Limit:{1} Avg {2} SValue {3} {4}", usedStopLoss, gotoLimit, tracker.EntryOrder().AvgFillPrice, tracker.stopLossValue, tracker);
 				IOrder ntOrder = null;
 
 				// Stop-limit exits are used only in real time; historical bars always get a plain
@@ -4535,19 +4535,19 @@ namespace NinjaTrader.Strategy
 			int barsInProgressIndex = ((FinalOrder)tracker.EntryOrder()).entryBarsInProgress;
 			int covered = ((FinalOrder)tracker.EntryOrder()).coveredQuantity;
 
-			if ((tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.worstPrice))
+			if ((tracker.EntryOrder().Filled - covered) > 0 && !double.IsNaN(tracker.targetValue))
 			{
 				int sign = (tracker.EntryOrder().OrderAction == OrderAction.Buy ? 1 : -1);
 				double usedTarget;
-				if (tracker.secondaryCalculationMode == CalculationMode.Price)
+				if (tracker.targetMode == CalculationMode.Price)
 				{
-					usedTarget = tracker.worstPrice;
+					usedTarget = tracker.targetValue;
 				}
 				else
 				{
 					// Example: a short filled at 100.00 with a 12-tick target and TickSize 0.25
 					// gives 97.00.
-					usedTarget = tracker.EntryOrder().AvgFillPrice + sign * tracker.worstPrice * this.TickSize;
+					usedTarget = tracker.EntryOrder().AvgFillPrice + sign * tracker.targetValue * this.TickSize;
 				}
 				usedTarget = RoundPrice(usedTarget);
 				log("Apply target orders Limit:{0} {1}", usedTarget, tracker);
@@ -4586,9 +4586,9 @@ namespace NinjaTrader.Strategy
 			// entry fills.
 			if (activeTrades.TryGetValue(entryName, out tracker))
 			{
-				tracker.calculationMode = calculationMode;
-				tracker.bestPrice = value;
-				tracker.highWaterMark = stop_limitValue;
+				tracker.stopLossMode = calculationMode;
+				tracker.stopLossValue = value;
+				tracker.stopLimitOffset = stop_limitValue;
 			}
 
 			if (managedStopAndTarget)
@@ -4609,8 +4609,8 @@ namespace NinjaTrader.Strategy
 			OrderTracker tracker;
 			if (this.activeTrades.TryGetValue(entryName, out tracker))
 			{
-				tracker.secondaryCalculationMode = calculationMode;
-				tracker.worstPrice = value;
+				tracker.targetMode = calculationMode;
+				tracker.targetValue = value;
 			}
 
 			if (this.managedStopAndTarget)
