@@ -19,15 +19,15 @@ internal class DrawStopSpec
 
     internal double Price = double.NaN;
 
-    internal bool IsEnabled = true;
+    internal bool IsLong = true;
 
     internal bool IsExecuted = false;
 
-    internal DrawStopSpec(int index, string tag, double price, bool isEnabled, int barIndex)
+    internal DrawStopSpec(int index, string tag, double price, bool isLong, int barIndex)
     {
         this.Tag = tag;
         this.Price = price;
-        this.IsEnabled = isEnabled;
+        this.IsLong = isLong;
         this.BarIndex = barIndex;
         // Label comes from index, not from tag. For example, index 3 gives "DrawStopEntry3".
         this.Label = "DrawStopEntry" + index.ToString();

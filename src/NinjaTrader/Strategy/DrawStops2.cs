@@ -277,7 +277,7 @@ namespace NinjaTrader.Strategy
                         this.ShowExecutionText ? execution.Tag : "",
                         PlotObjects.CurrentBar - execution.BarIndex,
                         execution.Price,
-                        execution.IsEnabled,
+                        execution.IsLong,
                         high,
                         low);
                     point2.isOutlineOnly = false;
