@@ -55,9 +55,7 @@ internal class IndicatorProxy
 
 	{
 
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		NinjaTrader.Data.Bars bars0 = indicator0.Bars;
-		return bars0;
+		return this.indicator.Bars;
 		
 	}
 
@@ -74,69 +72,50 @@ internal class IndicatorProxy
 	{
 
 		this.indicator.Update();
-		int i = this.indicator.CurrentBar;
-		return i;
+		return this.indicator.CurrentBar;
 
 	}
 
 	public NinjaTrader.Data.IDataSeries LowSeries ()
 
 	{
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		indicator0.Update();
-		NinjaTrader.Indicator.Indicator indicator1 = this.indicator;
-		NinjaTrader.Data.IDataSeries iDataSeries = indicator1.Low;
-		return iDataSeries;
+		this.indicator.Update();
+		return this.indicator.Low;
 	}
 
 	public NinjaTrader.Data.IDataSeries HighSeries ()
 
 	{
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		indicator0.Update();
-		NinjaTrader.Indicator.Indicator indicator1 = this.indicator;
-		NinjaTrader.Data.IDataSeries iDataSeries = indicator1.High;
-		return iDataSeries;
+		this.indicator.Update();
+		return this.indicator.High;
 	}
 
 	public NinjaTrader.Data.IDataSeries CloseSeries ()
 
 	{
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		indicator0.Update();
-		NinjaTrader.Indicator.Indicator indicator1 = this.indicator;
-		NinjaTrader.Data.IDataSeries iDataSeries = indicator1.Close;
-		return iDataSeries;
+		this.indicator.Update();
+		return this.indicator.Close;
 	}
 
 	public NinjaTrader.Data.IDataSeries OpenSeries ()
 
 	{
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		indicator0.Update();
-		NinjaTrader.Indicator.Indicator indicator1 = this.indicator;
-		NinjaTrader.Data.IDataSeries iDataSeries = indicator1.Open;
-		return iDataSeries;
+		this.indicator.Update();
+		return this.indicator.Open;
 	}
 
 	public NinjaTrader.Data.IDataSeries TypicalSeries ()
 
 	{
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		indicator0.Update();
-		NinjaTrader.Indicator.Indicator indicator1 = this.indicator;
-		NinjaTrader.Data.IDataSeries iDataSeries = indicator1.Typical;
-		return iDataSeries;
+		this.indicator.Update();
+		return this.indicator.Typical;
 	}
 
 	public NinjaTrader.Data.IDataSeries VolumeSeries ()
 
 	{
-		NinjaTrader.Indicator.Indicator indicator0 = this.indicator;
-		indicator0.Update();
-		NinjaTrader.Indicator.Indicator indicator1 = this.indicator;
-		NinjaTrader.Data.IDataSeries iDataSeries = indicator1.Volume;
-		return iDataSeries;
+		this.indicator.Update();
+		return this.indicator.Volume;
 	}
     public void WriteLog(string format, params object[] args)
     {

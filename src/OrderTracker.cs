@@ -116,8 +116,7 @@ internal class OrderTracker
 
     public int Quantity()
     {
-        int result = quantity;
-        return result;
+        return quantity;
     }
 
     public void Quantity(int value)
@@ -137,8 +136,7 @@ internal class OrderTracker
 
     internal IOrder EntryOrder()
     {
-        IOrder result = this.entryOrder;
-        return result;
+        return this.entryOrder;
     }
 
     internal void EntryOrder(IOrder value)

@@ -95,16 +95,11 @@ namespace NinjaTrader.Strategy
         }
         private void Log(string format, params object[] args)
         {
-            Logger loggerVar = logger;
-            string strMsg = null;
-            object[] arrobjectVar = args;
-            strMsg = string.Format(format, arrobjectVar);
-            loggerVar.LogMessage("INFO", strMsg);
+            logger.LogMessage("INFO", string.Format(format, args));
         }
         private int GetBarNumber()
         {
-            int e = this.barNumber;
-            return e;
+            return this.barNumber;
         }
         internal override void Redraw(bool doClear)
         {

@@ -666,7 +666,7 @@ namespace NinjaTrader.Strategy
 
 		#region ToolBarButton Control
 
-		private Font rtOrderFont = new Font("Tahoma", (float)11);
+		private Font rtOrderFont = new Font("Tahoma", 11);
 
 		private ToolStrip toolStrip = null;
 
@@ -719,8 +719,7 @@ namespace NinjaTrader.Strategy
 
 			public override string ToString()
 			{
-				string srtReult = string.Format("Name={0} Qnt={1} Filled={2} Covered={3} fromEntrySignal={4} NtOrder={5}", Name, ntOrder.Quantity, ntOrder.Filled, coveredQuantity, this.entrySignalName, ntOrder);
-				return srtReult;
+				return string.Format("Name={0} Qnt={1} Filled={2} Covered={3} fromEntrySignal={4} NtOrder={5}", Name, ntOrder.Quantity, ntOrder.Filled, coveredQuantity, this.entrySignalName, ntOrder);
 			}
 
 			internal int spareIndex;
@@ -762,8 +761,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					OrderAction result = ntOrder.OrderAction;
-					return result;
+					return ntOrder.OrderAction;
 				}
 			}
 
@@ -771,8 +769,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					double result = ntOrder.AvgFillPrice;
-					return result;
+					return ntOrder.AvgFillPrice;
 				}
 			}
 
@@ -780,8 +777,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					int result = ntOrder.Filled;
-					return result;
+					return ntOrder.Filled;
 				}
 			}
 
@@ -789,8 +785,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					string result = this.entrySignalName;
-					return result;
+					return this.entrySignalName;
 				}
 			}
 
@@ -798,8 +793,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					Instrument result = ntOrder.Instrument;
-					return result;
+					return ntOrder.Instrument;
 				}
 			}
 
@@ -807,8 +801,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					double result = ntOrder.LimitPrice;
-					return result;
+					return ntOrder.LimitPrice;
 				}
 			}
 
@@ -824,8 +817,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					string result = ntOrder.Name;
-					return result;
+					return ntOrder.Name;
 				}
 			}
 
@@ -833,8 +825,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					string result = ntOrder.Oco;
-					return result;
+					return ntOrder.Oco;
 				}
 			}
 
@@ -842,8 +833,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					string result = ntOrder.OrderId;
-					return result;
+					return ntOrder.OrderId;
 				}
 			}
 
@@ -851,8 +841,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					OrderState result = ntOrder.OrderState;
-					return result;
+					return ntOrder.OrderState;
 				}
 			}
 
@@ -860,8 +849,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					OrderType result = ntOrder.OrderType;
-					return result;
+					return ntOrder.OrderType;
 				}
 			}
 
@@ -869,8 +857,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					int result = ntOrder.Quantity;
-					return result;
+					return ntOrder.Quantity;
 				}
 			}
 
@@ -878,8 +865,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					double result = ntOrder.StopPrice;
-					return result;
+					return ntOrder.StopPrice;
 				}
 			}
 
@@ -887,8 +873,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					DateTime result = ntOrder.Time;
-					return result;
+					return ntOrder.Time;
 				}
 			}
 
@@ -896,8 +881,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					TimeInForce result = ntOrder.TimeInForce;
-					return result;
+					return ntOrder.TimeInForce;
 				}
 			}
 
@@ -905,8 +889,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					string result = ntOrder.Token;
-					return result;
+					return ntOrder.Token;
 				}
 			}
 
@@ -914,8 +897,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					ErrorCode result = ntOrder.Error;
-					return result;
+					return ntOrder.Error;
 				}
 			}
 
@@ -923,8 +905,7 @@ namespace NinjaTrader.Strategy
 			{
 				get
 				{
-					string result = ntOrder.NativeError;
-					return result;
+					return ntOrder.NativeError;
 				}
 			}
 
@@ -960,8 +941,7 @@ namespace NinjaTrader.Strategy
 
 			internal int GetIndex(StrategyBase strategy)
 			{
-				int result = registeredStrategies.IndexOf(strategy);
-				return result;
+				return registeredStrategies.IndexOf(strategy);
 			}
 
 			internal void Unregister(StrategyBase strategy)
@@ -990,8 +970,7 @@ namespace NinjaTrader.Strategy
 					PeerStrategies.Add(strat);
 				}
 
-				IList<StrategyBase> result = PeerStrategies;
-				return result;
+				return PeerStrategies;
 			}
 
 			internal IList<StrategyBase> GetSameTypeInstances(StrategyBase strategy)
@@ -1007,8 +986,7 @@ namespace NinjaTrader.Strategy
 					PeerStrategies.Add(strat);
 				}
 
-				IList<StrategyBase> result = PeerStrategies;
-				return result;
+				return PeerStrategies;
 			}
 		}
 
@@ -1416,7 +1394,6 @@ namespace NinjaTrader.Strategy
 						continue;
 					}
 
-					tracker.Name();
 					string reason = "";
 
 					// The stop adjusters run in a fixed order: breakeven, then trailing, then ATR.
@@ -2957,8 +2934,7 @@ namespace NinjaTrader.Strategy
 				result = string.Format("UNKNOWN");
 			}
 
-			String result2 = string.Format("{0} {1} Avg:{2} Filled:{3}", result, order.OrderState, order.AvgFillPrice, order.Filled);
-			return result2;
+			return string.Format("{0} {1} Avg:{2} Filled:{3}", result, order.OrderState, order.AvgFillPrice, order.Filled);
 		}
 
 		protected bool OrderIsAlive(IOrder order)
@@ -3503,8 +3479,7 @@ namespace NinjaTrader.Strategy
 
 		protected double GetAccountBalance(double initialBalance)
 		{
-			double result = initialBalance + this.totalRealizedPnl;
-			return result;
+			return initialBalance + this.totalRealizedPnl;
 		}
 
 
@@ -3825,9 +3800,7 @@ namespace NinjaTrader.Strategy
 		{
 			get
 			{
-				int index = CurrentBarArray[0];
-				PlotObjects po = GetBarPO(index);
-				return po;
+				return GetBarPO(CurrentBarArray[0]);
 			}
 		}
 
@@ -4107,8 +4080,7 @@ namespace NinjaTrader.Strategy
 		{
 			get
 			{
-				IPosition CurrentPosition = Position;
-				return CurrentPosition;
+				return Position;
 			}
 		}
 
@@ -4144,8 +4116,7 @@ namespace NinjaTrader.Strategy
 				}
 				foreach (ToolStripItem toolStripItem2 in list_ToolStripItem)
 				{
-					ToolStripItem item = toolStripItem2;
-					ChartControl.ContextMenuStrip.Items.Remove(item);
+					ChartControl.ContextMenuStrip.Items.Remove(toolStripItem2);
 				}
 			}
 		}
@@ -4176,8 +4147,7 @@ namespace NinjaTrader.Strategy
 
 		protected ToolStripItem AddMenuItem(int id, String text, EventHandler eventHandler)
 		{
-			ToolStripItem result = AddMenuItem(id, text, eventHandler, Keys.None);
-			return result;
+			return AddMenuItem(id, text, eventHandler, Keys.None);
 		}
 
 		private void AddToolBarButtons()
@@ -4236,8 +4206,7 @@ namespace NinjaTrader.Strategy
 
 		public virtual ToolStripItem[] AddButtons()
 		{
-			ToolStripItem[] result = null;
-			return result;
+			return null;
 		}
 
 
@@ -4294,8 +4263,7 @@ namespace NinjaTrader.Strategy
 			}
 			foreach (ToolStripItem toolStripItem2 in list_ToolStripItem)
 			{
-				ToolStripItem item = toolStripItem2;
-				this.toolStrip.Items.Remove(item);
+				this.toolStrip.Items.Remove(toolStripItem2);
 			}
 		}
 
@@ -5212,11 +5180,8 @@ namespace NinjaTrader.Strategy
 
 		public string NewOrderId()
 		{
-			var newId = Guid.NewGuid();
-
 			// GUID without hyphens
-			string result = newId.ToString("N").ToUpper();
-			return result;
+			return Guid.NewGuid().ToString("N").ToUpper();
 		}
 
 		protected IOrder ManagedOrders(int sign, bool exitOrder, int barsInProgressIndex, bool liveUntilCancelled, int quantity, double limitPrice, double stopPrice, String signalName, String fromEntrySignal)
