@@ -107,7 +107,7 @@ namespace NinjaTrader.Strategy
             {
                 foreach (var execution in executions)
                 {
-                    PlotObjects.ArrowMarker point2 = null;
+                    PlotObjects.ArrowMarker marker = null;
 
                     // Bars ago of the fill: 0 means the fill is on the bar now being processed.
                     double high = ((PlotObjects.CurrentBar - execution.BarIndex == 0 ? barHigh : prevBarHigh));
@@ -120,7 +120,7 @@ namespace NinjaTrader.Strategy
                         high = low;
                         low = tmpHigh;
                     }
-                    point2 = PlotObjects.AddEntryArrow(
+                    marker = PlotObjects.AddEntryArrow(
                         execution.Label,
                         this.ShowExecutionText ? execution.Tag : "",
                         PlotObjects.CurrentBar - execution.BarIndex,
@@ -128,9 +128,9 @@ namespace NinjaTrader.Strategy
                         execution.IsLong,
                         high,
                         low);
-                    point2.isOutlineOnly = false;
-                    point2.color = execution.Color;
-                    point2.size = SignalSize;
+                    marker.isOutlineOnly = false;
+                    marker.color = execution.Color;
+                    marker.size = SignalSize;
 
                     Log("Draw execution {0} high {1} low {2} high1 {3} low1 {4} currentBar {5} BarNo {6}", execution.Tag, barHigh, barLow, prevBarHigh, prevBarLow, PlotObjects.CurrentBar, execution.BarIndex);
                 }
@@ -147,22 +147,22 @@ namespace NinjaTrader.Strategy
         internal override void OnOrderUpdate(IOrder order)
         {
             // Matching is case-insensitive. Any order whose name contains "stop", "target" or
-            // "exit" counts as an exit order, and flag is true only for entry orders.
+            // "exit" counts as an exit order, and isEntry is true only for entry orders.
             string lower = order.Name.ToLower();
-            bool flag = !lower.Contains("stop") && !lower.Contains("target") && !lower.Contains("exit");
+            bool isEntry = !lower.Contains("stop") && !lower.Contains("target") && !lower.Contains("exit");
             lastOrderState = order.OrderState.ToString();
             if (order.OrderState == OrderState.PartFilled || order.OrderState == OrderState.Filled)
             {
                 // The entry bar is set once per entry order name while a trade is open, so later
                 // partial fills of the same order do not move the entry line's start.
-                if (flag && !(entryOrderName == order.Name && entryBar >= 0))
+                if (isEntry && !(entryOrderName == order.Name && entryBar >= 0))
                 {
                     this.entryBar = barNumber;
                     entryOrderName = order.Name;
                     entryPrice = order.AvgFillPrice;
                 }
             }
-            if ((order.OrderState == OrderState.Working || order.OrderState == OrderState.PartFilled || order.OrderState == OrderState.Accepted) && !flag)
+            if ((order.OrderState == OrderState.Working || order.OrderState == OrderState.PartFilled || order.OrderState == OrderState.Accepted) && !isEntry)
             {
                 if (order.OrderType == OrderType.Stop || order.OrderType == OrderType.StopLimit)
                 {
@@ -201,24 +201,24 @@ namespace NinjaTrader.Strategy
         internal void DrawPriceLine(bool previousBar, string name, int barIndex, double price, System.Drawing.Color color, System.Drawing.Drawing2D.DashStyle dashStyle, float width)
         {
             // previousBar shifts both ends one bar back.
-            int num = (previousBar ? -1 : 0);
-            int num2 = PlotObjects.CurrentBar - barIndex + num;
-            int num3 = num;
+            int shift = (previousBar ? -1 : 0);
+            int startBarsAgo = PlotObjects.CurrentBar - barIndex + shift;
+            int endBarsAgo = shift;
             // Keeps the line at least one bar wide. For example, an entry on the current bar gives
             // a start of 0 bars ago, and the end moves to -1.
-            if (num2 == num3)
+            if (startBarsAgo == endBarsAgo)
             {
-                num3--;
+                endBarsAgo--;
             }
             // The name includes the start bar, so each redraw for the same level replaces one
             // drawing instead of adding another.
-            PlotObjects.LineObject point = PlotObjects.AddLineWithStyle(name + barIndex.ToString(), num2, price, num3, price, color, dashStyle, width);
-            point.includeInScale = false;
+            PlotObjects.LineObject line = PlotObjects.AddLineWithStyle(name + barIndex.ToString(), startBarsAgo, price, endBarsAgo, price, color, dashStyle, width);
+            line.includeInScale = false;
         }
 
         internal void UpdateDrawings(bool previousBar)
         {
-            int num = (previousBar ? -1 : 0);
+            int shift = (previousBar ? -1 : 0);
             
             if (entryBar >= 0)
             {
@@ -236,8 +236,8 @@ namespace NinjaTrader.Strategy
                     if (lastStopBar >= 0 && lastStopBar != stopBar && lastStopAction == stopAction)
                     {
                         stopBar--;
-                        this.PlotObjects.AddLineWithStyle("Stop" + lastStopBar.ToString(), this.GetBarNumber() - lastStopBar + num, lastStopPrice, this.GetBarNumber() - stopBar + num, lastStopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
-                        this.PlotObjects.AddLineWithStyle("MiscStop" + stopBar.ToString(), this.GetBarNumber() - stopBar + num, stopPrice, this.GetBarNumber() - stopBar + num, lastStopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
+                        this.PlotObjects.AddLineWithStyle("Stop" + lastStopBar.ToString(), this.GetBarNumber() - lastStopBar + shift, lastStopPrice, this.GetBarNumber() - stopBar + shift, lastStopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
+                        this.PlotObjects.AddLineWithStyle("MiscStop" + stopBar.ToString(), this.GetBarNumber() - stopBar + shift, stopPrice, this.GetBarNumber() - stopBar + shift, lastStopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
                     }
 
                     DrawPriceLine(previousBar, "Stop", stopBar, stopPrice, this.StopPen.Color, this.StopPen.DashStyle, this.StopPen.Width);
@@ -255,8 +255,8 @@ namespace NinjaTrader.Strategy
                     if (lastTargetBar >= 0 && lastTargetBar != targetBar && lastTargetAction == targetAction)
                     {
                         targetBar--;
-                        this.PlotObjects.AddLineWithStyle("Target" + lastTargetBar.ToString(), this.GetBarNumber() - lastTargetBar + num, lastTargetPrice, this.GetBarNumber() - targetBar + num, lastTargetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
-                        this.PlotObjects.AddLineWithStyle("MiscTarget" + targetBar.ToString(), this.GetBarNumber() - targetBar + num, targetPrice, this.GetBarNumber() - targetBar + num, lastTargetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
+                        this.PlotObjects.AddLineWithStyle("Target" + lastTargetBar.ToString(), this.GetBarNumber() - lastTargetBar + shift, lastTargetPrice, this.GetBarNumber() - targetBar + shift, lastTargetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
+                        this.PlotObjects.AddLineWithStyle("MiscTarget" + targetBar.ToString(), this.GetBarNumber() - targetBar + shift, targetPrice, this.GetBarNumber() - targetBar + shift, lastTargetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
                     }
 
                     DrawPriceLine(previousBar, "Target", targetBar, targetPrice, this.TargetPen.Color, this.TargetPen.DashStyle, this.TargetPen.Width);
@@ -332,36 +332,36 @@ namespace NinjaTrader.Strategy
             int Quantity = execution.Quantity;
             double Price = execution.Price;
             // For example "2 @ 1234.50", with the price formatted by the instrument.
-            string Insert = string.Format("{0} @ {1}", Quantity, execution.Instrument.MasterInstrument.FormatPrice(Price));
+            string fillText = string.Format("{0} @ {1}", Quantity, execution.Instrument.MasterInstrument.FormatPrice(Price));
 
-            executionLines.Add(Insert);
+            executionLines.Add(fillText);
 
-            string Add = "";
+            string label = "";
             if (execution.MarketPosition == MarketPosition.Long)
             {
                 // Long fills list the stack oldest first. Short fills list it newest first, so the
                 // name ends up at the bottom. A flat position makes no arrow.
                 foreach (string item2 in executionLines)
                 {
-                    if (Add.Length > 0)
+                    if (label.Length > 0)
                     {
-                        Add += "\n";
+                        label += "\n";
                     }
-                    Add += item2;
+                    label += item2;
                 }
-                item = new DrawStopSpec(barNumber, Add, Price, true, PlotObjects.CurrentBar);
+                item = new DrawStopSpec(barNumber, label, Price, true, PlotObjects.CurrentBar);
             }
             else if (execution.MarketPosition == MarketPosition.Short)
             {
                 for (int i = executionLines.Count - 1; i >= 0; i--)
                 {
-                    if (Add.Length > 0)
+                    if (label.Length > 0)
                     {
-                        Add += "\n";
+                        label += "\n";
                     }
-                    Add += executionLines[i];
+                    label += executionLines[i];
                 }
-                item = new DrawStopSpec(barNumber, Add, Price, false, PlotObjects.CurrentBar);
+                item = new DrawStopSpec(barNumber, label, Price, false, PlotObjects.CurrentBar);
             }
             if (item != null)
             {

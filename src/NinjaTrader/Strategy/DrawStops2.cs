@@ -198,34 +198,34 @@ namespace NinjaTrader.Strategy
 
             int Quantity = execution.Quantity;
             double Price = execution.Price;
-            string Insert = string.Format("{0} @ {1}", Quantity, execution.Instrument.MasterInstrument.FormatPrice(Price));
+            string fillText = string.Format("{0} @ {1}", Quantity, execution.Instrument.MasterInstrument.FormatPrice(Price));
 
-            executionLines.Add(Insert);
+            executionLines.Add(fillText);
 
-            string Add = "";
+            string label = "";
             if (execution.MarketPosition == MarketPosition.Long)
             {
                 foreach (string item2 in executionLines)
                 {
-                    if (Add.Length > 0)
+                    if (label.Length > 0)
                     {
-                        Add += "\n";
+                        label += "\n";
                     }
-                    Add += item2;
+                    label += item2;
                 }
-                item = new DrawStopSpec(barNumber, Add, Price, true, PlotObjects.CurrentBar);
+                item = new DrawStopSpec(barNumber, label, Price, true, PlotObjects.CurrentBar);
             }
             else if (execution.MarketPosition == MarketPosition.Short)
             {
                 for (int i = executionLines.Count - 1; i >= 0; i--)
                 {
-                    if (Add.Length > 0)
+                    if (label.Length > 0)
                     {
-                        Add += "\n";
+                        label += "\n";
                     }
-                    Add += executionLines[i];
+                    label += executionLines[i];
                 }
-                item = new DrawStopSpec(barNumber, Add, Price, false, PlotObjects.CurrentBar);
+                item = new DrawStopSpec(barNumber, label, Price, false, PlotObjects.CurrentBar);
             }
             if (item != null)
             {
@@ -262,7 +262,7 @@ namespace NinjaTrader.Strategy
             {
                 foreach (var execution in executions)
                 {
-                    PlotObjects.ArrowMarker point2 = null;
+                    PlotObjects.ArrowMarker marker = null;
 
                     double high = ((PlotObjects.CurrentBar - execution.BarIndex == 0 ? barHigh : prevBarHigh));
                     double low = ((PlotObjects.CurrentBar - execution.BarIndex == 0 ? barLow : prevBarLow));
@@ -272,7 +272,7 @@ namespace NinjaTrader.Strategy
                         high = low;
                         low = tmpHigh;
                     }
-                    point2 = PlotObjects.AddEntryArrow(
+                    marker = PlotObjects.AddEntryArrow(
                         execution.Label,
                         this.ShowExecutionText ? execution.Tag : "",
                         PlotObjects.CurrentBar - execution.BarIndex,
@@ -280,9 +280,9 @@ namespace NinjaTrader.Strategy
                         execution.IsLong,
                         high,
                         low);
-                    point2.isOutlineOnly = false;
-                    point2.color = execution.Color;
-                    point2.size = SignalSize;
+                    marker.isOutlineOnly = false;
+                    marker.color = execution.Color;
+                    marker.size = SignalSize;
                 }
             }
 
@@ -324,39 +324,39 @@ namespace NinjaTrader.Strategy
         /// </summary>
         protected virtual void DrawOrderPrice(IOrder order, double price, bool doClear)
         {
-            var PriceColor = MarkerPen;
-            var type_ = order.Name.ToLower();
-            if (type_.Contains("target") || type_.Contains("profit"))
+            var pen = MarkerPen;
+            var orderName = order.Name.ToLower();
+            if (orderName.Contains("target") || orderName.Contains("profit"))
             {
-                PriceColor = TargetPen;
-            } else if (type_.Contains("stop"))
+                pen = TargetPen;
+            } else if (orderName.Contains("stop"))
             {
-                PriceColor = StopPen;
+                pen = StopPen;
             }
 
-            // With doClear set, num2 is -1 and barIndex becomes CurrentBar + 1.
-            int num2 = (doClear ? -1 : 0);
-            var barIndex = PlotObjects.CurrentBar - num2;
+            // With doClear set, shift is -1 and barIndex becomes CurrentBar + 1.
+            int shift = (doClear ? -1 : 0);
+            var barIndex = PlotObjects.CurrentBar - shift;
             // The key is the price plus the order name, so a moved order gets a new line and the
             // old one stops being extended.
             var key = price + order.Name;
             if (!currentBarLines.ContainsKey(key))
             {
-                if (previousBarLines != null && previousBarLines.TryGetValue(key, out var lLineRDO))
+                if (previousBarLines != null && previousBarLines.TryGetValue(key, out var line))
                 {
                     // Extends the previous bar's line to barIndex + 2.
-                    lLineRDO.EndBars = barIndex + 2;
-                    PlotObjects.MarkChanged(lLineRDO);
+                    line.EndBars = barIndex + 2;
+                    PlotObjects.MarkChanged(line);
                 }
                 else
                 {
                     // The drawing name joins the bar and the order id, so it is unique per bar and
                     // order.
-                    lLineRDO =PlotObjects.AddShortLine(barIndex + order.OrderId, num2, price, System.Drawing.Color.Orange);
-                    lLineRDO.pen = PriceColor;
+                    line =PlotObjects.AddShortLine(barIndex + order.OrderId, shift, price, System.Drawing.Color.Orange);
+                    line.pen = pen;
                 }
 
-                currentBarLines.Add(key, lLineRDO);
+                currentBarLines.Add(key, line);
             }
         }
     }

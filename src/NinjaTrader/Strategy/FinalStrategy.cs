@@ -1795,7 +1795,7 @@ namespace NinjaTrader.Strategy
 
 		internal IList<OrderTracker> GetTradesByPosition(string signal, MarketPosition marketPosition)
 		{
-			IList<OrderTracker> IList = new List<OrderTracker>();
+			IList<OrderTracker> trades = new List<OrderTracker>();
 			foreach (OrderTracker tracker in this.activeTrades.Values)
 			{
 				if (!MatchesEntry(signal, tracker))
@@ -1805,16 +1805,16 @@ namespace NinjaTrader.Strategy
 				// Flat acts as "any position".
 				if (tracker.CurrentPosition() == marketPosition || marketPosition == MarketPosition.Flat)
 				{
-					IList.Add(tracker);
+					trades.Add(tracker);
 				}
 			}
-			return IList;
+			return trades;
 		}
 
 		internal double GetAveragePrice(string signal)
 		{
 			double result = 0d;
-			int result2 = 0; // qnt
+			int filledQuantity = 0;
 			foreach (OrderTracker tracker in this.activeTrades.Values)
 			{
 				if (!MatchesEntry(signal, tracker))
@@ -1825,9 +1825,9 @@ namespace NinjaTrader.Strategy
 				// Weighted by filled quantity. Example: 2 filled at 100 and 1 at 103 give 101. NaN
 				// is returned when nothing matching is filled.
 				result += tracker.EntryOrder().AvgFillPrice * tracker.EntryOrder().Filled;
-				result2 += tracker.EntryOrder().Filled;
+				filledQuantity += tracker.EntryOrder().Filled;
 			}
-			return (result2 == 0) ? double.NaN : (result / result2);
+			return (filledQuantity == 0) ? double.NaN : (result / filledQuantity);
 		}
 
 		internal bool MoveStop(string signal, double price, string reason)
