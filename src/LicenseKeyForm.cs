@@ -189,8 +189,7 @@ internal class LicenseKeyForm : Form
 		{
 			get
 			{
-				string text = this.comment;
-				return text;
+				return this.comment;
 			}
 			set
 			{
@@ -202,8 +201,7 @@ internal class LicenseKeyForm : Form
 		{
 			get
 			{
-				Type type = this.targetType;
-				return type;
+				return this.targetType;
 			}
 			set
 			{
