@@ -218,8 +218,8 @@ internal class LicenseKeyForm : Form
 			this.msgLabel.Text = string.Format(this.msgLabel.Text, this.request.ProductName, this.request.ExtraCode, this.request.VendorCode, this.request.ModuleName);
 			// Unlike the message text, the recipient here is {0} (ExtraCode); %0d is an escaped
 			// carriage return in the mailto body.
-			string str = "mailto:{0}?subject=License code request&body=Vendor Code: {1} Module Name: {2}%0d";
-			this.requestMailUrl = string.Format(str, this.request.ExtraCode, this.request.VendorCode, this.request.ModuleName);
+			string mailtoFormat = "mailto:{0}?subject=License code request&body=Vendor Code: {1} Module Name: {2}%0d";
+			this.requestMailUrl = string.Format(mailtoFormat, this.request.ExtraCode, this.request.VendorCode, this.request.ModuleName);
 			this.UpdateStatusText();
 		}
 
@@ -271,12 +271,12 @@ internal class LicenseKeyForm : Form
 
 		private void btnWebSite_Click(object sender, EventArgs e)
 		{
-			string text = this.request.ExtraInfo;
-			if (!text.StartsWith("http"))
+			string url = this.request.ExtraInfo;
+			if (!url.StartsWith("http"))
 			{
-				text = "http://" + text;
+				url = "http://" + url;
 			}
-			Process.Start(text);
+			Process.Start(url);
 		}
 
 		protected virtual void ActivateLicense(string key)
