@@ -186,8 +186,8 @@ namespace NinjaTrader.Data
 		public override double GetPercentComplete(Bars bars, DateTime now)
 		{
 			// This is the current bar's volume as a fraction of the target, so 250 of 1000 gives
-			// 0.25. Both sides are cast to double so the division is not integer division.
-			return (double)bars.Get(bars.CurrentBar).Volume / (double)bars.Period.Value;
+			// 0.25. The volume is cast to double so the division is not integer division.
+			return (double)bars.Get(bars.CurrentBar).Volume / bars.Period.Value;
 		}
 
 		/// <summary>

@@ -123,7 +123,7 @@ namespace NinjaTrader.Gui.Chart
 			{
 				// The width comes from BarWidthUI on the style attached to the bars' data, which
 				// the property grid shows as "Line width".
-				Pen pen = new Pen(UpColor, (float)bars.BarsData.ChartStyle.BarWidthUI);
+				Pen pen = new Pen(UpColor, bars.BarsData.ChartStyle.BarWidthUI);
 				ArrayList arrayListLine = new ArrayList();
 
 				// The range grows by one bar on each side where such a bar exists. This lets the
