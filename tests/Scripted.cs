@@ -17,6 +17,12 @@ public partial class Scripted : FinalStrategy
 	public Func<Scripted, System.Windows.Forms.ToolStripItem[]> Buttons = s => null;
 	public Func<Scripted, DrawStopBase> DrawStop = s => new DrawStops(s.canvas.activePlotObjects);
 
+	/// <summary>Each instance's own hash code, so each names a canvas of its own (Mono's repeat for objects made one after another).</summary>
+	static int instances;
+	readonly int instance = System.Threading.Interlocked.Increment(ref instances);
+
+	public override int GetHashCode() { return instance; }
+
 	protected override void Initialize() { Setup(this); }
 
 	public override System.Windows.Forms.ToolStripItem[] AddButtons() { return Buttons(this); }
